@@ -1,0 +1,225 @@
+using GemBox.Pdf;
+using GemBox.Pdf.Annotations;
+using GemBox.Pdf.Content;
+using GemBox.Pdf.Security;
+using Phoneword.Data;
+using Phoneword.Models;
+using SkiaSharp;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using System.Reflection;
+using Toasts.Forms.Plugin.Abstractions;
+using Newtonsoft.Json.Linq;
+using SkiaSharp.Views.Forms;
+
+namespace Phoneword
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class RheologyTest : ContentPage
+    {
+		private int testType;
+		private ObservableCollection<ModuleNames> modules;
+		private ObservableCollection<ModuleNames> modulesTimeBased;
+		private TestData testData;
+		private Rheology rheology;
+		private string daqrate;
+		private double DAQRateDouble;
+		public ObservableCollection<ModuleNames> Modules
+		{
+			get
+			{
+				return modules;
+			}
+			set
+			{
+				modules = value;
+			}
+		}
+
+		public string DAQRate
+		{
+			get
+			{
+				return daqrate;
+			}
+			set
+			{
+				daqrate = value;
+				// A value that fails to parse leaves DAQRateDouble at zero while the string is
+				// kept as given.
+				Double.TryParse(value, out DAQRateDouble);
+			}
+		}
+		string deviceModel = "Model M900";
+		public RheologyTest(int TestType)
+		{
+			InitializeComponent();
+			testType = TestType;
+			deviceModel = ReadProperty.ReadString(ReadProperty.GetProperty("DefaultDevice", ""));
+
+		}
+
+		private void ContentPage_Appearing(object sender, EventArgs e)
+		{
+			DBInterface dbIF = new DBInterface();
+            // Test data is reloaded each time the page appears, so returning from a child page
+            // picks up whatever that page saved.
+            testData = dbIF.GetCurrentData();
+			testData.TestType = testType;
+			setDisplay();
+		}
+
+		private void ContentPage_Disappearing(object sender,EventArgs e)
+		{
+		}
+
+		private void setDisplay()
+        {
+			BindingContext = this;
+			// A fresh Rheology is built on every appearance and seeded only with the stored
+			// temperature, so edits to it last until the page shows again.
+			rheology = new Rheology();
+			rheology.Temperature = testData.Rheology.Temperature;
+			modules = new ObservableCollection<ModuleNames>();
+			modulesTimeBased = new ObservableCollection<ModuleNames>();
+			modules.Add(new ModuleNames() { Id = 0, ModuleTitle = "Standard Rheology Test" });
+			modules.Add(new ModuleNames() { Id = 1, ModuleTitle = "Quick Rheology Test" });
+			modules.Add(new ModuleNames() { Id = 3, ModuleTitle = "Last Saved Rheology" });
+			lst.ItemsSource = modules;
+			// Height is 50 per row plus 5 for each row short of four: three modules give 50*3 +
+			// 5*1 = 155; four or more get no padding.
+			lst.HeightRequest = 50 * modules.Count + 5 * (Math.Max(0, 4 - modules.Count));
+            // testType 4 is the hydraulics workflow; time-based tests are only listed outside it,
+            // and back navigation returns to HydraulicsInput for the same value.
+            if (testType != 4)
+            {
+				modulesTimeBased.Add(new ModuleNames() { Id = 2, ModuleTitle = "Continuous Rheology Test" });
+				modulesTimeBased.Add(new ModuleNames() { Id = 9, ModuleTitle = "Manual Rheology" });
+				modulesTimeBased.Add(new ModuleNames() { Id = 8, ModuleTitle = "Test Builder" });
+			}
+			else
+            {
+				lblTimeBased.IsVisible = false;
+				lstTimeBased.IsVisible = false;
+			}
+			lstTimeBased.ItemsSource = modulesTimeBased;
+			// The second list's height reuses modules.Count, not modulesTimeBased.Count, for its
+			// padding term; with three fixed modules that adds 5, so three time-based items give
+			// 155 and an empty list gives 5.
+			lstTimeBased.HeightRequest = 50 * modulesTimeBased.Count + 5 * (Math.Max(0, 4 - modules.Count));
+		}
+
+		private async void lst_ItemTapped(object sender, ItemTappedEventArgs e)
+		{
+			var item = e.Item as ModuleNames;
+			await showModule(item.Id);
+		}
+		private async void Button_Clicked(object sender, EventArgs e)
+		{
+			var button = sender as ImageButton;
+            if (button == null)
+            {
+				return;
+            }
+
+			// The tapped row binds its whole ModuleNames item as the command parameter, so the
+			// cast relies on that template binding.
+			ModuleNames itm = (ModuleNames)button.CommandParameter;
+            await showModule(itm.Id);
+		}
+		async void imgPrevious_Clicked(System.Object sender, System.EventArgs e)
+		{
+			if (!VerifySettings())
+			{
+				return;
+			}
+            if (testType == 4)
+            {
+				await Navigation.PushAsync(new HydraulicsInput(), false);
+			}
+			else
+			{
+				await Navigation.PushAsync(new HomePage(), false);
+			}
+		}
+		async void imgNext_Clicked(System.Object sender, System.EventArgs e)
+		{
+		}
+		async void imgLogo_Clicked(System.Object sender, System.EventArgs e)
+		{
+            if (!VerifySettings())
+            {
+                return;
+            }
+            await Navigation.PushAsync(new HomePage(), false);
+		}
+
+		void imgHelp_Clicked(System.Object sender, System.EventArgs e)
+		{
+			string editfilename = "";
+            editfilename = HelpFile.GetHelp("RHEOLOGY");
+            if (!string.IsNullOrEmpty(editfilename))
+            {
+                DisplayAlert("Rheology Test", editfilename, "Close");
+            }
+        }
+		/// <summary>
+		/// IDs not matched below (such as 4 to 7) update temperature but navigate nowhere.
+		/// </summary>
+		private async Task showModule(int ID)
+		{
+			if (!VerifySettings())
+			{
+				return;
+			}
+			// Opening the last saved result copies the stored temperature into this page; every
+			// other test pushes this page's temperature back into the current test data first.
+			if (ID == 3)
+			{
+				rheology.Temperature = testData.Rheology.Temperature;
+			}
+			else
+			{
+				testData.Rheology.Temperature = rheology.Temperature;
+			}
+			if (ID == 9)
+			{
+				await Navigation.PushAsync(new RheologyManual(9, "Manual Rheology"), false);
+			}
+			else if (ID == 8)
+			{
+				await Navigation.PushAsync(new TestBuilder(8, ID), false);
+			}
+			else if (ID == 0)
+            {
+				await Navigation.PushAsync(new RheologySetup(0, "Standard Rheology Test", false), false);
+			}
+			else if (ID == 1)
+			{
+				await Navigation.PushAsync(new RheologySetup(1, "Quick Rheology Test", false), false);
+			}
+			else if (ID == 2)
+            {
+				await Navigation.PushAsync(new RheologySetup(2, "Continuous Rheology Test", false), false);
+			}
+			else if(ID == 3)
+			{
+				await Navigation.PushAsync(new RheologyResult(3,"Last Saved Rheology",true), false);
+            }
+		}
+
+		void radio_Changed(object sender, EventArgs e)
+		{
+		}
+
+		private bool VerifySettings()
+		{
+			return true;
+		}
+	}
+}
