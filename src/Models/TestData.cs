@@ -53,6 +53,15 @@ namespace Phoneword.Models
 
         private List<ManualPlot> plot;
 
+        /// <summary>
+        /// The TestType codes, as ButtonTextConverter and BrowseDatabase name them.
+        /// </summary>
+        public enum TestTypes
+        {
+            standardRheology = 0, quickRheology = 1, continuousRheology = 2, lastRheology = 3,
+            hydraulics = 4, calibration = 5, testBuilder = 8, manualTesting = 9
+        }
+
 
         /// <summary>
         /// The nested objects are created up front so bindings such as Rheology.R600 never meet
