@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using Phoneword.Data;
 using Phoneword.Models;
-using Phoneword.ManualTesting;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;

@@ -5,14 +5,12 @@ using Xamarin.Forms.Xaml;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using EngineeringTools.Models;
-using EngineeringTools.BusinessLogic;
 using EngineeringTools.Models.HydraulicsModel;
 using System.Security.Cryptography.X509Certificates;
 using Phoneword.Effects;
 
 namespace Phoneword
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HydraulicsResult : ContentPage
     {
         private ImageButton imgPrevious;
@@ -32,11 +30,6 @@ namespace Phoneword
         private Label txtPipeLoss;
         private Label txtECDTD;
         private ctrlSkiaPlot ctrlSkiaPlot;
-
-        public HydraulicsResult()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// The page is built in code, and the named controls are assigned here before any setter
@@ -426,28 +419,6 @@ namespace Phoneword
             txtECDTD.Text = (string.Format("{0:0.00}", request.ECD));
             txtECDTD.TextColor = Color.Black;
             txtECDTD.BackgroundColor = Color.LimeGreen;
-        }
-
-
-
-		private void imgPrevious_Clicked(object sender, EventArgs e)
-		{
-			// Returns to the previous page on the navigation stack. The task is not awaited.
-			Navigation.PopAsync();
-		}
-
-		private void imgNext_Clicked(object sender, EventArgs e)
-		{
-        }
-
-        private void imgHelp_Clicked(object sender, EventArgs e)
-        {
-
-        }
-
-        private void imgLogo_Clicked(object sender, EventArgs e)
-        {
-
         }
     }
 }

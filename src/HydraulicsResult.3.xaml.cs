@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Phoneword
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HydraulicsResult : ContentPage
     {
         public HydraulicsResult()

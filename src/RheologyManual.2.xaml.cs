@@ -3,20 +3,34 @@ using Xamarin.Forms.Xaml;
 using SkiaSharp.Views.Forms;
 using SkiaSharp;
 using TouchTracking;
-using GemBox.Pdf;
-using GemBox.Pdf.Content;
 using Xamarin.Essentials;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using System.Runtime.CompilerServices;
-using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml.Internals;
 
 namespace Phoneword
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RheologyManual : ContentPage
     {
+        private ImageButton imgPrevious;
+        private ImageButton imgNext;
+        private ImageButton imgHelp;
+        private ImageButton imgLogo;
+        private Button btnConnect;
+        private Button btnDisconnect;
+        private Label lblRPM;
+        private Label lblDial;
+        private Label lblTemp;
+        private MyEntry txtSetRPM;
+        private Button btnSetRPM;
+        private Label lblSetTemp;
+        private MyEntry txtSetTemp;
+        private Button btnSetTemp;
+        private MyEntry txtSetInterval;
+        private Button btnSetInterval;
+        private Button btnRecord;
+        private ctrlSkiaPlot ctrlSkiaPlot;
+
         public RheologyManual()
         {
             InitializeComponent();

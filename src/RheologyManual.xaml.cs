@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 using System.Timers;
-using Phoneword.DataInterfaces;
 using Device = Xamarin.Forms.Device;
 
 namespace Phoneword

@@ -13,7 +13,6 @@ using Phoneword.Models;
 using System.Linq.Expressions;
 using System.Runtime.ExceptionServices;
 using Xamarin.Forms.Xaml;
-using Phoneword.Resx;
 
 
 namespace Phoneword
@@ -677,7 +676,7 @@ namespace Phoneword
                     }
                 }
             }
-            UpdateStatus();
+            UpdateStatus(true);
         }
     }
 }

@@ -1,7 +1,3 @@
-using GemBox.Pdf;
-using GemBox.Pdf.Annotations;
-using GemBox.Pdf.Content;
-using GemBox.Pdf.Security;
 using Phoneword.Data;
 using Phoneword.Models;
 using SkiaSharp;
@@ -13,7 +9,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Reflection;
-using Toasts.Forms.Plugin.Abstractions;
 using Newtonsoft.Json.Linq;
 using SkiaSharp.Views.Forms;
 
