@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Phoneword.Data;
+using Phoneword.Models;
+using Xunit;
+
+namespace Phoneword.Tests
+{
+    /// <summary>
+    /// Points the local application data folder (XDG_DATA_HOME on Linux) at a fresh temp folder
+    /// once per test run, before the app's stores first open their files there; removed when the
+    /// run ends.
+    /// </summary>
+    public class AppDataFolder
+    {
+        public static readonly string Path = Create();
+
+        static string Create()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "phoneword-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", path);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(path, true);
+            return path;
+        }
+
+        public AppDataFolder()
+        {
+            Assert.Equal(Path, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+        }
+    }
+
+    /// <summary>
+    /// SyncDB and TestBuilderDatabase are process-wide: every test class that touches them joins
+    /// this collection, so they don't run in parallel.
+    /// </summary>
+    [CollectionDefinition("App data")]
+    public class AppDataCollection : ICollectionFixture<AppDataFolder>
+    {
+    }
+
+    [Collection("App data")]
+    public class DataTests
+    {
+        readonly DBInterface db = new DBInterface();
+
+        static TestData ArchiveTest(DBInterface db, string keywords)
+        {
+            TestData test = db.GetCurrentData();
+            test.TestType = 0;
+            test.Keywords = keywords;
+            test.Rheology.R600 = 61.5;
+            test.CurrentDate = DateTime.Now;
+            db.ArchiveCurrentData(test);
+            return test;
+        }
+
+        [Fact]
+        public void SaveCurrentData_IsReadBackAsTheCurrentTest()
+        {
+            TestData test = db.GetCurrentData();
+            test.RheologyComments = "base oil, 2% gel";
+            test.Rheology.R300 = 42.25;
+            test.Rheology.Temperature = 49;
+
+            db.SaveCurrentData(test);
+            TestData current = db.GetCurrentData();
+
+            Assert.Equal(test.DBID, current.DBID);
+            Assert.Equal("base oil, 2% gel", current.RheologyComments);
+            Assert.Equal(42.25, current.Rheology.R300);
+            Assert.Equal(49, current.Rheology.Temperature);
+        }
+
+        [Fact]
+        public void ArchiveCurrentData_ListsTheTestInTheArchiveAndStartsANewCurrentTest()
+        {
+            string keyword = "Well-" + Guid.NewGuid().ToString("N");
+            TestData test = ArchiveTest(db, keyword);
+
+            // BrowseDatabase lists GetAllArchivedData; the keyword search matches any case.
+            TestData listed = db.GetAllArchivedData().Single(t => t.DBID == test.DBID);
+            Assert.Equal(keyword, listed.Keywords);
+            Assert.Equal(61.5, listed.Rheology.R600);
+            Assert.Equal(test.DBID, db.GetKeywordSearchItems(keyword.ToLower()).Single().DBID);
+            Assert.Empty(db.GetKeywordSearchItems(keyword + "x"));
+            Assert.NotEqual(test.DBID, db.GetCurrentData().DBID);
+        }
+
+        [Fact]
+        public void OpeningAnArchivedTest_CopiesItIntoTheCurrentTest()
+        {
+            TestData archived = ArchiveTest(db, "reopen");
+
+            // As BrowseDatabase.lst_ItemTapped does it.
+            TestData item = db.GetItemById(archived.DBID);
+            TestData lastVisited = db.GetCurrentData();
+            item.DBID = lastVisited.DBID;
+            db.SaveCurrentData(item);
+
+            TestData current = db.GetCurrentData();
+            Assert.Equal(lastVisited.DBID, current.DBID);
+            Assert.Equal("reopen", current.Keywords);
+            Assert.Single(db.GetAllArchivedData(), t => t.DBID == archived.DBID);
+        }
+
+        [Fact]
+        public void ClearDataById_DeletesOneTest_ClearAllData_DeletesEveryTest()
+        {
+            TestData first = ArchiveTest(db, "first");
+            TestData second = ArchiveTest(db, "second");
+
+            db.ClearDataById(first.DBID);
+
+            Assert.Equal(0, db.GetItemById(first.DBID).DBID);
+            Assert.Contains(db.GetAllArchivedData(), t => t.DBID == second.DBID);
+
+            db.ClearAllData();
+
+            Assert.Empty(db.GetAllArchivedData());
+            Assert.Equal(0, db.GetItemById(second.DBID).DBID);
+        }
+
+        [Fact]
+        public void SaveCurrentData_OfADeletedTest_StoresItAgain()
+        {
+            TestData test = db.GetCurrentData();
+            test.HydaulicComments = "kept";
+            db.ClearAllData();
+
+            db.SaveCurrentData(test);
+
+            Assert.Equal("kept", db.GetCurrentData().HydaulicComments);
+        }
+
+        static TestBuilderStep Step(string name, int number, double rpm)
+        {
+            return new TestBuilderStep { Name = name, StepNumber = number, State = "Rotate", RPM = rpm, Duration = 10, Temperature = -1, TestStepStates = new List<string> { "Rotate" } };
+        }
+
+        [Fact]
+        public void TestBuilderPlan_IsSavedReplacedAndDeleted()
+        {
+            string name = "Plan " + Guid.NewGuid().ToString("N");
+            TestBuilderDatabase store = TestBuilderDatabase.Instance();
+
+            store.InsertNewItem(new List<TestBuilderStep> { Step(name, 2, 300), Step(name, 1, 600) });
+            Assert.Contains(name, store.GetTestBuilderNames());
+            Assert.Equal(new[] { 600.0, 300.0 }, store.GetItem(name).Select(s => s.RPM));
+
+            store.SaveItem(new List<TestBuilderStep> { Step(name, 1, 100), Step(name, 2, 200), Step(name, 3, 3) });
+            Assert.Equal(new[] { 100.0, 200.0, 3.0 }, store.GetItem(name).Select(s => s.RPM));
+            Assert.Single(store.GetTestBuilderNames(), n => n == name);
+
+            store.DeleteItemByName(name);
+            Assert.DoesNotContain(name, store.GetTestBuilderNames());
+            Assert.Empty(store.GetItem(name));
+        }
+
+        [Fact]
+        public void PlotFile_OfAnArchivedTest_IsReadBack()
+        {
+            TestData test = db.GetCurrentData();
+            test.TestType = 1;
+            test.CurrentDate = DateTime.Now;
+            var points = new List<ManualPlot> { new ManualPlot(0, 600, 80.5, 25.25), new ManualPlot(10.5, 300, 52, 25.5) };
+
+            // As RheologyResult does when a test completes.
+            PlotDataInterface.SavePlotToFile(test, points);
+            db.ArchiveCurrentData(test);
+            TestData archived = db.GetAllArchivedData().Single(t => t.DBID == test.DBID);
+            List<ManualPlot> read = PlotDataInterface.GetPlotFromFile(archived);
+
+            Assert.Equal(points.Select(p => p.ToStringSaving()), read.Select(p => p.ToStringSaving()));
+            Assert.Equal(52, read[1].DialReading);
+            Assert.Equal(25.5, read[1].SampleTemp);
+        }
+
+        [Fact]
+        public void PlotFile_WithNoPoints_IsEmptyAndCanBeDeleted()
+        {
+            var test = new TestData { TestType = 4 };
+
+            // Hydraulics saves no points; RheologyResult deletes an empty plot file.
+            PlotDataInterface.SavePlotToFile(test, null);
+            Assert.Empty(PlotDataInterface.GetPlotFromFile(test));
+            string file = test.PlotDataFile;
+            PlotDataInterface.DeletePlot(test);
+
+            Assert.Null(PlotDataInterface.GetPlotFromFile(file));
+            Assert.Null(test.PlotDataFile);
+        }
+    }
+}
