@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Phoneword.Data;
 using Phoneword.Models;
@@ -8,43 +7,15 @@ using Xunit;
 
 namespace Phoneword.Tests
 {
-    /// <summary>
-    /// Points the local application data folder (XDG_DATA_HOME on Linux) at a fresh temp folder
-    /// once per test run, before the app's stores first open their files there; removed when the
-    /// run ends.
-    /// </summary>
-    public class AppDataFolder
-    {
-        public static readonly string Path = Create();
-
-        static string Create()
-        {
-            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "phoneword-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(path);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", path);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(path, true);
-            return path;
-        }
-
-        public AppDataFolder()
-        {
-            Assert.Equal(Path, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-        }
-    }
-
-    /// <summary>
-    /// SyncDB and TestBuilderDatabase are process-wide: every test class that touches them joins
-    /// this collection, so they don't run in parallel.
-    /// </summary>
-    [CollectionDefinition("App data")]
-    public class AppDataCollection : ICollectionFixture<AppDataFolder>
-    {
-    }
-
-    [Collection("App data")]
     public class DataTests
     {
         readonly DBInterface db = new DBInterface();
+
+        public DataTests()
+        {
+            // The stores open their files in the tests' fresh data folder.
+            Assert.Equal(TestPlatform.DataFolder, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+        }
 
         static TestData ArchiveTest(DBInterface db, string keywords)
         {
