@@ -52,6 +52,7 @@ namespace Host
                     }
                     catch (Exception e)
                     {
+                        Log.WriteLine("UNHANDLED " + e.GetType().Name + ": " + e.Message);
                         Console.Error.WriteLine("Unhandled exception on the main thread: " + e);
                     }
                 }
@@ -137,6 +138,7 @@ namespace Host
             if (page == null) return;
             page.IsPlatformEnabled = true;
             if (page is NavigationPage nav) nav.CurrentPage.IsPlatformEnabled = true;
+            Log.WriteLine("PAGE " + ((page as NavigationPage)?.CurrentPage ?? page).GetType().Name);
             page.SendAppearing();
         }
 
