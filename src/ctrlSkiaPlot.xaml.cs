@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Phoneword.Data;
@@ -1666,6 +1665,7 @@ namespace Phoneword
                         }
                     }
                 }
+                DrawLabels(canvas, info);
 
                 // A snapshot of the last paint is kept as a bitmap so the PDF exports can embed
                 // the chart. Before the first paint it is null.
