@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Phoneword.Data;
+using Viscometer;
 using Xamarin.Forms;
 using Xunit;
 
@@ -33,6 +35,39 @@ namespace Phoneword.Tests
                 app.Properties.Clear();
                 return app;
             });
+        }
+
+        /// <summary>
+        /// Starts the instrument stand-in on 127.0.0.1 and App as the platform starts it, with the
+        /// stored settings pointing at the instrument and the shortest timings the Settings page
+        /// accepts; the shared Interface900 is connected to the instrument when this returns.
+        /// </summary>
+        public static App StartApp(Viscometer.Device device, string model = "M900", Fluid fluid = null)
+        {
+            int port = device.Start(0, model, fluid ?? Fluid.Newtonian(100));
+            Interface900 wifi = OptionsInterface.GetWifiInterface();
+            if (wifi.IsConnected) wifi.Disconnect();
+            var app = (App)Host.Platform.Start(() =>
+            {
+                var created = new App();
+                created.Properties.Clear();
+                created.Properties["DefaultDevice"] = "Model " + model;
+                created.Properties["IPAddress"] = "127.0.0.1";
+                created.Properties["PortNumber"] = port.ToString();
+                created.Properties["StepTime"] = "15";
+                created.Properties["ConditioningTime"] = "0";
+                created.Properties["AveragingTime"] = "2";
+                created.Properties["TempTolerance"] = "2";
+                created.Properties["TempUnit"] = "Celsius";
+                OptionsInterface.settingsUpdate();
+                return created;
+            });
+            if (!wifi.IsConnected)
+            {
+                wifi.UpdateSettings("127.0.0.1", port, "Model " + model);
+                wifi.Connect().Wait();
+            }
+            return app;
         }
     }
 }
