@@ -175,8 +175,7 @@ namespace Phoneword
 
             timer = new System.Timers.Timer();
             // captureInterval is in seconds. For example, 0.5 gives a 500 ms timer. It comes from
-            // the DAQRate property parsed in setDisplay. A parse failure leaves 0, which the timer
-            // rejects as an interval.
+            // the DAQRate property parsed in setDisplay, or stays 0.5 when none is stored.
             timer.Interval = captureInterval * 1000.0;
             timer.Elapsed += Timer_Elapsed;
             timer.Start();
@@ -564,9 +563,9 @@ namespace Phoneword
                 frameRheologyModel.IsVisible = false;
             }
 
-            // The parse result is ignored. A missing or invalid DAQRate leaves captureInterval at
-            // 0.
-            double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("DAQRate", "")), out captureInterval);
+            // The parse result is ignored. A missing DAQRate keeps captureInterval as it is (0.5 s
+            // at first); an invalid one leaves it at 0.
+            double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("DAQRate", captureInterval)), out captureInterval);
         }
 
         private void updatePlot(bool PlotFittedData = false)
