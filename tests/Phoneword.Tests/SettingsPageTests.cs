@@ -88,6 +88,8 @@ namespace Phoneword.Tests
                 // 100 cP at 300 rpm reads 100 on the dial.
                 Until(() => Text("lblRPM") == "RPM: 300" && Text("lblDial") == "DR: 100.0", "the instrument turning at 300 rpm");
 
+                // The stand-in answers VERSION 1.0, for which the page hides its WiFi section; the
+                // section's button still checks the name before anything is sent.
                 Type("txtWifiName", "short");
                 Type("txtWifiPass", "password1");
                 Click("Set WiFi");
