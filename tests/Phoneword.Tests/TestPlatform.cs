@@ -40,10 +40,14 @@ namespace Phoneword.Tests
         /// <summary>
         /// Starts the instrument stand-in on 127.0.0.1 and App as the platform starts it, with the
         /// stored settings pointing at the instrument and the shortest timings the Settings page
-        /// accepts; the shared Interface900 is connected to the instrument when this returns.
+        /// accepts; the shared Interface900 is connected to the instrument when this returns. The
+        /// stores start as on a fresh install: no test records, no saved builder tests.
         /// </summary>
         public static App StartApp(Viscometer.Device device, string model = "M900", Fluid fluid = null)
         {
+            SyncDB.Instance().DeleteAllItems();
+            foreach (string name in TestBuilderDatabase.Instance().GetTestBuilderNames())
+                TestBuilderDatabase.Instance().DeleteItemByName(name);
             int port = device.Start(0, model, fluid ?? Fluid.Newtonian(100));
             Interface900 wifi = OptionsInterface.GetWifiInterface();
             if (wifi.IsConnected) wifi.Disconnect();
