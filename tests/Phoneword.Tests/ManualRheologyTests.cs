@@ -16,18 +16,6 @@ namespace Phoneword.Tests
     /// </summary>
     public class ManualRheologyTests
     {
-        static void WaitFor(Func<bool> condition, string what, int seconds = 10)
-        {
-            DateTime deadline = DateTime.Now.AddSeconds(seconds);
-            while (!Host.Platform.Run(condition))
-            {
-                if (DateTime.Now > deadline) throw new TimeoutException(what);
-                Thread.Sleep(50);
-            }
-        }
-
-        static void TapRow(ListView list, int row) => list.NotifyRowTapped(row, list.TemplatedItems[row]);
-
         static void Type(Page page, string name, string text)
         {
             Entry entry = page.FindByName<Entry>(name);
@@ -52,10 +40,10 @@ namespace Phoneword.Tests
             try
             {
                 TestPlatform.StartApp(device, "M900", fluid);
-                Host.Platform.Run(() => TapRow(Host.Platform.CurrentPage.FindByName<ListView>("lst"), 0));
-                WaitFor(() => Host.Platform.CurrentPage is RheologyTest, "the test menu");
-                Host.Platform.Run(() => TapRow(Host.Platform.CurrentPage.FindByName<ListView>("lstTimeBased"), 1));
-                WaitFor(() => Host.Platform.CurrentPage is RheologyManual, "the manual page");
+                Drive.TapRow("lst", 0);
+                Drive.Until(() => Host.Platform.CurrentPage is RheologyTest, "the test menu");
+                Drive.TapRow("lstTimeBased", 1);
+                Drive.Until(() => Host.Platform.CurrentPage is RheologyManual, "the manual page");
                 var manual = (RheologyManual)Host.Platform.CurrentPage;
                 int before = Recorded().Count;
 
@@ -65,13 +53,13 @@ namespace Phoneword.Tests
                     Type(manual, "txtSetRPM", "300");
                     Type(manual, "txtSetInterval", "0.5");
                 });
-                WaitFor(() => manual.FindByName<Label>("lblRPM").Text == "RPM: 300", "300 rpm");
+                Drive.Until(() => manual.FindByName<Label>("lblRPM").Text == "RPM: 300", "300 rpm");
                 var recording = Stopwatch.StartNew();
                 Host.Platform.Run(() => manual.FindByName<Button>("btnRecord").SendClicked());
                 Thread.Sleep(1200);
                 // The speed changed while recording.
                 Host.Platform.Run(() => Type(manual, "txtSetRPM", "600"));
-                WaitFor(() => manual.FindByName<Label>("lblRPM").Text == "RPM: 600", "600 rpm");
+                Drive.Until(() => manual.FindByName<Label>("lblRPM").Text == "RPM: 600", "600 rpm");
                 Thread.Sleep(1200);
                 Host.Platform.Run(() => manual.FindByName<Button>("btnRecord").SendClicked());
                 double seconds = recording.Elapsed.TotalSeconds;
@@ -88,9 +76,9 @@ namespace Phoneword.Tests
 
                 // A new recording, then Next: the archive page gets the points.
                 Host.Platform.Run(() => manual.FindByName<Button>("btnRecord").SendClicked());
-                WaitFor(() => RheologyManual.plotData.Count >= 2, "two new points");
+                Drive.Until(() => RheologyManual.plotData.Count >= 2, "two new points");
                 Host.Platform.Run(() => manual.FindByName<ImageButton>("imgNext").SendClicked());
-                WaitFor(() => Host.Platform.CurrentPage is ManualArchive, "the archive page");
+                Drive.Until(() => Host.Platform.CurrentPage is ManualArchive, "the archive page");
                 List<ManualPlot> handed = Recorded();
                 Assert.Equal(0, handed[0].TimeStamp);
                 Assert.Equal(handed.Count + " points recorded", Host.Platform.Run(() => Host.Platform.CurrentPage.FindByName<Label>("lblPoints").Text));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Phoneword.Data;
 using Phoneword.Models;
 using Xamarin.Forms;
@@ -18,26 +17,13 @@ namespace Phoneword.Tests
     /// </summary>
     public class TestBuilderTests
     {
-        /// <summary>Polls on the test thread (the condition on the main thread) until it holds.</summary>
-        static void WaitFor(Func<bool> condition, string what, int seconds = 10)
-        {
-            DateTime deadline = DateTime.Now.AddSeconds(seconds);
-            while (!Host.Platform.Run(condition))
-            {
-                if (DateTime.Now > deadline) throw new TimeoutException(what);
-                Thread.Sleep(50);
-            }
-        }
-
         /// <summary>Answers the oldest dialog, once it has come, after checking its text.</summary>
         static void Answer(string expected, string answer)
         {
-            WaitFor(() => Host.Platform.Dialogs.Count > 0, expected);
+            Drive.Until(() => Host.Platform.Dialogs.Count > 0, expected);
             Assert.Contains(expected, Host.Platform.Describe(Host.Platform.Dialogs[0]));
             Host.Platform.Answer(answer);
         }
-
-        static void TapRow(ListView list, int row) => list.NotifyRowTapped(row, list.TemplatedItems[row]);
 
         static T InRow<T>(ListView list, int row, string name) => (T)list.TemplatedItems[row].FindByName(name);
 
@@ -65,10 +51,10 @@ namespace Phoneword.Tests
             try
             {
                 TestPlatform.StartApp(device);
-                Host.Platform.Run(() => TapRow(Host.Platform.CurrentPage.FindByName<ListView>("lst"), 0));
-                WaitFor(() => Host.Platform.CurrentPage is RheologyTest, "the test menu");
-                Host.Platform.Run(() => TapRow(Host.Platform.CurrentPage.FindByName<ListView>("lstTimeBased"), 2));
-                WaitFor(() => Host.Platform.CurrentPage is TestBuilder, "the test builder");
+                Drive.TapRow("lst", 0);
+                Drive.Until(() => Host.Platform.CurrentPage is RheologyTest, "the test menu");
+                Drive.TapRow("lstTimeBased", 2);
+                Drive.Until(() => Host.Platform.CurrentPage is TestBuilder, "the test builder");
                 var builder = (TestBuilder)Host.Platform.CurrentPage;
                 Picker tests = Host.Platform.Run(() => builder.FindByName<Picker>("cbTestBuilder"));
                 ListView steps = Host.Platform.Run(() => builder.FindByName<ListView>("listData"));
@@ -111,13 +97,13 @@ namespace Phoneword.Tests
                 Host.Platform.Run(() => builder.FindByName<ImageButton>("imgNext").SendClicked());
                 Answer("Save changes to test \"Short\"", "OK");
                 Answer("Test Step successfully saved", "OK");
-                WaitFor(() => Host.Platform.CurrentPage is RheologyResult, "the result page");
+                Drive.Until(() => Host.Platform.CurrentPage is RheologyResult, "the result page");
                 var result = (RheologyResult)Host.Platform.CurrentPage;
                 Assert.Equal("Test Builder - Short", Host.Platform.Run(() => result.FindByName<Label>("lblTestType").Text));
 
                 int logStart = log.ToString().Length;
                 Host.Platform.Run(() => result.FindByName<ImageButton>("imgPlay").SendClicked());
-                WaitFor(() => result.FindByName<Label>("lblStatus").Text == "Test stopped", "the end of the run", 20);
+                Drive.Until(() => result.FindByName<Label>("lblStatus").Text == "Test stopped", "the end of the run", 20);
 
                 // The instrument turned at each step's speed in the saved order, then stopped.
                 List<string> speeds = Regex.Matches(log.ToString().Substring(logStart), @"< S(\S+)").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
