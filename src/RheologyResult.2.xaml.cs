@@ -86,6 +86,7 @@ namespace Phoneword
                             testData.CurrentDate = DateTime.Now;
                             PlotDataInterface.SavePlotToFile(testData, timePlotData);
                             db.ArchiveCurrentData(testData);
+                            testData.DBID = 0; // the archived row stays archived: the current data is saved to a new row
                         }
                     }
                 }

@@ -474,7 +474,7 @@ namespace Phoneword
                     stringLocs = new double[] { 100, 100, 100, 100, 150, 150 };
                     // The header cells are spaced 100, 100, 100, 100, 150, 150 to fill 700.
                     stringsHeader = new string[] { "PV", "YP", "LSYP", "MPLN", "MPLK", "MPLTy" };
-                    stringsData = new string[] { rheology.PV.ToString("N1"), rheology.MPLK.ToString("N1"), rheology.LSYP.ToString("N1"), rheology.MPLN.ToString("N3"), rheology.MPLK.ToString("N1"), rheology.MPLTy.ToString("N1") };
+                    stringsData = new string[] { rheology.PV.ToString("N1"), rheology.YP.ToString("N1"), rheology.LSYP.ToString("N1"), rheology.MPLN.ToString("N3"), rheology.MPLK.ToString("N1"), rheology.MPLTy.ToString("N1") };
 
                     //Paing Data Header Box and Controls
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
