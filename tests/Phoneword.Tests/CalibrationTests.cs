@@ -1,0 +1,180 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Phoneword.Data;
+using Phoneword.Models;
+using Viscometer;
+using Xamarin.Forms;
+using Xunit;
+using static Phoneword.Tests.PageSteps;
+
+namespace Phoneword.Tests
+{
+    /// <summary>Calibration and temperature calibration, from Home's "Calibrations".</summary>
+    public class CalibrationTests : IDisposable
+    {
+        readonly Viscometer.Device device = new Viscometer.Device();
+        readonly StringWriter log = new StringWriter();
+
+        public CalibrationTests()
+        {
+            device.Log = TextWriter.Synchronized(log);
+        }
+
+        public void Dispose()
+        {
+            OptionsInterface.GetWifiInterface().Disconnect();
+            device.Stop();
+        }
+
+        /// <summary>The app on Home, connected to the instrument, with a fresh current test.</summary>
+        void Start(Fluid fluid)
+        {
+            TestPlatform.StartApp(device, "M900", fluid);
+            DBInterface db = new DBInterface();
+            TestData current = db.GetCurrentData();
+            current.CalibrationData = new CalibrationData();
+            db.SaveCurrentData(current);
+        }
+
+        /// <summary>The last command the instrument received that starts with the prefix.</summary>
+        string Last(string prefix) => log.ToString().Split('\n').Select(l => l.Trim()).LastOrDefault(l => l.StartsWith(prefix));
+
+        static string Comments() => "calibration " + Guid.NewGuid().ToString("N");
+
+        [Fact]
+        public void Calibration_OfA100cPFluid_MeasuresTheStandardReadings_FitNearOne_AndIsArchived()
+        {
+            Fluid fluid = Fluid.Newtonian(100);
+            Start(fluid);
+            TapRow("lst", 2);
+            OnPage<Calibration>();
+            string comments = Comments();
+            Type("txtComments", comments);
+            Type("txtReferenceVisc", "100");
+            // The sample temperature is read first (about 5 s at 300 rpm).
+            Tap("imgSampleTemp");
+            Until(() => Named<Button>(Host.Platform.CurrentPage, "imgSampleTemp").IsEnabled, 10, "the sample temperature");
+            Assert.Equal("25", Text("txtSampleTemp"));
+
+            // Conditioning, then 600, 300, 200 and 100 rpm, one step time each.
+            Tap("imgPlay");
+            // At the end the run is archived, then stored again as the current test.
+            Until(() => SyncDB.Instance().GetItemsNotDone().Any(i => i.CalibrationComments == comments && i.CalibrationMeasuredR100 > 0), 5 * 15 + 10, "the end of the run");
+            Assert.True(Named<ImageButton>(Host.Platform.CurrentPage, "imgPlay").IsEnabled);
+
+            foreach (int rpm in new[] { 600, 300, 200, 100 })
+            {
+                string[] shown = Text("txtR" + rpm).Split('/');
+                double standard = double.Parse(shown[0]), measured = double.Parse(shown[1]);
+                Assert.Equal(fluid.Dial(rpm), measured, 1);
+                // The standard R600 is 100/0.505 = 198.0, the others 100·rpm/300.
+                Assert.InRange(measured, standard * 0.99, standard * 1.011);
+            }
+            Assert.InRange(double.Parse(Text("lblFitCoefficient")), 0.9999, 1);
+            Assert.Contains("< S100", log.ToString());
+            Until(() => Last("< S") == "< S0", 2, "the motor stopped");
+
+            // The archive page saves the run for the database browser.
+            Tap("imgNext");
+            OnPage<ArchivePage>();
+            Tap("btnSave");
+            Answer("Calibration Check saved to the database", "OK");
+            TestData archived = new DBInterface().GetAllArchivedData().Single(t => t.CalibrationData.CalibrationComments == comments);
+            Assert.Equal((int)TestData.TestTypes.calibration, archived.TestType);
+            Assert.Equal(100, archived.CalibrationData.CalibrationViscosity);
+            Assert.Equal(25, archived.CalibrationData.CalibrationTemperature, 1);
+            Assert.Equal(fluid.Dial(600), archived.CalibrationData.MeasuredR600.Value, 1);
+            Assert.Equal(fluid.Dial(100), archived.CalibrationData.MeasuredR100.Value, 1);
+        }
+
+        [Fact]
+        public void Calibration_BeforeTheSampleTemperatureIsRead_DoesNotStart()
+        {
+            Start(Fluid.Newtonian(100));
+            TapRow("lst", 2);
+            OnPage<Calibration>();
+            Type("txtReferenceVisc", "100");
+            Tap("imgPlay");
+            Answer("Please update \"Sample Temp\"", "OK");
+            Thread.Sleep(600);
+            Assert.DoesNotMatch(@"< S[1-9]", log.ToString());
+            Assert.True(Named<ImageButton>(Host.Platform.CurrentPage, "imgPlay").IsEnabled);
+        }
+
+        /// <summary>The sensor reading of a row, measured with its button (10 s).</summary>
+        static double Measure(int row, string calibrationTemp)
+        {
+            ViewCell cell = Rows("listData")[row];
+            Entry[] entries = Host.Platform.Run(() => cell.View.LogicalChildren.OfType<Entry>().ToArray());
+            Host.Platform.Run(() => entries[0].Text = calibrationTemp);
+            Button measure = Host.Platform.Run(() => cell.View.LogicalChildren.OfType<Button>().Single());
+            Tap(measure);
+            Until(() => measure.Text == "Wait" || measure.Text == "Waiting", 2, "the measurement to start");
+            Until(() => measure.Text == "Measure", 15, "the measurement");
+            return double.Parse(Host.Platform.Run(() => entries[1].Text), CultureInfo.CurrentCulture);
+        }
+
+        static string Stored(string key) => Host.Platform.Run(() => ReadProperty.ReadString(ReadProperty.GetProperty(key, null)));
+
+        [Fact]
+        public void TemperatureCalibration_TwoPointsGiveSlopeAndOffset_StoredAndSent_ResetStoresOneAndZero()
+        {
+            device.HeatTimeConstant = 0.5;
+            Start(Fluid.Newtonian(100));
+            TapRow("lst", 2);
+            OnPage<Calibration>();
+            Tap("btnCalibrateTemperature");
+            OnPage<TemperatureCalibration>();
+            double sample = 0;
+            Interface900.DataUpdatedHandler take = d => sample = d.SampleTemp;
+            OptionsInterface.GetWifiInterface().OnDataUpdated += take;
+
+            // The sensor in the cup at room temperature reads 25 °C while the reference shows
+            // 24; then the instrument's heater brings the cup to 65 °C, where the reference
+            // shows 66.
+            double low = Measure(0, "24");
+            OptionsInterface.GetWifiInterface().SetHeating(65);
+            Until(() => sample > 64.95, 10, "the cup at 65 °C");
+            double high = Measure(1, "66");
+            Assert.Equal(25, low, 1);
+            Assert.Equal(65, high, 1);
+
+            Tap("btnCalculate");
+            double slope = (24 - 66) / (low - high), offset = 45 - slope * (low + high) / 2;
+            Answer("Calibration sucessful.\n\nSlope = " + slope + "\nOffset = " + offset, "OK");
+            Assert.InRange(slope, 1.04, 1.06);
+            Assert.InRange(offset, -2.4, -2.1);
+            Assert.Equal(slope, double.Parse(Stored("TemperatureCalibrationSlope"), CultureInfo.InvariantCulture));
+            Assert.Equal(offset, double.Parse(Stored("TemperatureCalibrationOffset"), CultureInfo.InvariantCulture));
+            string sent = Host.Platform.Run(() => string.Format("< t{0:F3},{1:F4}", offset, slope));
+            Until(() => Last("< t") == sent, 2, sent);
+            // The instrument now reports the cup, back at room temperature, as the reference would.
+            Until(() => Math.Abs(sample - 24) < 0.05, 10, "the calibrated reading");
+            OptionsInterface.GetWifiInterface().OnDataUpdated -= take;
+
+            Tap("btnReset");
+            Answer("Are you sure you want to reset calibrations?", "Yes");
+            Answer("Slope = 1\nOffset = 0", "OK");
+            Assert.Equal("1.0", Stored("TemperatureCalibrationSlope"));
+            Assert.Equal("0.0", Stored("TemperatureCalibrationOffset"));
+            Until(() => Last("< t") == "< t0.0000,1.0000", 2, "the reset sent");
+        }
+
+        [Fact]
+        public void TemperatureCalibration_WithoutTwoDifferentReadings_IsRejected_AndNothingIsStored()
+        {
+            Start(Fluid.Newtonian(100));
+            TapRow("lst", 2);
+            OnPage<Calibration>();
+            Tap("btnCalibrateTemperature");
+            OnPage<TemperatureCalibration>();
+            Tap("btnCalculate");
+            Answer("Temperature slope calculated to be infinite. Calculation rejected.", "OK");
+            Assert.Equal("", Stored("TemperatureCalibrationSlope"));
+            Assert.DoesNotContain("< t", log.ToString());
+        }
+    }
+}
