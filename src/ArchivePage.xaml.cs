@@ -68,9 +68,9 @@ namespace Phoneword
 
         /// <summary>
         /// Archives the current test with its plot points, as the result pages do when a test
-        /// completes. A current test of another type is not the one from the previous page (a
-        /// hydraulics result is archived by its own page, a calibration only once it has run), so
-        /// nothing is saved then.
+        /// completes, unless that has archived it already. A current test of another type is not
+        /// the one from the previous page (a hydraulics result is archived by its own page, a
+        /// calibration only once it has run), so nothing is saved then.
         /// </summary>
         private void btnSave_Clicked(object sender, EventArgs e)
         {
@@ -80,6 +80,12 @@ namespace Phoneword
                 return;
             }
             DBInterface dbInterface = new DBInterface();
+            // A test that its result page archived when it completed is in the archive already.
+            if (dbInterface.GetAllArchivedData().Exists(t => t.TestType == testData.TestType && t.CurrentDate == testData.CurrentDate))
+            {
+                DisplayAlert("Saved", rheologyTestType + " is already saved to the database.", "OK");
+                return;
+            }
             testData.CurrentDate = DateTime.Now;
             PlotDataInterface.SavePlotToFile(testData, timeBasedPlot ? timePlotData : null);
             dbInterface.ArchiveCurrentData(testData);

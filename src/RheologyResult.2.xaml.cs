@@ -86,7 +86,6 @@ namespace Phoneword
                             testData.CurrentDate = DateTime.Now;
                             PlotDataInterface.SavePlotToFile(testData, timePlotData);
                             db.ArchiveCurrentData(testData);
-                            testData.DBID = 0; // the archived row stays archived: the current data is saved to a new row
                         }
                     }
                 }

@@ -160,6 +160,9 @@ namespace Phoneword.Data
             #endregion
             SyncDB syncDB = new SyncDB(); // new synchronisation class
             syncDB.SaveItem(item); // perform synchronisation
+            // The caller's data lets go of the archived row, so its later SaveCurrentData starts a
+            // new working row instead of taking the archived one back out of the archive.
+            CurrentData.DBID = 0;
         }
 
         /// <summary>

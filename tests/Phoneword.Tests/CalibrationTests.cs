@@ -61,7 +61,7 @@ namespace Phoneword.Tests
 
             // Conditioning, then 600, 300, 200 and 100 rpm, one step time each.
             Tap("imgPlay");
-            // At the end the run is archived, then stored again as the current test.
+            // At the end the run is archived, and a copy is stored as the current test.
             Until(() => SyncDB.Instance().GetItemsNotDone().Any(i => i.CalibrationComments == comments && i.CalibrationMeasuredR100 > 0), 5 * 15 + 10, "the end of the run");
             Assert.True(Named<ImageButton>(Host.Platform.CurrentPage, "imgPlay").IsEnabled);
 
@@ -77,11 +77,7 @@ namespace Phoneword.Tests
             Assert.Contains("< S100", log.ToString());
             Until(() => Last("< S") == "< S0", 2, "the motor stopped");
 
-            // The archive page saves the run for the database browser.
-            Tap("imgNext");
-            OnPage<ArchivePage>();
-            Tap("btnSave");
-            Answer("Calibration Check saved to the database", "OK");
+            // The finished run is in the database browser's archive.
             TestData archived = new DBInterface().GetAllArchivedData().Single(t => t.CalibrationData.CalibrationComments == comments);
             Assert.Equal((int)TestData.TestTypes.calibration, archived.TestType);
             Assert.Equal(100, archived.CalibrationData.CalibrationViscosity);

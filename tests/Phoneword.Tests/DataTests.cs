@@ -17,15 +17,20 @@ namespace Phoneword.Tests
             Assert.Equal(TestPlatform.DataFolder, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
         }
 
-        static TestData ArchiveTest(DBInterface db, string keywords)
+        /// <summary>Archives the current test as a result page does; gives the archived row's ID.</summary>
+        static int ArchiveTest(DBInterface db, string keywords)
         {
             TestData test = db.GetCurrentData();
+            int id = test.DBID;
             test.TestType = 0;
             test.Keywords = keywords;
             test.Rheology.R600 = 61.5;
             test.CurrentDate = DateTime.Now;
             db.ArchiveCurrentData(test);
-            return test;
+            // The result page saves its data as the current test when it goes: the archive keeps
+            // its row.
+            db.SaveCurrentData(test);
+            return id;
         }
 
         [Fact]
@@ -49,24 +54,24 @@ namespace Phoneword.Tests
         public void ArchiveCurrentData_ListsTheTestInTheArchiveAndStartsANewCurrentTest()
         {
             string keyword = "Well-" + Guid.NewGuid().ToString("N");
-            TestData test = ArchiveTest(db, keyword);
+            int id = ArchiveTest(db, keyword);
 
             // BrowseDatabase lists GetAllArchivedData; the keyword search matches any case.
-            TestData listed = db.GetAllArchivedData().Single(t => t.DBID == test.DBID);
+            TestData listed = db.GetAllArchivedData().Single(t => t.DBID == id);
             Assert.Equal(keyword, listed.Keywords);
             Assert.Equal(61.5, listed.Rheology.R600);
-            Assert.Equal(test.DBID, db.GetKeywordSearchItems(keyword.ToLower()).Single().DBID);
+            Assert.Equal(id, db.GetKeywordSearchItems(keyword.ToLower()).Single().DBID);
             Assert.Empty(db.GetKeywordSearchItems(keyword + "x"));
-            Assert.NotEqual(test.DBID, db.GetCurrentData().DBID);
+            Assert.NotEqual(id, db.GetCurrentData().DBID);
         }
 
         [Fact]
         public void OpeningAnArchivedTest_CopiesItIntoTheCurrentTest()
         {
-            TestData archived = ArchiveTest(db, "reopen");
+            int archived = ArchiveTest(db, "reopen");
 
             // As BrowseDatabase.lst_ItemTapped does it.
-            TestData item = db.GetItemById(archived.DBID);
+            TestData item = db.GetItemById(archived);
             TestData lastVisited = db.GetCurrentData();
             item.DBID = lastVisited.DBID;
             db.SaveCurrentData(item);
@@ -74,24 +79,24 @@ namespace Phoneword.Tests
             TestData current = db.GetCurrentData();
             Assert.Equal(lastVisited.DBID, current.DBID);
             Assert.Equal("reopen", current.Keywords);
-            Assert.Single(db.GetAllArchivedData(), t => t.DBID == archived.DBID);
+            Assert.Single(db.GetAllArchivedData(), t => t.DBID == archived);
         }
 
         [Fact]
         public void ClearDataById_DeletesOneTest_ClearAllData_DeletesEveryTest()
         {
-            TestData first = ArchiveTest(db, "first");
-            TestData second = ArchiveTest(db, "second");
+            int first = ArchiveTest(db, "first");
+            int second = ArchiveTest(db, "second");
 
-            db.ClearDataById(first.DBID);
+            db.ClearDataById(first);
 
-            Assert.Equal(0, db.GetItemById(first.DBID).DBID);
-            Assert.Contains(db.GetAllArchivedData(), t => t.DBID == second.DBID);
+            Assert.Equal(0, db.GetItemById(first).DBID);
+            Assert.Contains(db.GetAllArchivedData(), t => t.DBID == second);
 
             db.ClearAllData();
 
             Assert.Empty(db.GetAllArchivedData());
-            Assert.Equal(0, db.GetItemById(second.DBID).DBID);
+            Assert.Equal(0, db.GetItemById(second).DBID);
         }
 
         [Fact]
@@ -139,9 +144,10 @@ namespace Phoneword.Tests
             var points = new List<ManualPlot> { new ManualPlot(0, 600, 80.5, 25.25), new ManualPlot(10.5, 300, 52, 25.5) };
 
             // As RheologyResult does when a test completes.
+            int id = test.DBID;
             PlotDataInterface.SavePlotToFile(test, points);
             db.ArchiveCurrentData(test);
-            TestData archived = db.GetAllArchivedData().Single(t => t.DBID == test.DBID);
+            TestData archived = db.GetAllArchivedData().Single(t => t.DBID == id);
             List<ManualPlot> read = PlotDataInterface.GetPlotFromFile(archived);
 
             Assert.Equal(points.Select(p => p.ToStringSaving()), read.Select(p => p.ToStringSaving()));

@@ -117,6 +117,11 @@ namespace Phoneword.Tests
                 Assert.Equal(pv, double.Parse(results[1], CultureInfo.CurrentCulture), 0.15);
                 Assert.Equal(yp, double.Parse(results[3], CultureInfo.CurrentCulture), 0.15);
 
+                // It is in the archive already: the archive page's Save adds no second copy.
+                Host.Platform.Run(() => Current.FindByName<Button>("btnSave").SendClicked());
+                Assert.Contains("already saved", Drive.Dialog());
+                Host.Platform.Answer("OK");
+
                 // The database browser lists the finished test once, with its readings.
                 Tap("imgLogo");
                 TapRow("lst", 4);
