@@ -99,18 +99,12 @@ namespace Phoneword
                 await DisplayAlert("Error", "There is no PDF report to send.", "OK");
                 return;
             }
-            List<string> recipients = new List<string>();
-            if (!string.IsNullOrWhiteSpace(txtEmail.Text))
-            {
-                recipients.Add(txtEmail.Text.Trim());
-            }
             try
             {
                 EmailMessage message = new EmailMessage
                 {
                     Subject = rheologyTestType + " " + DateTime.Now.ToString("MMM dd, yyyy HH:mm:ss"),
                     Body = "The " + rheologyTestType + " report is attached as a PDF.",
-                    To = recipients,
                     Attachments = new List<EmailAttachment>() { new EmailAttachment(pdfPath) }
                 };
                 await Email.ComposeAsync(message);

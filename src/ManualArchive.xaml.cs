@@ -48,18 +48,12 @@ namespace Phoneword
             lines.AddRange(plotData.Select(point => point.ToString()));
             File.WriteAllLines(path, lines);
 
-            List<string> recipients = new List<string>();
-            if (!string.IsNullOrWhiteSpace(txtEmail.Text))
-            {
-                recipients.Add(txtEmail.Text.Trim());
-            }
             try
             {
                 EmailMessage message = new EmailMessage
                 {
                     Subject = rheologyTestType + " " + now.ToString("MMM dd, yyyy HH:mm:ss"),
                     Body = "The " + rheologyTestType + " data (" + plotData.Count + " points) is attached as a CSV.",
-                    To = recipients,
                     Attachments = new List<EmailAttachment>() { new EmailAttachment(path) }
                 };
                 await Email.ComposeAsync(message);

@@ -22,7 +22,6 @@ namespace Xamarin.Essentials
             Directory.CreateDirectory(folder);
 
             var text = new StringBuilder();
-            text.AppendLine("To: " + string.Join(", ", message.To));
             text.AppendLine("Subject: " + message.Subject);
             foreach (EmailAttachment attachment in message.Attachments)
             {

@@ -9,8 +9,6 @@ namespace Xamarin.Essentials
 
         public string Body { get; set; }
 
-        public List<string> To { get; set; } = new List<string>();
-
         public List<EmailAttachment> Attachments { get; set; } = new List<EmailAttachment>();
     }
 }

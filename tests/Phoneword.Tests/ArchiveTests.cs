@@ -46,14 +46,12 @@ namespace Phoneword.Tests
             Assert.Contains("saved to the database", Host.Platform.Describe(Host.Platform.Dialogs.Single()));
             Host.Platform.Answer("OK");
 
-            Host.Platform.Run(() => archive.FindByName<Entry>("txtEmail").Text = "lab@example.com");
             string sent = Press(archive, "btnEmail");
 
             string pdf = Path.Combine(TestPlatform.DataFolder, "temp.pdf");
             Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(sent, "temp.pdf")));
             Assert.StartsWith("%PDF", File.ReadAllText(pdf));
             string message = File.ReadAllText(Path.Combine(sent, "message.txt"));
-            Assert.Contains("To: lab@example.com", message);
             Assert.Contains("Attachment: temp.pdf", message);
 
             // The database browser lists the test; opening it reads back the recorded points.
