@@ -40,7 +40,7 @@ namespace Phoneword.Tests
             {
                 StartAsNewProcess(new Dictionary<string, string> { ["DefaultDevice"] = "Model M900", ["IPAddress"] = "127.0.0.1", ["PortNumber"] = port.ToString() });
 
-                HomePage home = Assert.IsType<HomePage>(Host.Platform.CurrentPage);
+                HomePage home = Assert.IsType<HomePage>(Current);
                 var modules = Host.Platform.Run(() => home.FindByName<ListView>("lst").ItemsSource.Cast<ModuleNames>().Select(m => m.ModuleTitle).ToList());
                 Assert.Equal(new[] { "Standard Rheology Test", "Hydraulics Analysis", "Calibrations", "Settings", "Browse Database" }, modules);
                 // The status line under the title polls the link once a second.
@@ -61,11 +61,9 @@ namespace Phoneword.Tests
         {
             StartAsNewProcess(null);
 
-            Assert.Equal("ACTION SHEET Please Select Device: [Model M900/Model 800E/Cancel]", Dialog());
-            Host.Platform.Answer("Cancel");
+            Assert.Equal("ACTION SHEET Please Select Device: [Model M900/Model 800E/Cancel]", Answer("Cancel"));
 
-            Assert.StartsWith("ALERT Connection Error: WiFi Connection to Cancel could not be established.", Dialog());
-            Host.Platform.Answer("OK");
+            Assert.StartsWith("ALERT Connection Error: WiFi Connection to Cancel could not be established.", Answer("OK"));
             Assert.False(OptionsInterface.GetWifiInterface().IsConnected);
             // No address was stored, so none was tried.
             Assert.False(Host.Platform.Run(() => ReadProperty.PropertyExist("IPAddress")));
@@ -78,50 +76,49 @@ namespace Phoneword.Tests
             try
             {
                 TestPlatform.StartApp(device);
-                Expect<HomePage>();
+                OnPage<HomePage>();
                 var modules = new[] { typeof(RheologyTest), typeof(HydraulicsInput), typeof(Calibration), typeof(MainPage), typeof(BrowseDatabase) };
                 for (int row = 0; row < modules.Length; row++)
                 {
                     TapRow("lst", row);
-                    Until(() => Host.Platform.CurrentPage.GetType() == modules[row], "Home's row " + row + " opens " + modules[row].Name);
-                    Click("imgPrevious");
-                    Expect<HomePage>();
+                    Until(() => Current.GetType() == modules[row], "Home's row " + row + " opens " + modules[row].Name);
+                    Tap("imgPrevious");
+                    OnPage<HomePage>();
                 }
 
                 TapRow("lst", 0);
-                Expect<RheologyTest>();
+                OnPage<RheologyTest>();
                 var setups = new[] { ("lst", 0, "Standard Rheology Test Setup"), ("lst", 1, "Quick Rheology Test Setup"), ("lstTimeBased", 0, "Continuous Rheology Test Setup") };
                 foreach ((string list, int row, string title) in setups)
                 {
                     TapRow(list, row);
-                    Expect<RheologySetup>();
+                    OnPage<RheologySetup>();
                     Assert.Equal(title, Text("testName"));
                     // The page lets go only with a sampling interval within half the averaging time.
                     Type("txtSetInterval", "1");
-                    Click("imgPrevious");
-                    Expect<RheologyTest>();
+                    Tap("imgPrevious");
+                    OnPage<RheologyTest>();
                 }
 
                 TapRow("lst", 2);
-                Expect<RheologyResult>();
+                OnPage<RheologyResult>();
                 // Nothing has been run yet.
-                Assert.Equal("ALERT Alert: Current test is missing raw plot information. [OK]", Dialog());
-                Host.Platform.Answer("OK");
-                Click("imgPrevious");
-                Expect<RheologyTest>();
+                Assert.Equal("ALERT Alert: Current test is missing raw plot information. [OK]", Answer("OK"));
+                Tap("imgPrevious");
+                OnPage<RheologyTest>();
 
                 TapRow("lstTimeBased", 1);
-                Expect<RheologyManual>();
-                Click("imgPrevious");
-                Expect<RheologyTest>();
+                OnPage<RheologyManual>();
+                Tap("imgPrevious");
+                OnPage<RheologyTest>();
 
                 TapRow("lstTimeBased", 2);
-                Expect<TestBuilder>();
-                Click("imgPrevious");
-                Expect<RheologyTest>();
+                OnPage<TestBuilder>();
+                Tap("imgPrevious");
+                OnPage<RheologyTest>();
 
-                Click("imgLogo");
-                Expect<HomePage>();
+                Tap("imgLogo");
+                OnPage<HomePage>();
                 Assert.Empty(Host.Platform.Dialogs);
             }
             finally

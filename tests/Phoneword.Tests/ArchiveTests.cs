@@ -6,6 +6,7 @@ using Phoneword.Data;
 using Phoneword.Models;
 using Xamarin.Forms;
 using Xunit;
+using static Phoneword.Tests.Drive;
 
 namespace Phoneword.Tests
 {
@@ -13,12 +14,12 @@ namespace Phoneword.Tests
     {
         static string Outbox => Path.Combine(TestPlatform.DataFolder, "outbox");
 
-        /// <summary>Presses a page's button on the main thread; returns the outbox folder of the
-        /// message it composed, if any.</summary>
-        static string Press(Page page, string button)
+        /// <summary>Taps Email on the page on screen; returns the outbox folder of the message it
+        /// composed, if any.</summary>
+        static string Email()
         {
             string[] before = Directory.Exists(Outbox) ? Directory.GetDirectories(Outbox) : new string[0];
-            Host.Platform.Run(() => page.FindByName<Button>(button).SendClicked());
+            Tap("btnEmail");
             return Directory.Exists(Outbox) ? Directory.GetDirectories(Outbox).Except(before).SingleOrDefault() : null;
         }
 
@@ -39,14 +40,14 @@ namespace Phoneword.Tests
             // The result page's forward arrow: it exports its report as it goes, and the archive
             // page opens.
             Host.Platform.Start(() => new Application { MainPage = new NavigationPage(new RheologyResult(3, "Last Saved Rheology", true)) });
-            Host.Platform.Run(() => Host.Platform.CurrentPage.FindByName<ImageButton>("imgNext").SendClicked());
-            ArchivePage archive = Assert.IsType<ArchivePage>(Host.Platform.CurrentPage);
+            Tap("imgNext");
+            ArchivePage archive = Assert.IsType<ArchivePage>(Current);
 
-            Press(archive, "btnSave");
+            Tap("btnSave");
             Assert.Contains("saved to the database", Host.Platform.Describe(Host.Platform.Dialogs.Single()));
             Host.Platform.Answer("OK");
 
-            string sent = Press(archive, "btnEmail");
+            string sent = Email();
 
             string pdf = Path.Combine(TestPlatform.DataFolder, "temp.pdf");
             Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(Path.Combine(sent, "temp.pdf")));
@@ -74,8 +75,8 @@ namespace Phoneword.Tests
             int archived = db.GetAllArchivedData().Count;
 
             Host.Platform.Start(() => new Application { MainPage = new NavigationPage(new Calibration()) });
-            Host.Platform.Run(() => Host.Platform.CurrentPage.FindByName<ImageButton>("imgNext").SendClicked());
-            Press(Host.Platform.CurrentPage, "btnSave");
+            Tap("imgNext");
+            Tap("btnSave");
 
             Assert.Contains("no unsaved Calibration Check data", Host.Platform.Describe(Host.Platform.Dialogs.Single()));
             Host.Platform.Answer("OK");
@@ -97,7 +98,7 @@ namespace Phoneword.Tests
                 var points = new List<ManualPlot> { new ManualPlot(0, 300, 45.5, 25), new ManualPlot(1, 600, 70, 30) };
                 Host.Platform.Start(() => new Application { MainPage = new NavigationPage(new ManualArchive(9, "Manual Rheology", points)) });
 
-                string sent = Press(Host.Platform.CurrentPage, "btnEmail");
+                string sent = Email();
 
                 string csv = Directory.GetFiles(sent, "*.csv").Single();
                 Assert.Equal(new[] { "Time (s), Temp (°F), RPM, Dial Reading", "0, 77, 300, 45.5", "1, 86, 600, 70" }, File.ReadAllLines(csv));

@@ -5,28 +5,20 @@ using Phoneword.Data;
 using Phoneword.Models;
 using Xamarin.Forms;
 using Xunit;
-using static Phoneword.Tests.PageSteps;
+using static Phoneword.Tests.Drive;
 
 namespace Phoneword.Tests
 {
     public class BrowseDatabaseTests
     {
-        static List<TestData> Listed()
-        {
-            ListView list = Named<ListView>(Host.Platform.CurrentPage, "lst");
-            return Host.Platform.Run(() => ((IEnumerable<TestData>)list.ItemsSource).ToList());
-        }
+        static List<TestData> Listed() => Host.Platform.Run(() => ((IEnumerable<TestData>)Named<ListView>(Current, "lst").ItemsSource).ToList());
 
         static int RowOf(string comments)
         {
             return Listed().FindIndex(t => t.RheologyComments == comments || t.HydaulicComments == comments || t.CalibrationData.CalibrationComments == comments);
         }
 
-        static void Search(string text)
-        {
-            Entry search = Host.Platform.Run(() => ((StackLayout)((ContentPage)Host.Platform.CurrentPage).Content).Children.OfType<Entry>().Single());
-            Host.Platform.Run(() => search.Text = text);
-        }
+        static void Search(string text) => Type(Host.Platform.Run(() => ((StackLayout)((ContentPage)Current).Content).Children.OfType<Entry>().Single()), text);
 
         [Fact]
         public void BrowseDatabase_ListsArchivedTests_SearchNarrows_TapOpensTheRightPage_OneAndAllDelete()
@@ -84,7 +76,7 @@ namespace Phoneword.Tests
                 OnPage<BrowseDatabase>();
                 TapRow("lst", RowOf(quick));
                 OnPage<RheologyResult>();
-                if (Host.Platform.Dialogs.Count > 0) Answer("missing raw plot", "OK");
+                if (Host.Platform.Dialogs.Count > 0) Assert.Contains("missing raw plot", Answer("OK"));
                 Assert.Equal("Last Saved Rheology", Text("lblTestType"));
                 Assert.Equal("80.0", Text("lblR600"));
                 Back();
@@ -93,14 +85,14 @@ namespace Phoneword.Tests
                 // Its row's X deletes one test, Delete All the rest.
                 int row = RowOf(quick);
                 Tap(Host.Platform.Run(() => Rows("lst")[row].View.LogicalChildren.OfType<Button>().Single()));
-                Answer("Are you sure you want to delete this test?", "Yes");
-                Until(() => RowOf(quick) == -1, 2, "the row deleted");
+                Assert.Contains("Are you sure you want to delete this test?", Answer("Yes"));
+                Until(() => RowOf(quick) == -1, "the row deleted", 2);
                 Assert.NotEqual(-1, RowOf(calibration));
                 Assert.DoesNotContain(db.GetAllArchivedData(), t => t.RheologyComments == quick);
 
                 Tap("btnDeleteAll");
-                Answer("Are you sure you want to delete all data from database?", "Yes");
-                Until(() => Listed().Count == 0, 2, "the list emptied");
+                Assert.Contains("Are you sure you want to delete all data from database?", Answer("Yes"));
+                Until(() => Listed().Count == 0, "the list emptied", 2);
                 Assert.Empty(db.GetAllArchivedData());
             }
             finally

@@ -8,7 +8,7 @@ using Phoneword.Models;
 using Viscometer;
 using Xamarin.Forms;
 using Xunit;
-using static Phoneword.Tests.PageSteps;
+using static Phoneword.Tests.Drive;
 
 namespace Phoneword.Tests
 {
@@ -52,18 +52,18 @@ namespace Phoneword.Tests
             TapRow("lst", 2);
             OnPage<Calibration>();
             string comments = Comments();
-            Type("txtComments", comments);
-            Type("txtReferenceVisc", "100");
+            Type("txtComments", comments, completed: true);
+            Type("txtReferenceVisc", "100", completed: true);
             // The sample temperature is read first (about 5 s at 300 rpm).
             Tap("imgSampleTemp");
-            Until(() => Named<Button>(Host.Platform.CurrentPage, "imgSampleTemp").IsEnabled, 10, "the sample temperature");
+            Until(() => Enabled("imgSampleTemp"), "the sample temperature", 10);
             Assert.Equal("25", Text("txtSampleTemp"));
 
             // Conditioning, then 600, 300, 200 and 100 rpm, one step time each.
             Tap("imgPlay");
             // At the end the run is archived, and a copy is stored as the current test.
-            Until(() => SyncDB.Instance().GetItemsNotDone().Any(i => i.CalibrationComments == comments && i.CalibrationMeasuredR100 > 0), 5 * 15 + 10, "the end of the run");
-            Assert.True(Named<ImageButton>(Host.Platform.CurrentPage, "imgPlay").IsEnabled);
+            Until(() => SyncDB.Instance().GetItemsNotDone().Any(i => i.CalibrationComments == comments && i.CalibrationMeasuredR100 > 0), "the end of the run", 5 * 15 + 10);
+            Assert.True(Enabled("imgPlay"));
 
             foreach (int rpm in new[] { 600, 300, 200, 100 })
             {
@@ -75,7 +75,7 @@ namespace Phoneword.Tests
             }
             Assert.InRange(double.Parse(Text("lblFitCoefficient")), 0.9999, 1);
             Assert.Contains("< S100", log.ToString());
-            Until(() => Last("< S") == "< S0", 2, "the motor stopped");
+            Until(() => Last("< S") == "< S0", "the motor stopped", 2);
 
             // The finished run is in the database browser's archive.
             TestData archived = new DBInterface().GetAllArchivedData().Single(t => t.CalibrationData.CalibrationComments == comments);
@@ -92,12 +92,12 @@ namespace Phoneword.Tests
             Start(Fluid.Newtonian(100));
             TapRow("lst", 2);
             OnPage<Calibration>();
-            Type("txtReferenceVisc", "100");
+            Type("txtReferenceVisc", "100", completed: true);
             Tap("imgPlay");
-            Answer("Please update \"Sample Temp\"", "OK");
+            Assert.Contains("Please update \"Sample Temp\"", Answer("OK"));
             Thread.Sleep(600);
             Assert.DoesNotMatch(@"< S[1-9]", log.ToString());
-            Assert.True(Named<ImageButton>(Host.Platform.CurrentPage, "imgPlay").IsEnabled);
+            Assert.True(Enabled("imgPlay"));
         }
 
         /// <summary>The sensor reading of a row, measured with its button (10 s).</summary>
@@ -105,11 +105,11 @@ namespace Phoneword.Tests
         {
             ViewCell cell = Rows("listData")[row];
             Entry[] entries = Host.Platform.Run(() => cell.View.LogicalChildren.OfType<Entry>().ToArray());
-            Host.Platform.Run(() => entries[0].Text = calibrationTemp);
+            Type(entries[0], calibrationTemp);
             Button measure = Host.Platform.Run(() => cell.View.LogicalChildren.OfType<Button>().Single());
             Tap(measure);
-            Until(() => measure.Text == "Wait" || measure.Text == "Waiting", 2, "the measurement to start");
-            Until(() => measure.Text == "Measure", 15, "the measurement");
+            Until(() => measure.Text == "Wait" || measure.Text == "Waiting", "the measurement to start", 2);
+            Until(() => measure.Text == "Measure", "the measurement", 15);
             return double.Parse(Host.Platform.Run(() => entries[1].Text), CultureInfo.CurrentCulture);
         }
 
@@ -133,30 +133,30 @@ namespace Phoneword.Tests
             // shows 66.
             double low = Measure(0, "24");
             OptionsInterface.GetWifiInterface().SetHeating(65);
-            Until(() => sample > 64.95, 10, "the cup at 65 °C");
+            Until(() => sample > 64.95, "the cup at 65 °C", 10);
             double high = Measure(1, "66");
             Assert.Equal(25, low, 1);
             Assert.Equal(65, high, 1);
 
             Tap("btnCalculate");
             double slope = (24 - 66) / (low - high), offset = 45 - slope * (low + high) / 2;
-            Answer("Calibration sucessful.\n\nSlope = " + slope + "\nOffset = " + offset, "OK");
+            Assert.Contains("Calibration sucessful.\n\nSlope = " + slope + "\nOffset = " + offset, Answer("OK"));
             Assert.InRange(slope, 1.04, 1.06);
             Assert.InRange(offset, -2.4, -2.1);
             Assert.Equal(slope, double.Parse(Stored("TemperatureCalibrationSlope"), CultureInfo.InvariantCulture));
             Assert.Equal(offset, double.Parse(Stored("TemperatureCalibrationOffset"), CultureInfo.InvariantCulture));
             string sent = Host.Platform.Run(() => string.Format("< t{0:F3},{1:F4}", offset, slope));
-            Until(() => Last("< t") == sent, 2, sent);
+            Until(() => Last("< t") == sent, sent, 2);
             // The instrument now reports the cup, back at room temperature, as the reference would.
-            Until(() => Math.Abs(sample - 24) < 0.05, 10, "the calibrated reading");
+            Until(() => Math.Abs(sample - 24) < 0.05, "the calibrated reading", 10);
             OptionsInterface.GetWifiInterface().OnDataUpdated -= take;
 
             Tap("btnReset");
-            Answer("Are you sure you want to reset calibrations?", "Yes");
-            Answer("Slope = 1\nOffset = 0", "OK");
+            Assert.Contains("Are you sure you want to reset calibrations?", Answer("Yes"));
+            Assert.Contains("Slope = 1\nOffset = 0", Answer("OK"));
             Assert.Equal("1.0", Stored("TemperatureCalibrationSlope"));
             Assert.Equal("0.0", Stored("TemperatureCalibrationOffset"));
-            Until(() => Last("< t") == "< t0.0000,1.0000", 2, "the reset sent");
+            Until(() => Last("< t") == "< t0.0000,1.0000", "the reset sent", 2);
         }
 
         [Fact]
@@ -168,7 +168,7 @@ namespace Phoneword.Tests
             Tap("btnCalibrateTemperature");
             OnPage<TemperatureCalibration>();
             Tap("btnCalculate");
-            Answer("Temperature slope calculated to be infinite. Calculation rejected.", "OK");
+            Assert.Contains("Temperature slope calculated to be infinite. Calculation rejected.", Answer("OK"));
             Assert.Equal("", Stored("TemperatureCalibrationSlope"));
             Assert.DoesNotContain("< t", log.ToString());
         }

@@ -35,17 +35,15 @@ namespace Phoneword.Tests
             {
                 TestPlatform.StartApp(device);
                 Host.Platform.Dialogs.Clear();
-                Expect<HomePage>();
-                Click("imgHelp");
-                Assert.Equal("ALERT Home: " + HelpFile.GetHelp(HelpFile.Keys.HomeStart) + " [Close]", Dialog());
-                Host.Platform.Answer("Close");
+                OnPage<HomePage>();
+                Tap("imgHelp");
+                Assert.Equal("ALERT Home: " + HelpFile.GetHelp(HelpFile.Keys.HomeStart) + " [Close]", Answer("Close"));
 
                 foreach ((Func<Page> create, string key) in pages)
                 {
-                    Host.Platform.RunAsync(() => Host.Platform.CurrentPage.Navigation.PushAsync(create(), false));
-                    Click("imgHelp");
-                    Assert.Contains(": " + HelpFile.GetHelp(key), Dialog());
-                    Host.Platform.Answer("Close");
+                    Host.Platform.RunAsync(() => Current.Navigation.PushAsync(create(), false));
+                    Tap("imgHelp");
+                    Assert.Contains(": " + HelpFile.GetHelp(key), Answer("Close"));
                 }
             }
             finally

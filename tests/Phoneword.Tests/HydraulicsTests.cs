@@ -4,7 +4,7 @@ using Phoneword.Data;
 using Phoneword.Models;
 using Viscometer;
 using Xunit;
-using static Phoneword.Tests.PageSteps;
+using static Phoneword.Tests.Drive;
 
 namespace Phoneword.Tests
 {
@@ -35,7 +35,7 @@ namespace Phoneword.Tests
                     { "txtKOP", "3000" }, { "txtLandingDepth", "6000" }, { "txtPipeOD", "5" },
                     { "txtPipeID", "4.276" }, { "txtDensity", "10" }, { "txtFlowrate", "400" },
                 };
-                foreach (var input in inputs) Type(input.Key, input.Value);
+                foreach (var input in inputs) Type(input.Key, input.Value, completed: true);
 
                 // Forward to the rheology menu and back with its arrow: a new input page shows
                 // the stored inputs.
@@ -50,7 +50,7 @@ namespace Phoneword.Tests
                 OnPage<RheologyTest>();
                 TapRow("lst", 2);
                 OnPage<RheologyResult>();
-                if (Host.Platform.Dialogs.Count > 0) Answer("missing raw plot", "OK");
+                if (Host.Platform.Dialogs.Count > 0) Assert.Contains("missing raw plot", Answer("OK"));
                 Tap("imgNext");
                 OnPage<HydraulicsResult>();
 

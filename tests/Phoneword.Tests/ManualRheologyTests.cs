@@ -1,12 +1,11 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Phoneword.Data;
 using Phoneword.Models;
-using Xamarin.Forms;
 using Xunit;
+using static Phoneword.Tests.Drive;
 
 namespace Phoneword.Tests
 {
@@ -16,20 +15,6 @@ namespace Phoneword.Tests
     /// </summary>
     public class ManualRheologyTests
     {
-        static void Type(Page page, string name, string text)
-        {
-            Entry entry = page.FindByName<Entry>(name);
-            entry.Text = text;
-            entry.SendCompleted();
-        }
-
-        /// <summary>A button that has no name, by its text.</summary>
-        static Button ButtonWithText(Element element, string text)
-        {
-            if (element is Button button && button.Text == text) return button;
-            return ((IElementController)element).LogicalChildren.Select(child => ButtonWithText(child, text)).FirstOrDefault(b => b != null);
-        }
-
         static List<ManualPlot> Recorded() => Host.Platform.Run(() => RheologyManual.plotData.ToList());
 
         [Fact]
@@ -40,28 +25,24 @@ namespace Phoneword.Tests
             try
             {
                 TestPlatform.StartApp(device, "M900", fluid);
-                Drive.TapRow("lst", 0);
-                Drive.Until(() => Host.Platform.CurrentPage is RheologyTest, "the test menu");
-                Drive.TapRow("lstTimeBased", 1);
-                Drive.Until(() => Host.Platform.CurrentPage is RheologyManual, "the manual page");
-                var manual = (RheologyManual)Host.Platform.CurrentPage;
+                TapRow("lst", 0);
+                OnPage<RheologyTest>();
+                TapRow("lstTimeBased", 1);
+                OnPage<RheologyManual>();
                 int before = Recorded().Count;
 
                 // 300 rpm, a point every 0.5 s; Record once the live reading shows the speed.
-                Host.Platform.Run(() =>
-                {
-                    Type(manual, "txtSetRPM", "300");
-                    Type(manual, "txtSetInterval", "0.5");
-                });
-                Drive.Until(() => manual.FindByName<Label>("lblRPM").Text == "RPM: 300", "300 rpm");
+                Type("txtSetRPM", "300", completed: true);
+                Type("txtSetInterval", "0.5", completed: true);
+                Until(() => Text("lblRPM") == "RPM: 300", "300 rpm");
                 var recording = Stopwatch.StartNew();
-                Host.Platform.Run(() => manual.FindByName<Button>("btnRecord").SendClicked());
+                Tap("btnRecord");
                 Thread.Sleep(1200);
                 // The speed changed while recording.
-                Host.Platform.Run(() => Type(manual, "txtSetRPM", "600"));
-                Drive.Until(() => manual.FindByName<Label>("lblRPM").Text == "RPM: 600", "600 rpm");
+                Type("txtSetRPM", "600", completed: true);
+                Until(() => Text("lblRPM") == "RPM: 600", "600 rpm");
                 Thread.Sleep(1200);
-                Host.Platform.Run(() => manual.FindByName<Button>("btnRecord").SendClicked());
+                Tap("btnRecord");
                 double seconds = recording.Elapsed.TotalSeconds;
 
                 List<ManualPlot> points = Recorded().Skip(before).ToList();
@@ -71,17 +52,17 @@ namespace Phoneword.Tests
                 Assert.All(points, p => Assert.Equal(fluid.Dial(p.RPM), p.DialReading, 1));
 
                 // Clear Graph drops every point.
-                Host.Platform.Run(() => ButtonWithText(manual, "Clear Graph").SendClicked());
+                Tap("Clear Graph");
                 Assert.Empty(Recorded());
 
                 // A new recording, then Next: the archive page gets the points.
-                Host.Platform.Run(() => manual.FindByName<Button>("btnRecord").SendClicked());
-                Drive.Until(() => RheologyManual.plotData.Count >= 2, "two new points");
-                Host.Platform.Run(() => manual.FindByName<ImageButton>("imgNext").SendClicked());
-                Drive.Until(() => Host.Platform.CurrentPage is ManualArchive, "the archive page");
+                Tap("btnRecord");
+                Until(() => RheologyManual.plotData.Count >= 2, "two new points");
+                Tap("imgNext");
+                OnPage<ManualArchive>();
                 List<ManualPlot> handed = Recorded();
                 Assert.Equal(0, handed[0].TimeStamp);
-                Assert.Equal(handed.Count + " points recorded", Host.Platform.Run(() => Host.Platform.CurrentPage.FindByName<Label>("lblPoints").Text));
+                Assert.Equal(handed.Count + " points recorded", Text("lblPoints"));
             }
             finally
             {

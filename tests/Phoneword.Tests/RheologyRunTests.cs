@@ -4,12 +4,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Phoneword.Data;
 using Phoneword.Models;
 using Viscometer;
 using Xamarin.Forms;
 using Xunit;
+using static Phoneword.Tests.Drive;
 
 namespace Phoneword.Tests
 {
@@ -19,31 +19,7 @@ namespace Phoneword.Tests
     /// </summary>
     public class RheologyRunTests
     {
-        static Page Current => Host.Platform.CurrentPage;
-
-        static void Tap(string name)
-        {
-            Host.Platform.Run(() => Current.FindByName<ImageButton>(name).SendClicked());
-        }
-
-        static void TapRow(string list, int row)
-        {
-            Host.Platform.Run(() =>
-            {
-                ListView lst = Current.FindByName<ListView>(list);
-                lst.NotifyRowTapped(row, lst.TemplatedItems[row]);
-            });
-        }
-
-        static void Type(string entry, string text)
-        {
-            Host.Platform.Run(() => Current.FindByName<Entry>(entry).Text = text);
-        }
-
-        static double Shown(string label)
-        {
-            return double.Parse(Host.Platform.Run(() => Current.FindByName<Label>(label).Text), CultureInfo.CurrentCulture);
-        }
+        static double Shown(string label) => double.Parse(Text(label), CultureInfo.CurrentCulture);
 
         /// <summary>From Home to the result page of a test in one of RheologyTest's lists, through its setup page.</summary>
         static void OpenTest(string list, int row, string temperature)
@@ -54,8 +30,8 @@ namespace Phoneword.Tests
             Assert.IsType<RheologySetup>(Current);
             Type("txtTemperature", temperature);
             Type("txtSetInterval", "1");
-            Host.Platform.Run(() => Current.FindByName<RadioButton>("radioTempTolerance").IsChecked = true);
-            Host.Platform.Run(() => Current.FindByName<Button>("btnSetRPM").SendClicked());
+            Check("radioTempTolerance");
+            Tap("btnSetRPM");
             Assert.IsType<RheologyResult>(Current);
         }
 
@@ -63,14 +39,8 @@ namespace Phoneword.Tests
         static void Run(int seconds)
         {
             Tap("imgPlay");
-            Func<bool> playEnabled = () => Host.Platform.Run(() => Current.FindByName<ImageButton>("imgPlay").IsEnabled);
-            Assert.False(playEnabled());
-            DateTime deadline = DateTime.Now.AddSeconds(seconds);
-            while (!playEnabled())
-            {
-                if (DateTime.Now > deadline) throw new TimeoutException("the test did not finish");
-                Thread.Sleep(250);
-            }
+            Assert.False(Enabled("imgPlay"));
+            Until(() => Enabled("imgPlay"), "the end of the test", seconds);
         }
 
         [Fact]
@@ -118,9 +88,8 @@ namespace Phoneword.Tests
                 Assert.Equal(yp, double.Parse(results[3], CultureInfo.CurrentCulture), 0.15);
 
                 // It is in the archive already: the archive page's Save adds no second copy.
-                Host.Platform.Run(() => Current.FindByName<Button>("btnSave").SendClicked());
-                Assert.Contains("already saved", Drive.Dialog());
-                Host.Platform.Answer("OK");
+                Tap("btnSave");
+                Assert.Contains("already saved", Answer("OK"));
 
                 // The database browser lists the finished test once, with its readings.
                 Tap("imgLogo");

@@ -13,9 +13,9 @@ namespace Phoneword.Tests
 
         static void OpenSettings()
         {
-            Expect<HomePage>();
+            OnPage<HomePage>();
             TapRow("lst", 3);
-            Expect<MainPage>();
+            OnPage<MainPage>();
             // Once the PID values are read the page binds the readings and enables Disconnect.
             Until(() => Enabled("btnDisconnect"), "Settings synced with the device");
         }
@@ -40,18 +40,17 @@ namespace Phoneword.Tests
                 Until(() => Text("lblTemp") == "Temp: 25.0", "the cup's temperature in °C again");
 
                 Type("txtStepTime", "14");
-                Click("imgLogo");
-                Assert.Equal("ALERT Error: Step Time must be 15 seconds or greater. [OK]", Dialog());
-                Host.Platform.Answer("OK");
-                Assert.IsType<MainPage>(Host.Platform.CurrentPage);
+                Tap("imgLogo");
+                Assert.Equal("ALERT Error: Step Time must be 15 seconds or greater. [OK]", Answer("OK"));
+                Assert.IsType<MainPage>(Current);
                 Assert.Equal("15", Stored("StepTime"));
 
                 Type("txtStepTime", "20");
                 Type("txtCondTime", "5");
                 Type("txtAvgTime", "4");
                 Type("txtTolerance", "3");
-                Click("imgPrevious");
-                Expect<HomePage>();
+                Tap("imgPrevious");
+                OnPage<HomePage>();
                 Assert.Empty(Host.Platform.Dialogs);
                 Assert.Equal(new[] { "20", "5", "4", "3", "Celsius" }, new[] { Stored("StepTime"), Stored("ConditioningTime"), Stored("AveragingTime"), Stored("TempTolerance"), Stored("TempUnit") });
                 Assert.Equal(new[] { 20.0, 5, 4, 3 }, new[] { OptionsInterface.getStepTime(), OptionsInterface.getConditioningTime(), OptionsInterface.getAveragingTime(), OptionsInterface.getTolerance() });
@@ -74,17 +73,17 @@ namespace Phoneword.Tests
             {
                 TestPlatform.StartApp(m900);
                 OpenSettings();
-                Click("btnDisconnect");
+                Tap("btnDisconnect");
                 Assert.False(OptionsInterface.GetWifiInterface().IsConnected);
                 Until(() => Enabled("btnConnect"), "Connect enabled");
 
-                Click("btnConnect");
+                Tap("btnConnect");
                 Until(() => Text("lblRPM") == "RPM: 0" && Text("lblDial") == "DR: 0.0" && Text("lblTemp") == "Temp: 25.0", "the readings");
                 Assert.False(Enabled("btnConnect"));
                 Assert.True(Enabled("btnDisconnect"));
 
                 Type("txtSpeed", "300");
-                Click("Set");
+                Tap("Set");
                 // 100 cP at 300 rpm reads 100 on the dial.
                 Until(() => Text("lblRPM") == "RPM: 300" && Text("lblDial") == "DR: 100.0", "the instrument turning at 300 rpm");
 
@@ -92,29 +91,27 @@ namespace Phoneword.Tests
                 // section's button still checks the name before anything is sent.
                 Type("txtWifiName", "short");
                 Type("txtWifiPass", "password1");
-                Click("Set WiFi");
-                Assert.StartsWith("ALERT Error: WiFi name must be between 8-25 characters", Dialog());
-                Host.Platform.Answer("OK");
+                Tap("Set WiFi");
+                Assert.StartsWith("ALERT Error: WiFi name must be between 8-25 characters", Answer("OK"));
                 Assert.DoesNotContain("< Wshort", log.ToString());
 
                 // The 800E: chosen on the page, connected at its own port; its PID values are read.
                 int port800 = e800.Start(0, "800E", Fluid.Newtonian(100));
-                Click("btnDisconnect");
+                Tap("btnDisconnect");
                 Check("rbModel800");
                 Type("txtPortNumber", port800.ToString());
-                Click("btnConnect");
+                Tap("btnConnect");
                 Until(() => Text("txtPIDP") == "1" && Text("txtPIDI") == "0.1" && Text("txtPIDD") == "0", "the 800E's PID values");
 
                 Type("txtPIDP", "2.5");
                 Type("txtPIDI", "0.25");
                 Type("txtPIDD", "0.05");
-                Click("Set PID");
-                Assert.Equal("ALERT Success: New PID values saved to device. [OK]", Dialog());
-                Host.Platform.Answer("OK");
+                Tap("Set PID");
+                Assert.Equal("ALERT Success: New PID values saved to device. [OK]", Answer("OK"));
                 // Connected anew, the page reads back what the instrument keeps.
-                Click("btnDisconnect");
+                Tap("btnDisconnect");
                 Assert.Equal("", Text("txtPIDP"));
-                Click("btnConnect");
+                Tap("btnConnect");
                 Until(() => Text("txtPIDP") == "2.5" && Text("txtPIDI") == "0.25" && Text("txtPIDD") == "0.05", "the PID values written");
             }
             finally
