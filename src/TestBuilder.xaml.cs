@@ -225,17 +225,6 @@ namespace Phoneword
             dataFrame.Content = dataLayout;
             rootLayout.Children.Add(dataFrame);
 
-            // Every named element goes into the page's name scope, as XAML registers each x:Name.
-            nameScope.RegisterName("imgPrevious", imgPrevious);
-            nameScope.RegisterName("imgNext", imgNext);
-            nameScope.RegisterName("imgHelp", imgHelp);
-            nameScope.RegisterName("imgLogo", imgLogo);
-            nameScope.RegisterName("cbTestBuilder", cbTestBuilder);
-            nameScope.RegisterName("btnAddTest", btnAddTest);
-            nameScope.RegisterName("btnRemoveTest", btnRemoveTest);
-            nameScope.RegisterName("lblTemp", lblTemp);
-            nameScope.RegisterName("btnAdd", btnAdd);
-            nameScope.RegisterName("listData", listData);
             nameScope.RegisterName("ButtonStackLayout", ButtonStackLayout);
             nameScope.RegisterName("ButtonLabel", ButtonLabel);
             nameScope.RegisterName("ButtonImage", ButtonImage);
