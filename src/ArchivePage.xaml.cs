@@ -3,6 +3,7 @@ using Phoneword.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -99,19 +100,28 @@ namespace Phoneword
                 await DisplayAlert("Error", "There is no PDF report to send.", "OK");
                 return;
             }
+            await SendByEmail(this, rheologyTestType + " " + DateTime.Now.ToString("MMM dd, yyyy HH:mm:ss"),
+                "The " + rheologyTestType + " report is attached as a PDF.", pdfPath);
+        }
+
+        /// <summary>
+        /// Opens the mail composer with the file attached (ManualArchive sends its CSV this way).
+        /// </summary>
+        internal static async Task SendByEmail(Page page, string subject, string body, string attachmentPath)
+        {
             try
             {
                 EmailMessage message = new EmailMessage
                 {
-                    Subject = rheologyTestType + " " + DateTime.Now.ToString("MMM dd, yyyy HH:mm:ss"),
-                    Body = "The " + rheologyTestType + " report is attached as a PDF.",
-                    Attachments = new List<EmailAttachment>() { new EmailAttachment(pdfPath) }
+                    Subject = subject,
+                    Body = body,
+                    Attachments = new List<EmailAttachment>() { new EmailAttachment(attachmentPath) }
                 };
                 await Email.ComposeAsync(message);
             }
             catch (Exception ex)
             {
-                await DisplayAlert("Error", "Email could not be sent: " + ex.Message, "OK");
+                await page.DisplayAlert("Error", "Email could not be sent: " + ex.Message, "OK");
             }
         }
 

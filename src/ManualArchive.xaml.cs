@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -48,20 +47,8 @@ namespace Phoneword
             lines.AddRange(plotData.Select(point => point.ToString()));
             File.WriteAllLines(path, lines);
 
-            try
-            {
-                EmailMessage message = new EmailMessage
-                {
-                    Subject = rheologyTestType + " " + now.ToString("MMM dd, yyyy HH:mm:ss"),
-                    Body = "The " + rheologyTestType + " data (" + plotData.Count + " points) is attached as a CSV.",
-                    Attachments = new List<EmailAttachment>() { new EmailAttachment(path) }
-                };
-                await Email.ComposeAsync(message);
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("Error", "Email could not be sent: " + ex.Message, "OK");
-            }
+            await ArchivePage.SendByEmail(this, rheologyTestType + " " + now.ToString("MMM dd, yyyy HH:mm:ss"),
+                "The " + rheologyTestType + " data (" + plotData.Count + " points) is attached as a CSV.", path);
         }
 
         private async void imgPrevious_Clicked(object sender, EventArgs e)

@@ -105,7 +105,7 @@ namespace Phoneword.Data
                 {
                     foreach (string name in steps.Select(s => s.Name).Distinct())
                     {
-                        database.Execute("DELETE FROM [TestBuilderItem] WHERE [Name] = ?", name);
+                        DeleteItemByName(name);
                     }
                     count = InsertNewItem(steps);
                 });
