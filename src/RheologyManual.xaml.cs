@@ -178,6 +178,8 @@ namespace Phoneword
 	            }
             }
             timer = null;
+            stepStartTime = 0;
+            currentTime = 0;
 
             // Save file
             PlotDataInterface.SavePlotToFileName(plotData, "currentdata.txt");

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Phoneword.Data;
@@ -58,11 +59,27 @@ namespace Phoneword.Tests
                 // A new recording, then Next: the archive page gets the points.
                 Tap("btnRecord");
                 Until(() => RheologyManual.plotData.Count >= 2, "two new points");
+                // Back, the page opened again from the menu: Record records at 200 rpm beside the 600 rpm points.
+                Back();
+                OnPage<RheologyTest>();
+                TapRow("lstTimeBased", 1);
+                OnPage<RheologyManual>();
+                Type("txtSetRPM", "200", completed: true);
+                Type("txtSetInterval", "0.5", completed: true);
+                Until(() => Text("lblRPM") == "RPM: 200", "200 rpm");
+                Tap("btnRecord");
+                Until(() => RheologyManual.plotData.Any(p => p.RPM == 200), "a point at 200 rpm");
                 Tap("imgNext");
                 OnPage<ManualArchive>();
                 List<ManualPlot> handed = Recorded();
                 Assert.Equal(0, handed[0].TimeStamp);
                 Assert.Equal(handed.Count + " points recorded", Text("lblPoints"));
+                // The emailed CSV holds both speeds.
+                string outbox = Path.Combine(TestPlatform.DataFolder, "outbox");
+                string[] sent = Directory.Exists(outbox) ? Directory.GetDirectories(outbox) : new string[0];
+                Tap("btnEmail");
+                string csv = Directory.GetFiles(Directory.GetDirectories(outbox).Except(sent).Single(), "*.csv").Single();
+                Assert.Equal(new[] { "600", "200" }, File.ReadLines(csv).Skip(1).Select(line => line.Split(", ")[2]).Distinct());
             }
             finally
             {
