@@ -1525,7 +1525,7 @@ namespace Phoneword
 
                     //Axis 1, X Values
                     textPaint.TextAlign = SKTextAlign.Left;
-                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(minX.ToString("N0"), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
@@ -1535,11 +1535,11 @@ namespace Phoneword
                         {
                             calValue = minX * Math.Pow(10, ii);
                         }
-                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomX + 25), textPaint);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(localX), (float)(plotBottomX + 25), textPaint);
                         localX = localX + (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     }
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(maxX.ToString("N0"), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
 
                     //Axis 2 - Viscometers
                     wholeIncr = ReadProperty.ReadInteger((maxY1 - minY1) / incrY1);
@@ -1729,8 +1729,11 @@ namespace Phoneword
 
         private double GetRPMX(double Y, double MinY, double MaxY)
         {
-            // This inverse is always linear, even when isLogX is set. In log mode the RPM read
-            // back from a touch does not match the log placement used by GetScaledRPMX.
+            // In log mode this undoes the log10 placing of GetScaledRPMX.
+            if (isLogX)
+            {
+                return Math.Pow(10, Math.Log10(minX) + (Y - MinY) * (Math.Log10(maxX) - Math.Log10(minX)) / (MaxY - MinY));
+            }
             double m = (MaxY - MinY) / (maxX - minX);
             double b = MinY - m * minX;
 
@@ -1778,8 +1781,11 @@ namespace Phoneword
 
         private double GetDial(double Y, double MinY, double MaxY)
         {
-            // This inverse is always linear. In log mode the tick labels computed with it are
-            // linear interpolations, not decades.
+            // In log mode this undoes the log10 placing of GetScaledDial.
+            if (isLogY)
+            {
+                return Math.Pow(10, Math.Log10(minY1) + (Y - MinY) * (Math.Log10(maxY1) - Math.Log10(minY1)) / (MaxY - MinY));
+            }
             double m = (MaxY - MinY) / (maxY1 - minY1);
             double b = MinY - m * minY1;
 

@@ -1,8 +1,9 @@
 // Stand-in for the renderer: a text console. It starts the app on the platform stand-in, then reads
 // commands from standard input, one a line, and runs each on the main thread: show, tap NAME,
-// type NAME TEXT, pick NAME INDEX, answer TEXT, wait SECONDS, plot FILE, back, quit. NAME is an
-// element's x:Name or registered name, LIST#ROW/NAME an element in a list row; an unnamed control
-// is called by its kind and number on the page (entry1, button2, ...), as show prints it.
+// type NAME TEXT, pick NAME INDEX, answer TEXT, wait SECONDS, plot FILE, touch [X Y], back, quit.
+// NAME is an element's x:Name or registered name, LIST#ROW/NAME an element in a list row; an
+// unnamed control is called by its kind and number on the page (entry1, button2, ...), as show
+// prints it. As a renderer, it lays the page on screen out at the screen's size before each command.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,6 +13,8 @@ using System.Reflection;
 using System.Threading;
 using Phoneword;
 using SkiaSharp;
+using TouchTracking;
+using TouchTracking.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -42,6 +45,7 @@ namespace Host
                 if (line == "quit") break;
                 try
                 {
+                    Platform.Run(LayOut);
                     Execute(line);
                     Platform.Run(() => { });
                 }
@@ -69,6 +73,7 @@ namespace Host
                 case "answer": Platform.Answer(rest); break;
                 case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); break;
                 case "plot": Platform.Run(() => Plot(rest)); break;
+                case "touch": Platform.Run(() => Touch(rest)); break;
                 case "back":
                     Platform.Run(() =>
                     {
@@ -78,6 +83,17 @@ namespace Host
                     break;
                 default: throw new ArgumentException("Unknown command: " + words[0]);
             }
+        }
+
+        /// <summary>
+        /// As a renderer does: enables every element of the page on screen on the platform, so that
+        /// Xamarin.Forms measures and lays it out, and lays the page out at the screen's size.
+        /// </summary>
+        static void LayOut()
+        {
+            Page page = Platform.CurrentPage;
+            foreach (VisualElement element in page.Descendants().OfType<VisualElement>()) element.IsPlatformEnabled = true;
+            page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
         }
 
         static void Show()
@@ -299,6 +315,31 @@ namespace Host
                 png.SaveTo(stream);
             }
             Console.WriteLine("PLOT " + Path.GetFullPath(file) + " " + image.Width + "x" + image.Height);
+        }
+
+        static TouchTrackingPoint touched;
+
+        /// <summary>
+        /// "touch X Y" presses the page's plot at pixel X, Y of its image (as plot saves it) and holds
+        /// the touch; "touch" releases it. The touch goes to the plot's TouchEffect as the platform
+        /// reports one: in view units, relative to the element that carries the effect.
+        /// </summary>
+        static void Touch(string point)
+        {
+            Item plot = Items(Platform.CurrentPage).FirstOrDefault(i => i.Visible && i.Kind == "plot")
+                ?? throw new InvalidOperationException("No plot on " + Platform.CurrentPage.GetType().Name);
+            Element owner = plot.Element;
+            while (owner != null && !owner.Effects.OfType<TouchEffect>().Any()) owner = owner.Parent;
+            if (owner == null) throw new InvalidOperationException("The plot takes no touch");
+            TouchActionType type = TouchActionType.Released;
+            if (point.Length > 0)
+            {
+                float[] xy = point.Split(' ').Select(t => float.Parse(t, CultureInfo.InvariantCulture) / (float)Device.Info.ScalingFactor).ToArray();
+                touched = new TouchTrackingPoint(xy[0], xy[1]);
+                type = TouchActionType.Pressed;
+            }
+            owner.Effects.OfType<TouchEffect>().First().OnTouchAction(owner, new TouchActionEventArgs(1, type, touched));
+            Console.WriteLine(point.Length > 0 ? "TOUCH held at " + point : "TOUCH released");
         }
     }
 }

@@ -9,6 +9,13 @@ namespace SkiaSharp.Views.Forms
 {
     public class SKCanvasView : View
     {
+        /// <summary>A new size repaints, as the platform's view does.</summary>
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+            InvalidateSurface();
+        }
+
         /// <summary>
         /// Pixel size used while the view has no size of its own (no layout has run).
         /// </summary>

@@ -58,6 +58,83 @@ namespace Phoneword.Tests
             });
         }
 
+        /// <summary>
+        /// The Host console (Program.Main) run on the commands, with the stored settings pointing at
+        /// the Viscometer stand-in and the current test's readings those of a Newtonian fluid
+        /// (600, 300, 200, 100, 6, 3 rpm read 60, 30, 20, 10, 0.6, 0.3), opened as "Last Saved
+        /// Rheology": its dial-against-speed plot is 2520x820 pixels, 100 rpm at x 500 (linear)
+        /// or 1700 (log).
+        /// </summary>
+        static void RunConsole(params string[] commands)
+        {
+            DBInterface db = new DBInterface();
+            TestData test = db.GetCurrentData();
+            test.Rheology.R600 = 60;
+            test.Rheology.R300 = 30;
+            test.Rheology.R200 = 20;
+            test.Rheology.R100 = 10;
+            test.Rheology.R6 = 0.6;
+            test.Rheology.R3 = 0.3;
+            db.SaveCurrentData(test);
+            var device = new Viscometer.Device();
+            int port = device.Start(0, "M900", Viscometer.Fluid.Newtonian(100));
+            File.WriteAllText(Host.Platform.PropertiesPath, "{\"DefaultDevice\":\"Model M900\",\"IPAddress\":\"127.0.0.1\",\"PortNumber\":\"" + port + "\"}");
+            TextReader input = Console.In;
+            try
+            {
+                Console.SetIn(new StringReader("pick lst 0\npick lst 2\nanswer OK\n" + string.Join("\n", commands)));
+                Host.Program.Main();
+            }
+            finally
+            {
+                Console.SetIn(input);
+                OptionsInterface.GetWifiInterface().Disconnect();
+                device.Stop();
+            }
+        }
+
+        static string Png(string name) => Path.Combine(TestPlatform.DataFolder, name + ".png");
+
+        /// <summary>
+        /// The held frame is the released one with the read-out's lines drawn over it as the
+        /// dial-against-speed plot draws them (25 px text from 120, 55, a line every 27 px), apart
+        /// from the touch line's columns; the release leaves the frame shown before the touch.
+        /// </summary>
+        static void AssertReadOut(string before, string held, string released, int touchX, params string[] lines)
+        {
+            Assert.Equal(File.ReadAllBytes(before), File.ReadAllBytes(released));
+            using (SKBitmap expected = SKBitmap.Decode(released))
+            using (SKBitmap shown = SKBitmap.Decode(held))
+            using (var canvas = new SKCanvas(expected))
+            using (var paint = new SKPaint { Style = SKPaintStyle.StrokeAndFill, Color = new SKColor(100, 100, 100), IsAntialias = true, TextSize = 25 })
+            {
+                for (int i = 0; i < lines.Length; i++) canvas.DrawText(lines[i], 120, 55 + 27 * i, paint);
+                canvas.Flush();
+                int differing = 0;
+                for (int x = 0; x < shown.Width; x++)
+                    for (int y = 0; y < shown.Height; y++)
+                        if (Math.Abs(x - touchX) > 2 && shown.GetPixel(x, y) != expected.GetPixel(x, y)) differing++;
+                Assert.Equal(0, differing);
+            }
+        }
+
+        [Fact]
+        public void TouchCommand_HoldsTheNearestReadingsReadOutOnTheResultPlot_UntilReleased()
+        {
+            RunConsole("plot " + Png("before"), "touch 520 400", "plot " + Png("held"), "touch", "plot " + Png("released"));
+
+            // The fit is read at its own point nearest 100 rpm: 3·200^(13/19) = 112.7 rpm.
+            AssertReadOut(Png("before"), Png("held"), Png("released"), 520, "RPM = 100", "Dial = 10.0", "Visc = 30.0", "Fit = 11.3");
+        }
+
+        [Fact]
+        public void TouchOnALogSpeedAxis_ReadsBackTheSpeedTouched()
+        {
+            RunConsole("tap isLogX", "plot " + Png("logBefore"), "touch 1700 400", "plot " + Png("logHeld"), "touch", "plot " + Png("logReleased"));
+
+            AssertReadOut(Png("logBefore"), Png("logHeld"), Png("logReleased"), 1700, "RPM = 100", "Dial = 10.0", "Visc = 30.0", "Fit = 11.3");
+        }
+
         [Fact]
         public void RheologyReadings_AreDrawnOnTheCanvas()
         {
