@@ -242,9 +242,8 @@ namespace Phoneword
                 n = Math.Log((FirstDial - Ty) / (SecondDial - Ty)) / (Math.Log(FirstRPM / SecondRPM));
                 k = (SecondDial - Ty) / (Math.Pow(1.7023 * (SecondRPM), n));
                
-                // The last pair is averaged in rpm and used as is here, while k above is in
-                // shear-rate units; the target is compared on that basis.
-                Phimid = Ty + k * Math.Pow(AvgGammaRPM, n);
+                // The last pair is averaged in rpm and converted to shear rate, as k above is.
+                Phimid = Ty + k * Math.Pow(1.7023 * AvgGammaRPM, n);
                 
                 if ((Math.Abs(Phimid - AvgGammaDial) < 0.01) || Math.Abs(Phithollow - Tylow) < 0.01)
                 {
@@ -290,8 +289,7 @@ namespace Phoneword
         }
         /// <summary>
         /// Herschel-Bulkley fit: log(τ − τy) is regressed on log(shear rate) and the best r² wins.
-        /// With NumFractions = 1 only τy = 0 is tried, so this is a power-law regression on all six
-        /// readings.
+        /// NumFractions trial yields are tried, from 0 in steps of 1% of the dial YP (2·R300 − R600).
         /// </summary>
         public void HBFit(Rheology InputRheology)
         { 
@@ -319,7 +317,7 @@ namespace Phoneword
                 gammaconvert2[0, i] = gammaconvert[i];
             }
 
-            int NumFractions = 1;
+            int NumFractions = 100;
             
             for (int i = 0; i < NumFractions; i++)
             {

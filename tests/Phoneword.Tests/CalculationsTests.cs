@@ -1,4 +1,8 @@
+using System;
+using System.Linq;
 using Phoneword;
+using Phoneword.Models;
+using Viscometer;
 using Xunit;
 
 namespace Phoneword.Tests
@@ -24,6 +28,36 @@ namespace Phoneword.Tests
             Assert.Equal(4.99, r.R3, 1);
             Assert.Equal(119.81 - 79.04, r.PV, 0.05);
             Assert.Equal(2 * 79.04 - 119.81, r.YP, 0.05);
+        }
+
+        // A yield-stress fluid: τ = 5 + 0.5·γ^0.7 lb/100ft².
+        static readonly Fluid Hb = new Fluid(5, 0.5, 0.7);
+
+        [Fact]
+        public void HBFit_RecoversYieldStressFluid()
+        {
+            // The quick test's six readings, fitted as the result page's model picker does.
+            var rheology = new Rheology { R600 = Hb.Dial(600), R300 = Hb.Dial(300), R200 = Hb.Dial(200), R100 = Hb.Dial(100), R6 = Hb.Dial(6), R3 = Hb.Dial(3) };
+            var calc = new Calculations();
+            calc.HBFit(rheology);
+
+            var r = calc.TestData.Rheology;
+            Assert.Equal(Hb.TauY, r.MPLTy, 0.15);
+            Assert.Equal(Hb.N, r.MPLN, 0.02);
+        }
+
+        [Fact]
+        public void ContinuousRheologyFit_RecoversYieldStressFluid()
+        {
+            // The continuous sweep's 25 speeds, 600 down to 3 rpm, in the order the page keeps them.
+            double[] rpm = Enumerable.Range(0, 25).Select(i => 600 / Math.Pow(200, i / 24.0)).ToArray();
+            double[] d = new Calculations().ContinuousRheologyFit(rpm, rpm.Select(Hb.Dial).ToArray());
+
+            // n, and Ty in dial units; R6 and R3 as the fluid reads them.
+            Assert.Equal(Hb.N, d[9], 0.02);
+            Assert.Equal(Hb.TauY / Fluid.StressPerDial, d[11], 0.15);
+            Assert.Equal(Hb.Dial(6), d[4], 0.1);
+            Assert.Equal(Hb.Dial(3), d[5], 0.1);
         }
 
         [Fact]
