@@ -55,14 +55,18 @@ namespace Phoneword
             calculatePressures();
             updatePlot();
             setBindings();
-            // This runs on every appearance, so coming back to this page archives the test again
-            // with a new timestamp.
-            saveHydraulicsData();
+            // Archived once: a test already in the archive (a return to this page, Last Saved
+            // Rheology, a test opened from the database browser) is only shown.
+            if (!dBInterface.GetAllArchivedData().Exists(t => t.TestType == testData.TestType && t.CurrentDate == testData.CurrentDate))
+                saveHydraulicsData();
 
         }
 
         private void ContentPage_Disappearing(object sender, EventArgs e)
         {
+            // The test stays current with its losses, which the report reads back.
+            new DBInterface().SaveCurrentData(testData);
+            ctrlSkiaPlot.ExportPDF(null);
         }
 
         private void saveHydraulicsData()

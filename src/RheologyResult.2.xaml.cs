@@ -79,13 +79,14 @@ namespace Phoneword
                         {
                             // The order matters: FitData fills fittedData, saveData copies it into
                             // testData, and the archive then stores testData with the plot file.
+                            // A hydraulics run (type 4) is archived by HydraulicsResult with its losses.
                             FitData();
                             updatePlot(true);
                             saveData();
                             DBInterface db = new DBInterface();
                             testData.CurrentDate = DateTime.Now;
                             PlotDataInterface.SavePlotToFile(testData, timePlotData);
-                            db.ArchiveCurrentData(testData);
+                            if (testData.TestType != 4) db.ArchiveCurrentData(testData);
                         }
                     }
                 }
@@ -186,7 +187,7 @@ namespace Phoneword
             tempTolerance = OptionsInterface.getTolerance();
             tempToleranceMode = OptionsInterface.getTempMode().Equals("Tolerance");
             tempList.Clear();
-            testData.TestType = testType;
+            if (testData.TestType != 4) testData.TestType = testType;
             testData.TestName = rheologyTestType;
             testData.DeviceName = deviceModel;
             testData.PlotDataFile = null;

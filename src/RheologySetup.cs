@@ -50,7 +50,8 @@ namespace Phoneword {
         private void ContentPage_Appearing(object sender, EventArgs e) {
             Data.DBInterface dbInterface = new Data.DBInterface();
             this.testData = dbInterface.GetCurrentData();
-            testData.TestType = testType;
+            // A run from the hydraulics menu keeps its stored type 4.
+            if (testData.TestType != 4) testData.TestType = testType;
 
             this.testName.Text = RheologyTestType + " Setup";
             setDisplay();

@@ -173,7 +173,8 @@ namespace Phoneword
 				return;
 			}
 			// Opening the last saved result copies the stored temperature into this page; every
-			// other test pushes this page's temperature back into the current test data first.
+			// other test stores this page's temperature and test type (4 from the hydraulics
+			// menu) with the current test data first.
 			if (ID == 3)
 			{
 				rheology.Temperature = testData.Rheology.Temperature;
@@ -181,6 +182,7 @@ namespace Phoneword
 			else
 			{
 				testData.Rheology.Temperature = rheology.Temperature;
+				new DBInterface().SaveCurrentData(testData);
 			}
 			if (ID == 9)
 			{

@@ -584,8 +584,9 @@ namespace Phoneword
                     {
                         dest1 = new SKRect(100, 500, 800, 1010);
                     }
-                    // graphBitmap is the image from the last on-screen paint.
-                    page1canvas.DrawBitmap(graphBitmap, dest1);
+                    // graphBitmap is the image from the last on-screen paint; a plot that never
+                    // painted (no readings) leaves the chart out.
+                    if (graphBitmap != null) page1canvas.DrawBitmap(graphBitmap, dest1);
                 }
             }
         }

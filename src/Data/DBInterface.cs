@@ -49,6 +49,12 @@ namespace Phoneword.Data
             // with that ID is meant to update the same record rather than add a new one each time.
             item.ID = CurrentData.DBID;
             item.Flowrate = CurrentData.Flowrate;
+            item.TotalLoss = CurrentData.TotalLoss;
+            item.AnnLoss = CurrentData.AnnLoss;
+            item.PipeLoss = CurrentData.PipeLoss;
+            item.BitLoss = CurrentData.BitLoss;
+            item.ECDCsg = CurrentData.ECDCsg;
+            item.ECDTD = CurrentData.ECDTD;
             item.Gel10Min = CurrentData.Rheology.Gel10Min;
             item.Gel10Sec = CurrentData.Rheology.Gel10Sec;
             item.Gel30Min = CurrentData.Rheology.Gel30Min;
@@ -132,6 +138,12 @@ namespace Phoneword.Data
             // GetCurrentData call, no undone row exists until a new one is inserted.
             item.ID = CurrentData.DBID;
             item.Flowrate = CurrentData.Flowrate;
+            item.TotalLoss = CurrentData.TotalLoss;
+            item.AnnLoss = CurrentData.AnnLoss;
+            item.PipeLoss = CurrentData.PipeLoss;
+            item.BitLoss = CurrentData.BitLoss;
+            item.ECDCsg = CurrentData.ECDCsg;
+            item.ECDTD = CurrentData.ECDTD;
             item.Gel10Min = CurrentData.Rheology.Gel10Min;
             item.Gel10Sec = CurrentData.Rheology.Gel10Sec;
             item.Gel30Min = CurrentData.Rheology.Gel30Min;
@@ -227,6 +239,12 @@ namespace Phoneword.Data
                 IncomingData.DeviceID = item.DeviceId;
                 IncomingData.DeviceName = item.DeviceName;
                 IncomingData.Flowrate = item.Flowrate;
+                IncomingData.TotalLoss = item.TotalLoss;
+                IncomingData.AnnLoss = item.AnnLoss;
+                IncomingData.PipeLoss = item.PipeLoss;
+                IncomingData.BitLoss = item.BitLoss;
+                IncomingData.ECDCsg = item.ECDCsg;
+                IncomingData.ECDTD = item.ECDTD;
                 IncomingData.Rheology.Gel10Min = item.Gel10Min;
                 IncomingData.Rheology.Gel10Sec = item.Gel10Sec;
                 IncomingData.Rheology.Gel30Min = item.Gel30Min;
@@ -348,6 +366,12 @@ namespace Phoneword.Data
                 Data.DeviceID = item.DeviceId;
                 Data.DeviceName = item.DeviceName;
                 Data.Flowrate = item.Flowrate;
+                Data.TotalLoss = item.TotalLoss;
+                Data.AnnLoss = item.AnnLoss;
+                Data.PipeLoss = item.PipeLoss;
+                Data.BitLoss = item.BitLoss;
+                Data.ECDCsg = item.ECDCsg;
+                Data.ECDTD = item.ECDTD;
                 Data.Rheology.Gel10Min = item.Gel10Min;
                 Data.Rheology.Gel10Sec = item.Gel10Sec;
                 Data.Rheology.Gel30Min = item.Gel30Min;
@@ -437,6 +461,12 @@ namespace Phoneword.Data
                 d.DeviceID = item.DeviceId;
                 d.DeviceName = item.DeviceName;
                 d.Flowrate = item.Flowrate;
+                d.TotalLoss = item.TotalLoss;
+                d.AnnLoss = item.AnnLoss;
+                d.PipeLoss = item.PipeLoss;
+                d.BitLoss = item.BitLoss;
+                d.ECDCsg = item.ECDCsg;
+                d.ECDTD = item.ECDTD;
                 d.Rheology.Gel10Min = item.Gel10Min;
                 d.Rheology.Gel10Sec = item.Gel10Sec;
                 d.Rheology.Gel30Min = item.Gel30Min;

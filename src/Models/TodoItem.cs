@@ -57,6 +57,12 @@ namespace Phoneword.Models
 
         public double Density { get; set; }
         public double Flowrate { get; set; }
+        public double TotalLoss { get; set; }
+        public double AnnLoss { get; set; }
+        public double PipeLoss { get; set; }
+        public double BitLoss { get; set; }
+        public double ECDCsg { get; set; }
+        public double ECDTD { get; set; }
 
         //Rheologies
         public double R600 { get; set; }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Phoneword.Data;
 using Phoneword.Models;
@@ -11,20 +12,14 @@ namespace Phoneword.Tests
     public class HydraulicsTests
     {
         [Fact]
-        public void Hydraulics_InputsAreKept_LossesAndEcdComeFromTheFitOfTheCurrentReadings()
+        public void Hydraulics_InputsAreKept_AQuickRunGoesOnToTheLossesAndEcd_ArchivedOnceWithItsReport()
         {
             var device = new Viscometer.Device();
             try
             {
                 var fluid = new Fluid(6, 0.4, 0.75);
                 TestPlatform.StartApp(device, "M900", fluid);
-                // The current test holds the fluid's readings at the six standard speeds.
                 DBInterface db = new DBInterface();
-                TestData current = db.GetCurrentData();
-                Rheology r = current.Rheology;
-                r.R600 = fluid.Dial(600); r.R300 = fluid.Dial(300); r.R200 = fluid.Dial(200);
-                r.R100 = fluid.Dial(100); r.R6 = fluid.Dial(6); r.R3 = fluid.Dial(3);
-                db.SaveCurrentData(current);
 
                 TapRow("lst", 1);
                 OnPage<HydraulicsInput>();
@@ -45,14 +40,23 @@ namespace Phoneword.Tests
                 OnPage<HydraulicsInput>();
                 Assert.Equal(inputs.Values, inputs.Keys.Select(Text));
 
-                // The current readings ("Last Saved Rheology"), then on to the hydraulics result.
+                // A quick run (no heating) from the hydraulics menu goes forward to the hydraulics
+                // result, which archives the analysis.
                 Tap("imgNext");
                 OnPage<RheologyTest>();
-                TapRow("lst", 2);
+                TapRow("lst", 1);
+                OnPage<RheologySetup>();
+                Type("txtTemperature", "-1");
+                Type("txtSetInterval", "1");
+                Tap("btnSetRPM");
                 OnPage<RheologyResult>();
-                if (Host.Platform.Dialogs.Count > 0) Assert.Contains("missing raw plot", Answer("OK"));
+                Tap("imgPlay");
+                Until(() => Enabled("imgPlay"), "the end of the test", 120);
                 Tap("imgNext");
                 OnPage<HydraulicsResult>();
+                TestData archived = Assert.Single(db.GetAllArchivedData());
+                Rheology r = archived.Rheology;
+                Assert.Equal(fluid.Dial(600), r.R600, 0.06);
 
                 var calc = new Calculations();
                 calc.SetRheology(r.R600, r.R300, r.R200, r.R100, r.R6, r.R3);
@@ -72,11 +76,27 @@ namespace Phoneword.Tests
                 Assert.InRange(expected.AnnLoss, 1, expected.TotalLoss);
                 Assert.True(10 < expected.ECDCsg && expected.ECDCsg < expected.ECDTD);
 
-                // The result page archives the analysis with its inputs.
-                TestData archived = db.GetAllArchivedData().First();
+                // The analysis is archived with its inputs and losses.
                 Assert.Equal((int)TestData.TestTypes.hydraulics, archived.TestType);
                 Assert.Equal(8.835, archived.CasingID);
-                Assert.Equal(r.R600, archived.Rheology.R600, 6);
+                Assert.Equal(expected.TotalLoss, archived.TotalLoss, 6);
+
+                // On to the archive page: the report is the hydraulics one, with the losses.
+                Tap("imgNext");
+                OnPage<ArchivePage>();
+                List<string> report = PdfText.Lines(Path.Combine(TestPlatform.DataFolder, "temp.pdf"));
+                Assert.Equal("Hydraulics Analysis Results", report[0]);
+                List<string> losses = report.SkipWhile(line => line != "Total (psi)").ToList();
+                string[] shown = { expected.TotalLoss.ToString("N0"), expected.AnnLoss.ToString("N0"), expected.PipeLoss.ToString("N0"),
+                    expected.BitLoss.ToString("N0"), expected.ECDCsg.ToString("N2"), expected.ECDTD.ToString("N2") };
+                Assert.Equal(shown, Enumerable.Range(0, 6).Select(i => losses[2 * i + 1]));
+
+                // Back on the result page: the same figures, and still one archived row.
+                Back();
+                OnPage<HydraulicsResult>();
+                Assert.Equal(expected.TotalLoss.ToString("F0"), Text("txtTotalLoss"));
+                Assert.Equal(expected.ECDTD.ToString("F2"), Text("txtECDTD"));
+                Assert.Single(db.GetAllArchivedData());
             }
             finally
             {
