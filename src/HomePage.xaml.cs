@@ -81,13 +81,13 @@ namespace Phoneword
 
             if (string.IsNullOrEmpty(deviceModel))
             {
-                // Cancel returns "Cancel" and dismissing may return null; either is stored as
-                // DefaultDevice, and neither sets IPAddress or PortNumber, so the connect step
-                // below gets empty values.
+                // Cancel returns "Cancel" and dismissing may return null; neither is stored, so the
+                // next start asks again, and neither sets IPAddress or PortNumber, so the connect
+                // step below gets empty values.
                 string deviceResponse = await this.DisplayActionSheet("Please Select Device", "Cancel", null, "Model M900", "Model 800E");
                 deviceModel = deviceResponse;
 
-                ReadProperty.SetProperty("DefaultDevice", deviceResponse);
+                if (deviceModel == "Model M900" || deviceModel == "Model 800E") ReadProperty.SetProperty("DefaultDevice", deviceResponse);
                 // These strings must match the action sheet buttons exactly, or no network
                 // defaults are written.
                 if (deviceModel == "Model M900")

@@ -41,6 +41,9 @@ namespace Phoneword {
             this.InitializeComponent();
             ((Label)(this.lblStatus)).BindingContext = this;
             this.m900 = OptionsInterface.GetWifiInterface();
+            this.m900.OnConnected += this.M900_OnConnected;
+            this.m900.OnDisconnected += this.M900_OnDisconnected;
+            this.m900.OnConnectionFailed += this.M900_OnConnectionFailed;
             // Runs once before the timer starts so the label shows the real state at once instead
             // of "Status" for the first second.
             this.UpdateConnection();

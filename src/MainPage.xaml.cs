@@ -502,12 +502,12 @@ namespace Phoneword
             string pass = txtWifiPass.Text;
 
             // The name must be 8 to 25 characters long, both limits included.
-            if (string.IsNullOrEmpty(name) || name.Length < 8 || name.Length > 25 || !(name.All(c => char.IsLetterOrDigit(c) || c == '_') || name.All(char.IsWhiteSpace)))
+            if (string.IsNullOrEmpty(name) || name.Length < 8 || name.Length > 25 || !(name.All(c => char.IsLetterOrDigit(c) || c == '_')))
             {
                 DisplayAlert("Error", "WiFi name must be between 8-25 characters, cannot include whitespace, and must be alphanumeric or an underscore.", "OK");
                 return;
             }
-            if (string.IsNullOrEmpty(pass) || pass.Length < 8 || pass.Length > 25 || !(pass.All(c => char.IsLetterOrDigit(c) || c == '_') || pass.All(char.IsWhiteSpace)))
+            if (string.IsNullOrEmpty(pass) || pass.Length < 8 || pass.Length > 25 || !(pass.All(c => char.IsLetterOrDigit(c) || c == '_')))
             {
                 DisplayAlert("Error", "WiFi password must be between 8-25 characters, cannot include whitespace, and must be alphanumeric or an underscore.", "OK");
                 return;

@@ -70,6 +70,8 @@ namespace Viscometer
 
         /// <summary>Seconds for the cup to cover 63% of the way to the heater target.</summary>
         public double HeatTimeConstant { get; set; } = 20;
+        /// <summary>The version the "V" command reports.</summary>
+        public string Version { get; set; } = "1.0";
         /// <summary>While set, the device reads commands and neither acts on nor answers them.</summary>
         public bool Silent { get; set; }
         /// <summary>Where received commands (other than the "U" poll) are written, if set.</summary>
@@ -159,7 +161,7 @@ namespace Viscometer
                         if (cmd == "U5") return ">" + Field(pidP, 10, 4) + Field(pidI, 10, 4) + Field(pidD, 10, 4);
                         break;
                     case 'V':
-                        return "VISCOMETER " + model + " VERSION 1.0\r\n>";
+                        return "VISCOMETER " + model + " VERSION " + Version + "\r\n>";
                     case 'S':
                         // The app formats the speed in its culture, so a decimal comma is read too.
                         if (Number(cmd.Substring(1).Replace(',', '.'), out double r) && r >= 0) rpm = r;

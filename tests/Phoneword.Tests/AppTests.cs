@@ -57,7 +57,7 @@ namespace Phoneword.Tests
         }
 
         [Fact]
-        public void NoStoredDevice_AsksForTheDevice_CancelShowsTheConnectionError()
+        public void NoStoredDevice_AsksForTheDevice_CancelShowsTheConnectionError_AndIsAskedAgainNextStart()
         {
             StartAsNewProcess(null);
 
@@ -67,6 +67,14 @@ namespace Phoneword.Tests
             Assert.False(OptionsInterface.GetWifiInterface().IsConnected);
             // No address was stored, so none was tried.
             Assert.False(Host.Platform.Run(() => ReadProperty.PropertyExist("IPAddress")));
+
+            // Nor the Cancel: quit (the sleep stores the properties) and start again asks again.
+            Host.Platform.Run(() => Application.Current.SendSleep());
+            var kept = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Host.Platform.PropertiesPath));
+            Assert.False(kept.ContainsKey("DefaultDevice"));
+            StartAsNewProcess(kept);
+            Assert.Equal("ACTION SHEET Please Select Device: [Model M900/Model 800E/Cancel]", Answer("Cancel"));
+            Answer("OK");
         }
 
         [Fact]

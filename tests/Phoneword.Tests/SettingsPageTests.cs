@@ -1,6 +1,8 @@
 using System.IO;
+using System.Linq;
 using Phoneword.Data;
 using Viscometer;
+using Xamarin.Forms;
 using Xunit;
 using static Phoneword.Tests.Drive;
 
@@ -62,37 +64,59 @@ namespace Phoneword.Tests
             }
         }
 
+        static string HomeStatus() => Host.Platform.Run(() => Current.Descendants().OfType<InterfaceStatus>().Single().FindByName<Label>("lblStatus").Text);
+
         [Fact]
-        public void Device_ConnectReadsTheInstrument_SpeedReachesIt_ShortWifiNameRefused_800EPidReadAndWritten()
+        public void Device_DisconnectAndConnectShownOnHome_ConnectReadsTheInstrument_SpeedReachesIt_WifiSetOn2_0_800EPidReadAndWritten()
         {
-            var m900 = new Viscometer.Device();
+            var m900 = new Viscometer.Device { Version = "2.0" };
             var e800 = new Viscometer.Device();
             var log = new StringWriter();
             m900.Log = TextWriter.Synchronized(log);
             try
             {
                 TestPlatform.StartApp(m900);
+                Until(() => HomeStatus() == "Model M900 - WiFi Connected", "Home shows the connection");
                 OpenSettings();
                 Tap("btnDisconnect");
                 Assert.False(OptionsInterface.GetWifiInterface().IsConnected);
+                // Home's status line, built before the page's, follows the disconnect and the connect.
+                Back();
+                OnPage<HomePage>();
+                Until(() => HomeStatus() == "No Connection", "Home shows the disconnect");
+                TapRow("lst", 3);
+                OnPage<MainPage>();
                 Until(() => Enabled("btnConnect"), "Connect enabled");
 
                 Tap("btnConnect");
                 Until(() => Text("lblRPM") == "RPM: 0" && Text("lblDial") == "DR: 0.0" && Text("lblTemp") == "Temp: 25.0", "the readings");
                 Assert.False(Enabled("btnConnect"));
                 Assert.True(Enabled("btnDisconnect"));
+                Back();
+                OnPage<HomePage>();
+                Until(() => HomeStatus() == "Model M900 - WiFi Connected", "Home shows the connect");
+                OpenSettings();
 
                 Type("txtSpeed", "300");
                 Tap("Set");
                 // 100 cP at 300 rpm reads 100 on the dial.
                 Until(() => Text("lblRPM") == "RPM: 300" && Text("lblDial") == "DR: 100.0", "the instrument turning at 300 rpm");
 
-                // The stand-in answers VERSION 1.0, for which the page hides its WiFi section; the
-                // section's button still checks the name before anything is sent.
-                Type("txtWifiName", "short");
+                // A device not on VERSION 1.0 gets the WiFi section; a short or blank name is refused.
+                Assert.True(Named<StackLayout>(Current, "WifiConfig").IsVisible);
                 Type("txtWifiPass", "password1");
+                foreach (string name in new[] { "short", "         " })
+                {
+                    Type("txtWifiName", name);
+                    Tap("Set WiFi");
+                    Assert.StartsWith("ALERT Error: WiFi name must be between 8-25 characters", Answer("OK"));
+                }
+                Type("txtWifiName", "Lab_Visco_01");
+                Type("txtWifiPass", "Secret_123");
                 Tap("Set WiFi");
-                Assert.StartsWith("ALERT Error: WiFi name must be between 8-25 characters", Answer("OK"));
+                Assert.StartsWith("ALERT Notice: Are you sure", Answer("Yes"));
+                Assert.StartsWith("ALERT Success:", Answer("OK"));
+                Until(() => log.ToString().Contains("< WLab_Visco_01,Secret_123"), "the WiFi settings sent");
                 Assert.DoesNotContain("< Wshort", log.ToString());
 
                 // The 800E: chosen on the page, connected at its own port; its PID values are read.
