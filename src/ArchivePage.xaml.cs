@@ -54,8 +54,8 @@ namespace Phoneword
 
         /// <summary>
         /// The previous page has saved its test as the current data and exported its report by now
-        /// (its Disappearing runs first). The test is read once: after Save it is archived, and the
-        /// current data is a new, empty test.
+        /// (its Disappearing runs first). The test is read once: after Save it is archived, and it
+        /// stays the current test.
         /// </summary>
         private void ContentPage_Appearing(object sender, EventArgs e)
         {
@@ -81,8 +81,8 @@ namespace Phoneword
                 return;
             }
             DBInterface dbInterface = new DBInterface();
-            // A test that its result page archived when it completed is in the archive already.
-            if (dbInterface.GetAllArchivedData().Exists(t => t.TestType == testData.TestType && t.CurrentDate == testData.CurrentDate))
+            // A test that its own page archived is in the archive already, with the same plot file.
+            if (dbInterface.GetAllArchivedData().Exists(t => t.TestType == testData.TestType && t.PlotDataFile == testData.PlotDataFile))
             {
                 DisplayAlert("Saved", rheologyTestType + " is already saved to the database.", "OK");
                 return;
@@ -90,6 +90,7 @@ namespace Phoneword
             testData.CurrentDate = DateTime.Now;
             PlotDataInterface.SavePlotToFile(testData, timeBasedPlot ? timePlotData : null);
             dbInterface.ArchiveCurrentData(testData);
+            dbInterface.SaveCurrentData(testData);
             DisplayAlert("Saved", rheologyTestType + " saved to the database.", "OK");
         }
 

@@ -63,17 +63,18 @@ namespace Phoneword
             DBInterface dbInterface = new DBInterface();
             testData = dbInterface.GetCurrentData();
             testData.TestType = (int)TestData.TestTypes.calibration;
+            testData.DeviceName = deviceModel;
             calibrationData.MeasuredR100 = testData.CalibrationData.MeasuredR100;
             calibrationData.MeasuredR200 = testData.CalibrationData.MeasuredR200;
             calibrationData.MeasuredR300 = testData.CalibrationData.MeasuredR300;
             calibrationData.MeasuredR600 = testData.CalibrationData.MeasuredR600;
+            calibrationData.CalibrationViscosity = testData.CalibrationData.CalibrationViscosity;
 
             if (calibrationData.CalibrationViscosity <= 0)
                 calibrationData.CalibrationViscosity = 100;
 
             calibrationData.CalibrationComments = testData.CalibrationData.CalibrationComments;
             calibrationData.CalibrationTemperature = testData.CalibrationData.CalibrationTemperature;
-            calibrationData.CalibrationViscosity = testData.CalibrationData.CalibrationViscosity;
 
             calibrationData.CalibrationBob = testData.CalibrationData.CalibrationBob;
             calibrationData.CalibrationSpring = testData.CalibrationData.CalibrationSpring;
@@ -176,6 +177,8 @@ namespace Phoneword
 
         private async void imgPrevious_Clicked(object sender, EventArgs e)
         {
+            if (m900 != null)
+                imgStop_Clicked(sender, e);
             await Navigation.PushAsync(new HomePage(), false);
         }
 

@@ -36,6 +36,7 @@ namespace Phoneword.Tests
             var points = new List<ManualPlot> { new ManualPlot(0, 600, 80, 25), new ManualPlot(10, 300, 52, 25.5) };
             PlotDataInterface.SavePlotToFile(test, points);
             db.SaveCurrentData(test);
+            int archived = db.GetAllArchivedData().Count;
 
             // The result page's forward arrow: it exports its report as it goes, and the archive
             // page opens.
@@ -46,6 +47,17 @@ namespace Phoneword.Tests
             Tap("btnSave");
             Assert.Contains("saved to the database", Host.Platform.Describe(Host.Platform.Dialogs.Single()));
             Host.Platform.Answer("OK");
+
+            // The saved test stays the current test: back on the result page it shows its readings
+            // and plot; forward again, Save finds it saved already and stores no second copy.
+            Tap("imgPrevious");
+            Assert.Equal("80.0", Text("lblR600"));
+            Assert.Empty(Host.Platform.Dialogs);
+            Tap("imgNext");
+            archive = Assert.IsType<ArchivePage>(Current);
+            Tap("btnSave");
+            Assert.Contains("already saved", Answer("OK"));
+            Assert.Equal(archived + 1, db.GetAllArchivedData().Count);
 
             string sent = Email();
 

@@ -53,7 +53,6 @@ namespace Phoneword.Tests
             OnPage<Calibration>();
             string comments = Comments();
             Type("txtComments", comments, completed: true);
-            Type("txtReferenceVisc", "100", completed: true);
             // The sample temperature is read first (about 5 s at 300 rpm).
             Tap("imgSampleTemp");
             Until(() => Enabled("imgSampleTemp"), "the sample temperature", 10);
@@ -77,6 +76,12 @@ namespace Phoneword.Tests
             Assert.Contains("< S100", log.ToString());
             Until(() => Last("< S") == "< S0", "the motor stopped", 2);
 
+            // Forward: the report names the model; Save finds the run archived already.
+            Tap("imgNext");
+            Assert.Equal("Calibration Results - Model M900", PdfText.Lines(Path.Combine(TestPlatform.DataFolder, "temp.pdf"))[0]);
+            Tap("btnSave");
+            Assert.Contains("already saved", Answer("OK"));
+
             // The finished run is in the database browser's archive.
             TestData archived = new DBInterface().GetAllArchivedData().Single(t => t.CalibrationData.CalibrationComments == comments);
             Assert.Equal((int)TestData.TestTypes.calibration, archived.TestType);
@@ -92,12 +97,19 @@ namespace Phoneword.Tests
             Start(Fluid.Newtonian(100));
             TapRow("lst", 2);
             OnPage<Calibration>();
-            Type("txtReferenceVisc", "100", completed: true);
+            // With nothing stored the reference viscosity is 100 cP.
+            Assert.Equal("100", Text("txtReferenceVisc"));
             Tap("imgPlay");
             Assert.Contains("Please update \"Sample Temp\"", Answer("OK"));
             Thread.Sleep(600);
             Assert.DoesNotMatch(@"< S[1-9]", log.ToString());
             Assert.True(Enabled("imgPlay"));
+
+            // Previous stops what runs (here the temperature reading, 5 s at 300 rpm).
+            Tap("imgSampleTemp");
+            Until(() => Last("< S") == "< S300", "the reading started", 2);
+            Tap("imgPrevious");
+            Until(() => Last("< S") == "< S0", "the motor stopped", 2);
         }
 
         /// <summary>The sensor reading of a row, measured with its button (10 s).</summary>
