@@ -57,7 +57,7 @@ namespace Phoneword
             setBindings();
             // Archived once: a test already in the archive (a return to this page, Last Saved
             // Rheology, a test opened from the database browser) is only shown.
-            if (!dBInterface.GetAllArchivedData().Exists(t => t.TestType == testData.TestType && t.CurrentDate == testData.CurrentDate))
+            if (!dBInterface.GetAllArchivedData().Exists(t => t.TestType == testData.TestType && t.PlotDataFile == testData.PlotDataFile))
                 saveHydraulicsData();
 
         }
