@@ -375,6 +375,7 @@ namespace Phoneword
                         var bmp = SKBitmap.Decode(stream);
                         var dest = new SKRect(100, 20, 200, 90);
                         page1canvas.DrawBitmap(bmp, dest);
+                        bmp.Dispose();
                     }
 
                     //Draw text
@@ -643,6 +644,7 @@ namespace Phoneword
                         var bmp = SKBitmap.Decode(stream);
                         var dest = new SKRect(100, 20, 200, 90);
                         page1canvas.DrawBitmap(bmp, dest);
+                        bmp.Dispose();
                     }
 
                     //Draw text
@@ -869,6 +871,7 @@ namespace Phoneword
                         var bmp = SKBitmap.Decode(stream);
                         var dest = new SKRect(100, 20, 200, 90);
                         page1canvas.DrawBitmap(bmp, dest);
+                        bmp.Dispose();
                     }
 
                     //Draw text
@@ -1220,7 +1223,7 @@ namespace Phoneword
                     textPaint.TextAlign = SKTextAlign.Center;
                     textPaint.Color = SKColors.Blue;
                     SKPath pathY2 = new SKPath();
-                    double textWidthY2 = textPaint.MeasureText(titleY2);
+                    double textWidthY2 = textPaint.MeasureText(titleY3);
                     pathY2.MoveTo((float)(plotLeft - axis3Font + axis3Offset), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY2));
                     pathY2.LineTo((float)(plotLeft - axis3Font + axis3Offset), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY2));
                     canvas.DrawTextOnPath(titleY3, pathY2, 0.0f, 0.0f, textPaint);
@@ -1674,13 +1677,15 @@ namespace Phoneword
                 {
                     using (SKData data = image.Encode(SKEncodedImageFormat.Png, 100))
                     {
+                        graphBitmap?.Dispose();
                         graphBitmap = SKBitmap.Decode(data);
                     }
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.WriteLine(ex.Message + "\n" + ex.StackTrace);
             }
         }
 
