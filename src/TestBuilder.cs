@@ -140,8 +140,8 @@ namespace Phoneword {
 
         private async void imgNext_Clicked(object sender, EventArgs e)
         {
-            // Blocks a second tap while the save prompt or navigation is pending. After a
-            // successful push it stays set, so this page's next button stays inert afterwards.
+            // Blocks a second tap while the save prompt or navigation is pending; cleared once the
+            // push is done, so the next button works again when the user comes back.
             if (clickDebounce) return;
             clickDebounce = true;
             if (!await PromptSave())
@@ -156,6 +156,7 @@ namespace Phoneword {
                 // name, so unsaved edits are not seen unless PromptSave saved them first.
                 var nextPage = new RheologyResult(8, cbTestBuilder.SelectedItem.ToString(), false);
                 await Navigation.PushAsync(nextPage, false);
+                clickDebounce = false;
             }
             else
             {
@@ -538,9 +539,12 @@ namespace Phoneword {
                 listTests.Add(name);
                 this.cbTestBuilder.SelectedIndex = this.listTests.Count - 1;
             }
+            else
+            {
+                // A cancelled or blank prompt changes nothing.
+                return;
+            }
             testUnsaved = true;
-            // Reached even when the prompt is cancelled or left blank, so the currently selected
-            // test is then marked unsaved too.
             unsavedTestName = cbTestBuilder.SelectedItem.ToString();
         }
 
@@ -557,6 +561,9 @@ namespace Phoneword {
             // leaves the picker.
             ReadProperty.SetProperty(testName, null);
             TestBuilderDatabase.Instance().DeleteItemByName(testName);
+            // The deleted test's edits go with it, so the moves below ask nothing about them.
+            testUnsaved = false;
+            unsavedTestName = null;
             // Moves the selection one place back (clamped at 0) before removing the name, so the
             // picker has a valid item when the list shrinks; for the first test, index 0 then
             // points at the next name once removal shifts it down.
@@ -620,7 +627,7 @@ namespace Phoneword {
                     RampTime = item.RampTime,
                     Capturing = item.Capturing,
                     TempCheckMode = item.TempCheckMode,
-                    State = "Rotate",
+                    State = item.State,
                     TestStepStates = this.stepTypes
                 });
             }
@@ -689,7 +696,7 @@ namespace Phoneword {
                 list.Add(new TestStep
                 {
                     StepNumber = testStep.StepNumber,
-                    State = "Rotate",
+                    State = testStep.State,
                     Duration = testStep.Duration,
                     RPM = testStep.RPM,
                     Temperature = temp,
@@ -711,9 +718,10 @@ namespace Phoneword {
                     TestStepStates = testStep.TestStepStates
                 });
             }
-            // Saves under the selected name; each step's Name field was set when its test was
-            // loaded or the step was added.
-            ReadProperty.SetProperty(cbTestBuilder.SelectedItem.ToString(), list);
+            // Saves under the steps' own name, as the rows are saved; each step's Name field was
+            // set when its test was loaded or the step was added, while the picker may already
+            // show the next test when PromptSave runs this.
+            ReadProperty.SetProperty(listSteps[0].Name, list);
             TestBuilderDatabase.Instance().SaveItem(databaseList);
             DisplayAlert("Success", "Test Step successfully saved.", "OK");
             testUnsaved = false;
@@ -755,7 +763,7 @@ namespace Phoneword {
                     view.BackgroundColor = Color.FromHex(hexColorInitial);
                 else
                     view.BackgroundColor = Color.FromHex(hexColorFinal);
-            }, 0, 1).Commit(view, "changedBG", duration, 250, null, (val, b) => repeatCount++, () => repeatCount < repeatCountMax);
+            }, 0, 1).Commit(view, "changedBG", 16, duration, null, (val, b) => repeatCount++, () => repeatCount < repeatCountMax);
         }
 
         //go to home page

@@ -42,6 +42,23 @@ namespace Phoneword.Tests
                 Assert.Equal(new[] { "Quick Rheology", "Standard Rheology" }, Host.Platform.Run(() => tests.Items.ToList()));
                 Assert.Equal(new[] { "600", "600", "300", "200", "100", "6", "3" }, Host.Platform.Run(() => Steps().Select(r => r.Split('/')[0]).ToList()));
 
+                // Saved as loaded: each step keeps its stored state (the first one conditions).
+                List<string> states = TestBuilderDatabase.Instance().GetItem("Quick Rheology").Select(s => s.State).ToList();
+                Assert.Equal("Cond", states[0]);
+                Tap("ButtonLabel");
+                Assert.Contains("Test Step successfully saved", Answer("OK"));
+                Assert.Equal(states, TestBuilderDatabase.Instance().GetItem("Quick Rheology").Select(s => s.State));
+                object quick = Host.Platform.Run(() => ReadProperty.GetProperty("Quick Rheology", null));
+
+                // A new test with a step, removed: nothing asked about its edits.
+                Tap("btnAddTest");
+                Answer("Gone");
+                Tap("btnAdd");
+                Tap("btnRemoveTest");
+                Assert.Contains("delete the current test", Answer("OK"));
+                Until(() => !tests.Items.Contains("Gone"), "the test removed");
+                Assert.Equal(0, Host.Platform.Run(() => Host.Platform.Dialogs.Count));
+
                 // A new test with three one-second steps (-1: no temperature target), saved.
                 Tap("btnAddTest");
                 Assert.Contains("Name of Test?", Answer("Short"));
@@ -66,6 +83,14 @@ namespace Phoneword.Tests
 
                 // The last step moved up, the first deleted.
                 Tap(InRow<ImageButton>(2, "btnUp"));
+                Assert.Equal(new[] { "300/1/-1", "600/1/-1", "100/1/-1" }, Host.Platform.Run(Steps));
+
+                // Another test picked with the move unsaved: saved on request as this test, the other's copy kept.
+                Host.Platform.Run(() => tests.SelectedIndex = 0);
+                Assert.Contains("Save changes to test \"Short\"", Answer("OK"));
+                Assert.Contains("Test Step successfully saved", Answer("OK"));
+                Assert.Equal(quick, Host.Platform.Run(() => ReadProperty.GetProperty("Quick Rheology", null)));
+                Host.Platform.Run(() => tests.SelectedIndex = 2);
                 Assert.Equal(new[] { "300/1/-1", "600/1/-1", "100/1/-1" }, Host.Platform.Run(Steps));
                 Tap(InRow<ImageButton>(0, "btnDelete"));
                 Assert.Contains("delete selected Test Step", Answer("OK"));
@@ -92,6 +117,12 @@ namespace Phoneword.Tests
                 List<ManualPlot> points = PlotDataInterface.GetPlotFromFile(archived);
                 Assert.Equal(new[] { 600.0, 100.0 }, points.Select(p => p.RPM).Where(r => r > 0).Distinct());
                 Assert.All(points.Where(p => p.RPM > 0), p => Assert.Equal(Viscometer.Fluid.Newtonian(100).Dial(p.RPM), p.DialReading, 1));
+
+                // Back on the builder, Next goes on to the result page again.
+                Back();
+                OnPage<TestBuilder>();
+                Tap("imgNext");
+                OnPage<RheologyResult>();
             }
             finally
             {
