@@ -93,6 +93,8 @@ namespace Phoneword
         public RheologyManual(int TestType = 9, string RheologyTestType = "Manual Rheology")
         {
             InitializeComponent();
+            testType = TestType;
+            rheologyTestType = RheologyTestType;
 
             DBInterface dBInterface = new DBInterface();
             testData = dBInterface.GetCurrentData();
@@ -155,7 +157,8 @@ namespace Phoneword
 
         /// <summary>
         /// Leaving the page stops the spindle and the heater before the plot is saved, so the
-        /// instrument is not left running.
+        /// instrument is not left running. The page lets go of the shared interface's events;
+        /// ContentPage_Appearing binds them again.
         /// </summary>
         private void ContentPage_Disappearing(object sender, EventArgs e)
         {
@@ -163,6 +166,10 @@ namespace Phoneword
             {
                 m900.SetSpeed(0);
                 m900.SetHeating(0);
+                m900.OnConnected -= M900_OnConnected;
+                m900.OnDataUpdated -= M900_OnDataUpdated;
+                m900.OnDisconnected -= M900_OnDisconnected;
+                m900.OnConnectionFailed -= M900_OnConnectionFailed;
             }
 
             if (timer != null)
@@ -278,8 +285,9 @@ namespace Phoneword
 
             // Setup engine
             var ipAddress = ReadProperty.ReadString(ReadProperty.GetProperty("IPAddress", ""));
-            // int.Parse throws if the stored port is empty or not an integer.
-            var portNumber = int.Parse(ReadProperty.ReadString(ReadProperty.GetProperty("PortNumber", "")));
+            // TryParse, so an empty or non-integer stored port does not throw; the check below
+            // reports a device that is not connected.
+            int.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("PortNumber", "")), out int portNumber);
 
             // Only checks whether the shared interface is already connected. The IP address and
             // port read above are not passed to it.
@@ -547,7 +555,12 @@ namespace Phoneword
 
         void Set_Clicked(object sender, System.EventArgs e)
         {
-            // Each of the three calls re-runs the full validation on its own.
+            // Validated once here, so an invalid field shows its error once; each of the three
+            // calls then re-runs the validation, which passes.
+            if (!VerifyControlPanel())
+            {
+                return;
+            }
             RPM_Clicked(sender, e);
             Temp_Clicked(sender, e);
             Interval_Clicked(sender, e);
@@ -557,10 +570,13 @@ namespace Phoneword
         /// Runs on each timer tick. A point is added only while recording and only after the device
         /// has sent at least one reading. The chart time grows by captureInterval each tick rather
         /// than by wall-clock time, so with a 2 s interval the points land at 0, 2, 4 … regardless
-        /// of how late a tick fires.
+        /// of how late a tick fires. The tick comes on a pool thread, so the point is added on the
+        /// main thread, where Clear Graph and leaving the page change the chart and plotData too.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            Device.BeginInvokeOnMainThread(() =>
+            {
             if (dataRecording)
             {
                 currentTime = SecondsSinceEpoch();
@@ -577,6 +593,7 @@ namespace Phoneword
                     timeElapsed += captureInterval;
                 }
             }
+            });
         }
         #region BindingHandlers
 
