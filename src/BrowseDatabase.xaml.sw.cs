@@ -174,7 +174,7 @@ namespace Phoneword
                             (!string.IsNullOrEmpty(x.CalibrationData.CalibrationComments) && x.CalibrationData.CalibrationComments.ToUpper().Contains(searchText)) ||
                             (!string.IsNullOrEmpty(x.Keywords) && x.Keywords.ToUpper().Contains(searchText)) ||
                             getTestType(x).ToUpper().Contains(searchText) ||
-                            x.CurrentDate.ToString("0:MMM dd, yyyy hh:mm:ss").ToUpper().Contains(searchText));
+                            x.CurrentDate.ToString("MMM dd, yyyy hh:mm:ss").ToUpper().Contains(searchText));
             }
             // The bound collection is cleared and refilled in place instead of being replaced, so
             // the ListView keeps the same ItemsSource and is updated through its collection
