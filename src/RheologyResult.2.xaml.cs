@@ -564,9 +564,10 @@ namespace Phoneword
                 frameRheologyModel.IsVisible = false;
             }
 
-            // The parse result is ignored. A missing DAQRate keeps captureInterval as it is (0.5 s
-            // at first); an invalid one leaves it at 0.
-            double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("DAQRate", captureInterval)), out captureInterval);
+            // A missing, invalid or non-positive DAQRate keeps captureInterval as it is (0.5 s at
+            // first), so the timer never gets a zero interval.
+            if (double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("DAQRate", captureInterval)), out double daqRate) && daqRate > 0)
+                captureInterval = daqRate;
         }
 
         private void updatePlot(bool PlotFittedData = false)

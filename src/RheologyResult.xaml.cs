@@ -418,7 +418,8 @@ namespace Phoneword
                 return; 
             }
             // A Duration of -1 on a Heat step means "heat until the temperature is good" instead
-            // of running for a fixed time. SetHeating is sent only once, guarded by heatingStep.
+            // of running for a fixed time. SetHeating is sent once per such step, guarded by
+            // heatingStep.
             if(currentTestStep.Duration == -1 && currentTestStep.State == "Heat")
             {
                 if (heatingStep == false)
@@ -430,7 +431,8 @@ namespace Phoneword
                 }
                 // Once the temperature is reached, the step advances and the spindle is set to 600
                 // RPM. testBuilderState is reset to 0 so the next step starts its state machine
-                // from the beginning.
+                // from the beginning, and heatingStep so a next heat step sends its own setpoint.
+                // A heat step that was the last one finishes the test.
                 if (temperatureGood(ProcessedData, currentTestStep) == true)
                 { 
                     currentStep++;
@@ -441,6 +443,11 @@ namespace Phoneword
                     connectImage.EnabledImage = "connect0.png";
                     connectImage.DisabledImage = "connect1.png";
                     testBuilderState = 0;
+                    heatingStep = false;
+                    if (currentStep >= testSteps.Count)
+                    {
+                        StopTest(true);
+                    }
                 }
             }
             else
@@ -526,10 +533,9 @@ namespace Phoneword
                     case 2:
                         // send rpm, wait until complete
                         m900.SetSpeed(step.RPM);
-                        // Exact equality is used here, so the step waits until the reported RPM
-                        // matches the requested RPM exactly. SetSpeed is sent again on every
-                        // sample while it waits.
-                        if (ProcessedData.RPM == step.RPM)
+                        // The step waits until the reported RPM is within 0.5 of the requested
+                        // RPM. SetSpeed is sent again on every sample while it waits.
+                        if (Math.Abs(ProcessedData.RPM - step.RPM) < 0.5)
                         {
                             testBuilderState = 3;
                             stepStartTime = DateTime.Now.ToOADate();
@@ -614,7 +620,7 @@ namespace Phoneword
 
                     case 2:
                         m900.SetSpeed(step.RPM);
-                        if (ProcessedData.RPM == step.RPM)
+                        if (Math.Abs(ProcessedData.RPM - step.RPM) < 0.5)
                         {
                             testBuilderState = 4;
 

@@ -35,6 +35,14 @@ namespace Phoneword.Tests
                 TestPlatform.StartApp(device);
                 TapRow("lst", 0);
                 OnPage<RheologyTest>();
+                // A setup page left with Back stores its sampling interval, here 0, and the wait for
+                // temperature (tolerance); the builder runs below still capture (at 0.5 s).
+                TapRow("lst", 1);
+                OnPage<RheologySetup>();
+                Type("txtSetInterval", "0");
+                Check("radioTempTolerance");
+                Back();
+                OnPage<RheologyTest>();
                 TapRow("lstTimeBased", 2);
                 Picker tests = Named<Picker>(OnPage<TestBuilder>(), "cbTestBuilder");
 
@@ -92,6 +100,24 @@ namespace Phoneword.Tests
                 List<ManualPlot> points = PlotDataInterface.GetPlotFromFile(archived);
                 Assert.Equal(new[] { 600.0, 100.0 }, points.Select(p => p.RPM).Where(r => r > 0).Distinct());
                 Assert.All(points.Where(p => p.RPM > 0), p => Assert.Equal(Viscometer.Fluid.Newtonian(100).Dial(p.RPM), p.DialReading, 1));
+
+                // A stored plan with a speed the instrument reports rounded (33.333 as 33.33) and two
+                // heat-until-temperature steps, the last step one of them, runs to its end.
+                device.HeatTimeConstant = 0.5;
+                TestBuilderDatabase.Instance().SaveItem(new List<TestBuilderStep>
+                {
+                    new TestBuilderStep { Name = "Heats", StepNumber = 1, State = "Rotate", RPM = 33.333, Duration = 1, Temperature = -1 },
+                    new TestBuilderStep { Name = "Heats", StepNumber = 2, State = "Heat", RPM = 300, Duration = -1, Temperature = 40 },
+                    new TestBuilderStep { Name = "Heats", StepNumber = 3, State = "Heat", RPM = 300, Duration = -1, Temperature = 45 },
+                });
+                Host.Platform.RunAsync(() => Current.Navigation.PushAsync(new RheologyResult(8, "Heats", false), false));
+                Assert.Equal("Test Builder - Heats", Text("lblTestType"));
+                logStart = log.ToString().Length;
+                Tap("imgPlay");
+                Until(() => Text("lblStatus") == "Test stopped", "the end of the stored plan", 20);
+                // The heater is set to each heat step's temperature, then off.
+                Assert.Equal(new[] { "40", "45", "0" }, Regex.Matches(log.ToString().Substring(logStart), @"< Q(\S+)").Cast<Match>().Select(m => m.Groups[1].Value).Where(q => q != "-1"));
+                Assert.Contains(new DBInterface().GetAllArchivedData(), t => t.TestName == "Heats" && t.TestType == 8);
             }
             finally
             {
