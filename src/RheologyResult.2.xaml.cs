@@ -313,9 +313,9 @@ namespace Phoneword
             }
             else
             {
-                // currentStep can equal testSteps.Count after the last step. A tick at that moment
-                // would index past the end.
-                if (testSteps[currentStep].Capturing)
+                // currentStep can equal testSteps.Count after the last step, until StopTest stops
+                // the timer; a tick at that moment records nothing.
+                if (currentStep < testSteps.Count && testSteps[currentStep].Capturing)
                 {
                     if (testStartTime == -1.0)
                     {

@@ -92,10 +92,10 @@ namespace Phoneword
             averageBufferTime = OptionsInterface.getAveragingTime();
             conditioningTime = OptionsInterface.getConditioningTime();
             testingDisabled = TestingDisabled;
+            deviceModel = ReadProperty.ReadString(ReadProperty.GetProperty("DefaultDevice", ""));
             setBindings();
             rheologyModels = new List<string>() { "API RP 13D", "Power Law", "Bingham Plastic", "Herschel-Bulkley (Fit)" };
             cbModel.ItemsSource = rheologyModels;
-            deviceModel = ReadProperty.ReadString(ReadProperty.GetProperty("DefaultDevice", ""));
         }
 
 
@@ -134,6 +134,7 @@ namespace Phoneword
                 rheology.Gel10Sec = testData.Rheology.Gel10Sec;
                 rheology.Gel10Min = testData.Rheology.Gel10Min;
                 rheology.Gel30Min = testData.Rheology.Gel30Min;
+                plotData.Clear();
                 plotData.Add(new KeyValuePair<double, double>(600, rheology.R600));
                 plotData.Add(new KeyValuePair<double, double>(300, rheology.R300));
                 plotData.Add(new KeyValuePair<double, double>(200, rheology.R200));
@@ -373,7 +374,10 @@ namespace Phoneword
                 options2.Description = "Test could not be started";
                 options2.IsClickable = false;
 
-                await DependencyService.Get<IToastNotificator>().Notify(options2);
+                if (notificator != null)
+                {
+                    await notificator.Notify(options2);
+                }
                 playImage.ButtonEnabled = true;
             }
         }
