@@ -92,10 +92,10 @@ namespace Phoneword
             averageBufferTime = OptionsInterface.getAveragingTime();
             conditioningTime = OptionsInterface.getConditioningTime();
             testingDisabled = TestingDisabled;
+            deviceModel = ReadProperty.ReadString(ReadProperty.GetProperty("DefaultDevice", ""));
             setBindings();
             rheologyModels = new List<string>() { "API RP 13D", "Power Law", "Bingham Plastic", "Herschel-Bulkley (Fit)" };
             cbModel.ItemsSource = rheologyModels;
-            deviceModel = ReadProperty.ReadString(ReadProperty.GetProperty("DefaultDevice", ""));
         }
 
 
@@ -134,6 +134,7 @@ namespace Phoneword
                 rheology.Gel10Sec = testData.Rheology.Gel10Sec;
                 rheology.Gel10Min = testData.Rheology.Gel10Min;
                 rheology.Gel30Min = testData.Rheology.Gel30Min;
+                plotData.Clear();
                 plotData.Add(new KeyValuePair<double, double>(600, rheology.R600));
                 plotData.Add(new KeyValuePair<double, double>(300, rheology.R300));
                 plotData.Add(new KeyValuePair<double, double>(200, rheology.R200));
@@ -373,7 +374,10 @@ namespace Phoneword
                 options2.Description = "Test could not be started";
                 options2.IsClickable = false;
 
-                await DependencyService.Get<IToastNotificator>().Notify(options2);
+                if (notificator != null)
+                {
+                    await notificator.Notify(options2);
+                }
                 playImage.ButtonEnabled = true;
             }
         }
@@ -418,7 +422,8 @@ namespace Phoneword
                 return; 
             }
             // A Duration of -1 on a Heat step means "heat until the temperature is good" instead
-            // of running for a fixed time. SetHeating is sent only once, guarded by heatingStep.
+            // of running for a fixed time. SetHeating is sent once per such step, guarded by
+            // heatingStep.
             if(currentTestStep.Duration == -1 && currentTestStep.State == "Heat")
             {
                 if (heatingStep == false)
@@ -430,7 +435,8 @@ namespace Phoneword
                 }
                 // Once the temperature is reached, the step advances and the spindle is set to 600
                 // RPM. testBuilderState is reset to 0 so the next step starts its state machine
-                // from the beginning.
+                // from the beginning, and heatingStep so a next heat step sends its own setpoint.
+                // A heat step that was the last one finishes the test.
                 if (temperatureGood(ProcessedData, currentTestStep) == true)
                 { 
                     currentStep++;
@@ -441,6 +447,11 @@ namespace Phoneword
                     connectImage.EnabledImage = "connect0.png";
                     connectImage.DisabledImage = "connect1.png";
                     testBuilderState = 0;
+                    heatingStep = false;
+                    if (currentStep >= testSteps.Count)
+                    {
+                        StopTest(true);
+                    }
                 }
             }
             else
@@ -526,10 +537,9 @@ namespace Phoneword
                     case 2:
                         // send rpm, wait until complete
                         m900.SetSpeed(step.RPM);
-                        // Exact equality is used here, so the step waits until the reported RPM
-                        // matches the requested RPM exactly. SetSpeed is sent again on every
-                        // sample while it waits.
-                        if (ProcessedData.RPM == step.RPM)
+                        // The step waits until the reported RPM is within 0.5 of the requested
+                        // RPM. SetSpeed is sent again on every sample while it waits.
+                        if (Math.Abs(ProcessedData.RPM - step.RPM) < 0.5)
                         {
                             testBuilderState = 3;
                             stepStartTime = DateTime.Now.ToOADate();
@@ -614,7 +624,7 @@ namespace Phoneword
 
                     case 2:
                         m900.SetSpeed(step.RPM);
-                        if (ProcessedData.RPM == step.RPM)
+                        if (Math.Abs(ProcessedData.RPM - step.RPM) < 0.5)
                         {
                             testBuilderState = 4;
 
