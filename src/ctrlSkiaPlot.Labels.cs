@@ -6,7 +6,7 @@ namespace Phoneword
 {
     /// <summary>
     /// Result captions on the plot (HydraulicsResult puts its yield point, flow index and loss
-    /// texts there): each non-empty caption is one line at the top right of the plot window.
+    /// texts there): each non-empty line of each caption is a line at the top right of the plot window.
     /// </summary>
     public partial class ctrlSkiaPlot
     {
@@ -40,7 +40,7 @@ namespace Phoneword
             textPaint.TextSize = 20;
             textPaint.TextAlign = SKTextAlign.Right;
             double startTextY = plotTop + textPaint.TextSize + 10;
-            foreach (string label in new string[] { labelYP, labelMPLN, labelMPLN1 })
+            foreach (string label in string.Join("\n", labelYP, labelMPLN, labelMPLN1).Split('\n'))
             {
                 if (!string.IsNullOrEmpty(label))
                 {
