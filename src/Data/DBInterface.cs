@@ -163,6 +163,12 @@ namespace Phoneword.Data
             item.R300 = CurrentData.Rheology.R300;
             item.R6 = CurrentData.Rheology.R6;
             item.R600 = CurrentData.Rheology.R600;
+            item.PV = CurrentData.Rheology.PV;
+            item.YP = CurrentData.Rheology.YP;
+            item.LSYP = CurrentData.Rheology.LSYP;
+            item.MPLN = CurrentData.Rheology.MPLN;
+            item.MPLK = CurrentData.Rheology.MPLK;
+            item.MPLTY = CurrentData.Rheology.MPLTy;
             item.RheologyComments = CurrentData.RheologyComments;
             item.RheologyTemperature = CurrentData.Rheology.Temperature;
             item.PlotDataFile = CurrentData.PlotDataFile;
@@ -391,6 +397,12 @@ namespace Phoneword.Data
                 Data.Rheology.R300 = item.R300;
                 Data.Rheology.R6 = item.R6;
                 Data.Rheology.R600 = item.R600;
+                Data.Rheology.PV = item.PV;
+                Data.Rheology.YP = item.YP;
+                Data.Rheology.LSYP = item.LSYP;
+                Data.Rheology.MPLN = item.MPLN;
+                Data.Rheology.MPLK = item.MPLK;
+                Data.Rheology.MPLTy = item.MPLTY;
                 Data.RheologyComments = item.RheologyComments;
                 Data.Rheology.Temperature = item.RheologyTemperature;
                 Data.TestType = item.TestType;

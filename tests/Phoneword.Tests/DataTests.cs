@@ -25,6 +25,8 @@ namespace Phoneword.Tests
             test.TestType = 0;
             test.Keywords = keywords;
             test.Rheology.R600 = 61.5;
+            test.Rheology.PV = 21.5;
+            test.Rheology.MPLTy = 3.25;
             test.CurrentDate = DateTime.Now;
             db.ArchiveCurrentData(test);
             // The result page saves its data as the current test when it goes: the archive keeps
@@ -60,6 +62,7 @@ namespace Phoneword.Tests
             TestData listed = db.GetAllArchivedData().Single(t => t.DBID == id);
             Assert.Equal(keyword, listed.Keywords);
             Assert.Equal(61.5, listed.Rheology.R600);
+            Assert.Equal(new[] { 21.5, 3.25 }, new[] { listed.Rheology.PV, listed.Rheology.MPLTy });
             Assert.Equal(id, db.GetKeywordSearchItems(keyword.ToLower()).Single().DBID);
             Assert.Empty(db.GetKeywordSearchItems(keyword + "x"));
             Assert.NotEqual(id, db.GetCurrentData().DBID);
@@ -79,6 +82,7 @@ namespace Phoneword.Tests
             TestData current = db.GetCurrentData();
             Assert.Equal(lastVisited.DBID, current.DBID);
             Assert.Equal("reopen", current.Keywords);
+            Assert.Equal(new[] { 21.5, 3.25 }, new[] { current.Rheology.PV, current.Rheology.MPLTy });
             Assert.Single(db.GetAllArchivedData(), t => t.DBID == archived);
         }
 
