@@ -61,11 +61,11 @@ namespace Phoneword {
         }
 
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, so this update runs off the
-        /// UI thread.
+        /// System.Timers.Timer raises Elapsed on a thread-pool thread, so the update that sets the
+        /// bound properties is handed to the UI thread.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e) {
-            this.UpdateConnection();
+            Device.BeginInvokeOnMainThread(this.UpdateConnection);
         }
 
         private void UpdateConnection() {
@@ -90,7 +90,8 @@ namespace Phoneword {
         }
         
         private void M900_OnDisconnected(string HostAddress, int PortNumber) {
-            this.UpdateConnection();
+            // Raised on the link's timer thread when its watchdog drops the link.
+            Device.BeginInvokeOnMainThread(this.UpdateConnection);
         }
 
         private void M900_OnConnectionFailed(string HostAddress, int PortNumber) {

@@ -43,9 +43,12 @@ namespace Phoneword.Tests
                 HomePage home = Assert.IsType<HomePage>(Current);
                 var modules = Host.Platform.Run(() => home.FindByName<ListView>("lst").ItemsSource.Cast<ModuleNames>().Select(m => m.ModuleTitle).ToList());
                 Assert.Equal(new[] { "Standard Rheology Test", "Hydraulics Analysis", "Calibrations", "Settings", "Browse Database" }, modules);
-                // The status line under the title polls the link once a second.
+                // The status line under the title polls the link once a second, on the main thread.
                 InterfaceStatus status = Host.Platform.Run(() => home.Descendants().OfType<InterfaceStatus>().Single());
-                Until(() => Named<Label>(status, "lblStatus").Text == "Model M900 - WiFi Connected", "Home shows the connection");
+                var onMainThread = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+                status.PropertyChanged += (sender, e) => { if (e.PropertyName == "StatusText") onMainThread.Enqueue(Host.Platform.IsMainThread); };
+                Until(() => Named<Label>(status, "lblStatus").Text == "Model M900 - WiFi Connected" && onMainThread.Count > 0, "Home shows the connection");
+                Assert.DoesNotContain(false, onMainThread);
                 Assert.True(OptionsInterface.GetWifiInterface().IsConnected);
                 Assert.Empty(Host.Platform.Dialogs);
             }
