@@ -44,15 +44,14 @@ namespace Phoneword.Models
         }
 
         /// <summary>
-        /// Backed by testOrder and notifies "TestOrder", not "StepNumber", so a binding to
-        /// StepNumber will not update on change.
+        /// Backed by testOrder.
         /// </summary>
         public int StepNumber
         {
             set
             {
                 testOrder = value;
-                OnPropertyChanged("TestOrder");
+                OnPropertyChanged("StepNumber");
             }
             get { return testOrder; }
         }

@@ -20,9 +20,9 @@ namespace Phoneword.Models
 
             foreach (TestStep step in StandardTestNoGels(Temperature)) { testSchedule.Add(step); }
 
-            // Gel step numbers continue from the count of base steps, so they follow on from the
-            // last base step when the heat step is present.
-            int offset = testSchedule.Count;
+            // Gel step numbers continue from the last base step's number, with or without the heat
+            // step.
+            int offset = testSchedule[testSchedule.Count - 1].StepNumber;
 
             // Each gel block conditions at 600 RPM for 10 s, holds static at 0 RPM, then reads for
             // 10 s at 3 RPM; only the reading step carries a GelStep label.
