@@ -1,6 +1,7 @@
 using Phoneword.Data;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -222,24 +223,25 @@ namespace Phoneword
 
             }
 
-            // Cleared even when the link was already down, so the next Connect starts from a clean
-            // state.
+            // Closed and cleared even when the link was already down, so the next Connect starts
+            // from a clean state.
+            socket?.Close();
             socket = null;
         }
 
         public void SetSpeed(double RPM)
         {
-            // Negative speeds are ignored silently. RPM.ToString() uses the current culture, so a
-            // fractional value may be sent with a comma.
+            // Negative speeds are ignored silently. The number is sent with a decimal point
+            // whatever the culture, since the device reads a comma as a field separator.
             if (IsConnected && RPM >= 0)
             {
-                string msg = "S" + RPM.ToString();
+                string msg = "S" + RPM.ToString(CultureInfo.InvariantCulture);
                 SendData(msg);
             }
         }
         public void SetHeating(double tempC)
         {
-            string msg = "Q" + tempC.ToString();
+            string msg = "Q" + tempC.ToString(CultureInfo.InvariantCulture);
             SendData(msg);
         }
 
@@ -308,19 +310,17 @@ namespace Phoneword
         {
             if (value >= 0)
             {
-                return string.Format("{0:F4}", value);
+                return string.Format(CultureInfo.InvariantCulture, "{0:F4}", value);
             }
             else
             {
-                return string.Format("{0:F3}", value);
+                return string.Format(CultureInfo.InvariantCulture, "{0:F3}", value);
             }
         }
         public void Set800ETemperatureCalibration(double Slope, double Offset)
         {
-            // Each string is taken from the other argument, so the value sent first is Offset and
-            // the value sent second is Slope.
-            string SlopeString = FormatTo6Char(Offset);
-            string OffsetString = FormatTo6Char(Slope);
+            string SlopeString = FormatTo6Char(Slope);
+            string OffsetString = FormatTo6Char(Offset);
 
             // The explicit "\r" means SendData will not append a second one.
             string myCommand = "t" + SlopeString + "," + OffsetString + "\r";
@@ -360,15 +360,17 @@ namespace Phoneword
             {
                 lock (BufferMutexLock)
                 {
-                    // In non-blocking mode Receive throws instead of waiting when no data is
-                    // present. The catch below then returns null.
+                    // Receive is called only once Poll has seen data, waiting at most the rest of the
+                    // 5 s, so the non-blocking socket never throws for want of data.
                     if (socket != null) socket.Blocking = false; // must be non-blocking to quit waiting at some point.
 
-                    // keep waiting until ">" found. (waited in VHM with a 5 sec timeout.)
-                    while (!buffer.Contains(">"))
+                    // keep waiting until ">" and the 30 characters of P, I and D after it are in.
+                    // (waited in VHM with a 5 sec timeout.)
+                    while (buffer.IndexOf(">") < 0 || buffer.Length - buffer.IndexOf(">") - 1 < 30)
                     {
                         if (!IsConnected)
                         {
+                            disableUCommand = false;
                             return null;
                         }
 
@@ -406,22 +408,23 @@ namespace Phoneword
                                         // above, so their count is used directly.
                                         bytesRead = Length;
                                     }
-                                    else if (socket != null)
+                                    else if (socket != null && socket.Poll((int)((5 - currentValue) * 1000000), SelectMode.SelectRead))
                                     {
                                         bytesRead = socket.Receive(myBytes);
                                     }
                                 }
                                 else
                                 {
+                                    disableUCommand = false;
                                     return null;
                                 }
                             }
-                            else return null;
+                            else { disableUCommand = false; return null; }
                         }
                         catch (Exception exc)
                         {
-                            // Returning here leaves disableUCommand set, so the timer keeps
-                            // skipping its polls from then on.
+                            // The timer's polls are let go again, as on success.
+                            disableUCommand = false;
                             return null;
                         }
 
@@ -438,9 +441,10 @@ namespace Phoneword
                     {
                         int tempInd = buffer.IndexOf(">");
                         // Drops everything up to and including the first ">", so parsing starts at
-                        // the P field. This needs at least 30 characters after the marker or
-                        // Substring throws.
+                        // the P field. A set cut short (a later marker with fewer than 30
+                        // characters after it) is asked for again below.
                         buffer = buffer.Substring(tempInd + 1, buffer.Length - tempInd - 1);
+                        if (buffer.Length < 30) break;
                         result.PID_P = buffer.Substring(0, 10).Trim();
 
                         result.PID_I = buffer.Substring(10, 10).Trim();
@@ -453,7 +457,7 @@ namespace Phoneword
 
                         bool good = true;
 
-                        if (double.TryParse(result.PID_P, out double value))
+                        if (double.TryParse(result.PID_P, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
                         {
                             PID_P = value;
                         }
@@ -462,7 +466,7 @@ namespace Phoneword
                             good = false;
                         }
 
-                        if (double.TryParse(result.PID_I, out value))
+                        if (double.TryParse(result.PID_I, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                         {
                             PID_I = value;
                         }
@@ -471,7 +475,7 @@ namespace Phoneword
                             good = false;
                         }
 
-                        if (double.TryParse(result.PID_D, out value))
+                        if (double.TryParse(result.PID_D, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                         {
                             PID_D = value;
                         }
@@ -522,15 +526,13 @@ namespace Phoneword
 
             string myCommand = "H" + Ps + "," + Is + "," + Ds + "\r";
 
-            // Uses socket directly, so over USB with a null socket this throws instead of sending.
-            if (socket.Connected)
+            if (IsConnected)
                 SendData(myCommand);
         }
 
 
         /// <summary>
         /// Sends "V" and reads once, returning true only when the reply contains "VERSION 1.0".
-        /// This path requires a socket.
         /// </summary>
         public bool getVersion()
         {
@@ -553,7 +555,7 @@ namespace Phoneword
             string outsideTempBuf = "V\r";
 
             
-            if (socket.Connected)
+            if (IsConnected)
             {
                 SendData(outsideTempBuf); // reset to prevent same-string get double-detected
                 System.Threading.Thread.Sleep(300);
@@ -567,18 +569,22 @@ namespace Phoneword
 
                 int bytesRead = 0;
 
-                // Dereferences socket with no null check, so the method cannot be used over USB.
-                myBytes = new Byte[socket.ReceiveBufferSize];
+                // Over USB the reply is pulled by usb.Receive, as in Get800EPIDCalibration.
+                myBytes = usb.IsConnected() ? usb.Receive() : new Byte[socket.ReceiveBufferSize];
 
                 if (IsConnected)
                 {
                     DateTime current = DateTime.Now;
                     double equ = (current.ToOADate() - now) * 86400;
 
-                    if (equ < 5 && socket != null)
+                    if (usb.IsConnected())
                     {
-                        // A single non-blocking read after the 300 ms wait. If the reply is not
-                        // there yet this throws and the method fails.
+                        bytesRead = myBytes.Length;
+                    }
+                    else if (equ < 5 && socket != null && socket.Poll((int)((5 - equ) * 1000000), SelectMode.SelectRead))
+                    {
+                        // A single read after the 300 ms wait; a reply not there yet is waited
+                        // for until 5 s after the request.
                         bytesRead = socket.Receive(myBytes);
                     }
                 }
@@ -779,7 +785,7 @@ namespace Phoneword
                 data.ShearRate = buffer.Substring(42, 10).Trim();
                 data.Viscosity = buffer.Substring(52, 10).Trim();
                 data.SampleTemp = buffer.Substring(62, 10).Trim();
-                data.DisplayTemp = TemperatureInterface.getTempUnitPreference(data.SampleTemp);
+                data.DisplayTemp = TemperatureInterface.getTempUnitPreference(double.TryParse(data.SampleTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out double sample) ? sample.ToString() : data.SampleTemp);
                 data.DR = buffer.Substring(72, 10).Trim();
                 data.SetTemp = "0";
 
@@ -795,7 +801,7 @@ namespace Phoneword
                 data.Mode = buffer.Substring(8, 4).Trim();
                 data.RPM = buffer.Substring(12, 10).Trim();
                 data.SampleTemp = buffer.Substring(22, 10).Trim();
-                data.DisplayTemp = TemperatureInterface.getTempUnitPreference(data.SampleTemp);
+                data.DisplayTemp = TemperatureInterface.getTempUnitPreference(double.TryParse(data.SampleTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out double sample) ? sample.ToString() : data.SampleTemp);
                 data.DR = buffer.Substring(32, 10).Trim();
                 data.SetTemp = buffer.Substring(42, 10).Trim();
                 data.PID_P = "0";
@@ -803,23 +809,23 @@ namespace Phoneword
                 data.PID_D = "0";
 
                 //emulate other data from DR and RPM
-                if (double.TryParse(data.DR, out double value1))
+                if (double.TryParse(data.DR, NumberStyles.Float, CultureInfo.InvariantCulture, out double value1))
                 {
                     // The 800E does not send stress, rate or viscosity, so they are computed from
                     // DR and RPM. For example, DR 10 at 300 RPM gives stress 10.67, rate 510.69
                     // and viscosity 10.
-                    data.ShearStress = (1.067 * value1).ToString();
+                    data.ShearStress = (1.067 * value1).ToString(CultureInfo.InvariantCulture);
                 }
 
-                if (double.TryParse(data.RPM, out value1))
+                if (double.TryParse(data.RPM, NumberStyles.Float, CultureInfo.InvariantCulture, out value1))
                 {
-                    data.ShearRate = (1.7023 * value1).ToString();
+                    data.ShearRate = (1.7023 * value1).ToString(CultureInfo.InvariantCulture);
                 }
 
-                if (double.TryParse(data.DR, out value1) && double.TryParse(data.RPM, out double value2))
+                if (double.TryParse(data.DR, NumberStyles.Float, CultureInfo.InvariantCulture, out value1) && double.TryParse(data.RPM, NumberStyles.Float, CultureInfo.InvariantCulture, out double value2))
                 {
                     // Zero RPM gives a viscosity of 0 to avoid dividing by zero.
-                    data.Viscosity = (value2 > 0) ? ((value1 * 300 / value2).ToString()) : ("0");
+                    data.Viscosity = (value2 > 0) ? ((value1 * 300 / value2).ToString(CultureInfo.InvariantCulture)) : ("0");
                 }
             }
 
@@ -865,7 +871,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.RPM, out parsedValue))
+            if (double.TryParse(Data.RPM, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 DialRPM = parsedValue;
             }
@@ -876,14 +882,14 @@ namespace Phoneword
 
 
 
-            if (double.TryParse(Data.RawEncoder, out parsedValue))
+            if (double.TryParse(Data.RawEncoder, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 DialBuffer = parsedValue;
             }
 
 
 
-            if (double.TryParse(Data.ShearStress, out parsedValue))
+            if (double.TryParse(Data.ShearStress, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 // The received stress is scaled by 0.2088 before it is published.
                 ShearStress = 0.2088 * parsedValue;
@@ -893,7 +899,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.ShearRate, out parsedValue))
+            if (double.TryParse(Data.ShearRate, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 ShearRate = parsedValue;
             }
@@ -902,7 +908,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.Viscosity, out parsedValue))
+            if (double.TryParse(Data.Viscosity, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 Viscosity = parsedValue;
             }
@@ -911,7 +917,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.PID_P, out parsedValue))
+            if (double.TryParse(Data.PID_P, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 PID_P = parsedValue;
             }
@@ -920,7 +926,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.PID_I, out parsedValue))
+            if (double.TryParse(Data.PID_I, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 PID_I = parsedValue;
             }
@@ -929,7 +935,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.PID_D, out parsedValue))
+            if (double.TryParse(Data.PID_D, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 PID_D = parsedValue;
             }
@@ -938,7 +944,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.SetTemp, out parsedValue))
+            if (double.TryParse(Data.SetTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 setTemp = parsedValue;
             }
@@ -948,7 +954,7 @@ namespace Phoneword
             }
 
             // temperature data is different - we will check if 2 for bad data and reset to last good temp
-            if (double.TryParse(Data.SampleTemp, out parsedValue))
+            if (double.TryParse(Data.SampleTemp, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 //we occasionally get a temperature of ZERO - we will check for this and use the last known good value
                 if ((parsedValue <= 2) && (lastValidTemp > 2))
@@ -973,7 +979,7 @@ namespace Phoneword
                 good = false;
             }
 
-            if (double.TryParse(Data.DR, out parsedValue))
+            if (double.TryParse(Data.DR, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
                 DR = parsedValue;
             }

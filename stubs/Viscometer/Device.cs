@@ -74,7 +74,9 @@ namespace Viscometer
         public string Version { get; set; } = "1.0";
         /// <summary>While set, the device reads commands and neither acts on nor answers them.</summary>
         public bool Silent { get; set; }
-        /// <summary>Where received commands (other than the "U" poll) are written, if set.</summary>
+        /// <summary>Milliseconds the device takes over its answers to "V" and "U5" (the "U" poll is answered at once).</summary>
+        public int ReplyDelay { get; set; }
+        /// <summary>Where received commands (other than the "U" poll) are written, if set, silent or not.</summary>
         public TextWriter Log { get; set; }
 
         /// <summary>Listens on 127.0.0.1; model "M900" or "800E"; port 0 takes a free port. Returns the port.</summary>
@@ -129,10 +131,13 @@ namespace Viscometer
                     {
                         if (ch == '\n') continue;
                         if (ch != '\r') { command.Append(ch); continue; }
-                        string reply = Silent ? null : Answer(command.ToString());
+                        string cmd = command.ToString();
                         command.Clear();
+                        if (cmd.Length > 0 && cmd != "U") Log?.WriteLine("< " + cmd);
+                        string reply = Silent ? null : Answer(cmd);
                         if (reply != null)
                         {
+                            if (cmd != "U") await Task.Delay(ReplyDelay);
                             byte[] b = Encoding.ASCII.GetBytes(reply);
                             await stream.WriteAsync(b, 0, b.Length);
                         }
@@ -150,7 +155,6 @@ namespace Viscometer
         string Answer(string cmd)
         {
             if (cmd.Length == 0) return null;
-            if (cmd != "U") Log?.WriteLine("< " + cmd);
             string[] args = cmd.Substring(1).Split(',');
             lock (state)
             {
@@ -163,11 +167,10 @@ namespace Viscometer
                     case 'V':
                         return "VISCOMETER " + model + " VERSION " + Version + "\r\n>";
                     case 'S':
-                        // The app formats the speed in its culture, so a decimal comma is read too.
-                        if (Number(cmd.Substring(1).Replace(',', '.'), out double r) && r >= 0) rpm = r;
+                        if (Number(cmd.Substring(1), out double r) && r >= 0) rpm = r;
                         break;
                     case 'Q':
-                        if (Number(cmd.Substring(1).Replace(',', '.'), out double q))
+                        if (Number(cmd.Substring(1), out double q))
                         {
                             UpdateCup();
                             heaterTarget = q;
@@ -180,8 +183,8 @@ namespace Viscometer
                         }
                         break;
                     case 't':
-                        // Interface900 sends the offset first, then the slope.
-                        if (args.Length == 2 && Number(args[0], out double offset) && Number(args[1], out double slope))
+                        // The slope first, then the offset.
+                        if (args.Length == 2 && Number(args[0], out double slope) && Number(args[1], out double offset))
                         {
                             tempOffset = offset; tempSlope = slope;
                         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -88,31 +89,50 @@ namespace Phoneword.Tests
         public async Task Model800E_RecordDerivedFromDialAndSpeed_VersionAndPid()
         {
             var fluid = new Fluid(5, 0.8, 0.6);
+            var log = new StringWriter();
+            device.Log = TextWriter.Synchronized(log);
             Interface900 link = Link("800E", fluid);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            // On a tablet set to a comma-decimal language the device's numbers still go both ways
+            // with a decimal point.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
+                // With nothing answered while connecting, no record waits in the link; a slow
+                // version answer is waited for.
+                device.Silent = true;
                 await link.Connect();
-                link.SetHeating(50);
+                link.SetHeating(0);
+                Assert.True(SpinWait.SpinUntil(() => log.ToString().Contains("< Q0"), 3000));
+                device.Silent = false;
+                device.ReplyDelay = 600;
+                Assert.True(link.getVersion());
+
+                link.SetHeating(48.5);
                 link.SetSpeed(200);
-                ProcessedData d = Next(r => r.RPM == 200 && r.SetTemp == 50);
+                ProcessedData d = Next(r => r.RPM == 200 && r.SetTemp == 48.5);
                 // The 800E sends only speed, temperatures and dial; the rest is derived from them.
                 double dial = Math.Round(fluid.Dial(200), 2);
                 Assert.Equal(dial, d.DR, 6);
                 Assert.Equal(0.2088 * 1.067 * dial, d.ShearStress, 6);
                 Assert.Equal(1.7023 * 200, d.ShearRate, 6);
                 Assert.Equal(dial * 300 / 200, d.Viscosity, 6);
+                // The cup lies between the room's 25 °C and the heater's target.
+                Assert.InRange(Phoneword.Data.TemperatureInterface.convertToCelsius(double.Parse(d.DisplayTemp)), 25, 48.5);
 
-                Assert.True(link.getVersion());
-
+                link.Set800ETemperatureCalibration(1.5, -2);
                 link.Set800EPIDCalibration(2.5, 0.25, 0.05);
+                // The slow answer is waited for, past a record already in the link.
                 ProcessedData pid = link.Get800EPIDCalibration();
                 Assert.Equal(new[] { 2.5, 0.25, 0.05 }, new[] { pid.PID_P, pid.PID_I, pid.PID_D });
+                Assert.Contains("< t1.5000,-2.000\n", log.ToString().Replace("\r", ""));
 
                 // Polling resumes after the exchanges.
                 Next(r => r.RPM == 200);
             }
             finally
             {
+                CultureInfo.CurrentCulture = culture;
                 link.Disconnect();
             }
         }
@@ -148,6 +168,8 @@ namespace Phoneword.Tests
                 Next(d => true);
                 device.Silent = true;
                 Stopwatch quiet = Stopwatch.StartNew();
+                // An unanswered PID read gives up after 5 s and lets the polls and the watchdog go on.
+                Assert.Null(link.Get800EPIDCalibration());
 
                 Assert.True(dropped.Wait(15000));
                 Assert.True(quiet.Elapsed.TotalSeconds > 9.5, "dropped after " + quiet.Elapsed);
