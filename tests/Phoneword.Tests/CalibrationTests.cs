@@ -157,7 +157,7 @@ namespace Phoneword.Tests
             Assert.InRange(offset, -2.4, -2.1);
             Assert.Equal(slope, double.Parse(Stored("TemperatureCalibrationSlope"), CultureInfo.InvariantCulture));
             Assert.Equal(offset, double.Parse(Stored("TemperatureCalibrationOffset"), CultureInfo.InvariantCulture));
-            string sent = Host.Platform.Run(() => string.Format("< t{0:F3},{1:F4}", offset, slope));
+            string sent = string.Format(CultureInfo.InvariantCulture, "< t{0:F4},{1:F3}", slope, offset);
             Until(() => Last("< t") == sent, sent, 2);
             // The instrument now reports the cup, back at room temperature, as the reference would.
             Until(() => Math.Abs(sample - 24) < 0.05, "the calibrated reading", 10);
@@ -168,7 +168,7 @@ namespace Phoneword.Tests
             Assert.Contains("Slope = 1\nOffset = 0", Answer("OK"));
             Assert.Equal("1.0", Stored("TemperatureCalibrationSlope"));
             Assert.Equal("0.0", Stored("TemperatureCalibrationOffset"));
-            Until(() => Last("< t") == "< t0.0000,1.0000", "the reset sent", 2);
+            Until(() => Last("< t") == "< t1.0000,0.0000", "the reset sent", 2);
         }
 
         [Fact]
