@@ -86,7 +86,9 @@ namespace Phoneword
             updateReferenceDataPlot();
 
             // Only stored readings that are present and positive are plotted. They are added in
-            // the order 600, 300, 200, 100, matching the order updatePlot pairs them with.
+            // the order 600, 300, 200, 100, matching the order updatePlot pairs them with. The list
+            // is emptied first, as the page appears again when a page above it is closed.
+            listMeasured.Clear();
             if (calibrationData.MeasuredR600 != null)
             {
                 if (calibrationData.MeasuredR600 > 0)
@@ -114,7 +116,7 @@ namespace Phoneword
             FitCoefficient = testData.CalibrationData.FitCoefficient;
             OnPropertyChanged("FitCoefficient");
             // The temperature is shown in the user's preferred unit with two decimals.
-            txtSampleTemp.Text = string.Format("{0:F2}", TemperatureInterface.getTempUnitPreference(calibrationData.CalibrationTemperature).ToString());
+            txtSampleTemp.Text = string.Format("{0:F2}", TemperatureInterface.getTempUnitPreference(calibrationData.CalibrationTemperature));
             m900 = OptionsInterface.GetWifiInterface();
         }
 
@@ -162,7 +164,7 @@ namespace Phoneword
 
             // The temperature label follows the unit preference. Any value other than "Celsius" is
             // shown as Fahrenheit.
-            txtSampleTemp.Text = string.Format("{0:F2}", TemperatureInterface.getTempUnitPreference(calibrationData.CalibrationTemperature).ToString());
+            txtSampleTemp.Text = string.Format("{0:F2}", TemperatureInterface.getTempUnitPreference(calibrationData.CalibrationTemperature));
             lblTempText.Text = OptionsInterface.tempUnit.Equals("Celsius") ? "Sample Temp (°C)" : "Sample Temp (°F)";
         }
 
@@ -220,8 +222,10 @@ namespace Phoneword
                 return;
             }
 
-            // Each handler is removed before it is added, so repeated presses never attach it
-            // twice and fire it twice per update.
+            // The shared interface is taken again, so a press after a failed one checks the link
+            // anew. Each handler is removed before it is added, so repeated presses never attach
+            // it twice and fire it twice per update.
+            m900 = OptionsInterface.GetWifiInterface();
             m900.OnConnected -= M900_OnConnected;
             m900.OnConnected += M900_OnConnected;
             m900.OnDataUpdated -= M900_OnDataUpdated;
@@ -231,8 +235,9 @@ namespace Phoneword
             if (!m900.IsConnected)
             {
                 DisplayAlert("Connection Error", "WiFi Connection to " + deviceModel + " could not be established. Please check your WiFi connection.", "OK");
-                // After a failed connection the interface is dropped, so the navigation handlers
-                // skip stopping it.
+                // After a failed connection the handlers just attached are let go and the
+                // interface is dropped, so the navigation handlers skip stopping it.
+                StopTest();
                 m900 = null;
                 PlayImage.ButtonEnabled = true;
                 return;
@@ -251,6 +256,7 @@ namespace Phoneword
         {
             playImage.ButtonEnabled = false;
             imgSampleTemp.IsEnabled = false;
+            m900 = OptionsInterface.GetWifiInterface();
             m900.OnConnected -= M900_OnConnected;
             m900.OnConnected += M900_OnConnected;
             m900.OnDataUpdated -= M900_OnDataUpdated1;
@@ -260,6 +266,7 @@ namespace Phoneword
             if (!m900.IsConnected)
             {
                 DisplayAlert("Connection Error", "WiFi Connection to " + deviceModel + " could not be established. Please check your WiFi connection.", "OK");
+                StopTest();
                 m900 = null;
                 imgSampleTemp.IsEnabled = true;
                 playImage.ButtonEnabled = true;
@@ -326,8 +333,8 @@ namespace Phoneword
                 if (testStep.GelStep == string.Empty && testStep.State == "Rotate")
                 {
                     // The buffer holds only the samples from the last averaging window of this
-                    // step. If that window got no samples, Average throws.
-                    double dialAverage = averageBuffer.Average();
+                    // step. A window that got no samples (averaging time 0) takes this reading.
+                    double dialAverage = averageBuffer.Count > 0 ? averageBuffer.Average() : ProcessedData.DR;
                     // The reading is assigned by the measured speed, not by the step index. The
                     // speed must be within 0.5 rpm of a nominal speed, otherwise the average is
                     // discarded.
@@ -396,12 +403,13 @@ namespace Phoneword
         }
 
         /// <summary>
-        /// Resets the step index, buffer and measured points before the first speed command. The
-        /// timer only blinks the connection icon.
+        /// Resets the step index, buffer, measured points and readings before the first speed
+        /// command. The timer only blinks the connection icon.
         /// </summary>
         private void StartTest()
         {
             playImage.ButtonEnabled = false;
+            imgSampleTemp.IsEnabled = false;
             stopImage.ButtonEnabled = true;
             connectImage.ButtonVisible = true;
             stepStartTime = DateTime.Now.ToOADate();
@@ -409,6 +417,7 @@ namespace Phoneword
             averageBuffer = new List<double>();
             m900.SetSpeed(testSteps[currentStep].RPM);
             listMeasured.Clear();
+            calibrationData.MeasuredR600 = calibrationData.MeasuredR300 = calibrationData.MeasuredR200 = calibrationData.MeasuredR100 = null;
             updateReferenceDataPlot();
             timer = new System.Timers.Timer();
             timer.Interval = 500;
@@ -436,7 +445,7 @@ namespace Phoneword
             // Data updates arrive off the UI thread, so the text box is set on the main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                txtSampleTemp.Text = string.Format("{0:F2}", TemperatureInterface.getTempUnitPreference(calibrationData.CalibrationTemperature).ToString());
+                txtSampleTemp.Text = string.Format("{0:F2}", TemperatureInterface.getTempUnitPreference(calibrationData.CalibrationTemperature));
             });
         }
 
@@ -504,11 +513,12 @@ namespace Phoneword
             List<double> rpms = new List<double>();
             List<double> fitteddials = new List<double>();
             List<double> fittedrpms = new List<double>();
-            // The final plot indexes four measured and four reference points. The measured values
-            // are paired with 600, 300, 200, 100 in the order they were added.
+            // The final plot takes the four reference points and the measured points, each at its
+            // own speed; a reading left out for its speed leaves fewer than four.
             if (PlotFittedData)
             {
-                dials = new List<double>() { listMeasured[0].Value, listMeasured[1].Value, listMeasured[2].Value, listMeasured[3].Value };
+                dials = listMeasured.Select(x => x.Value).ToList();
+                rpms = listMeasured.Select(x => x.Key).ToList();
                 fitteddials = new List<double>() { listStandard[0].Value, listStandard[1].Value, listStandard[2].Value, listStandard[3].Value };
                 fittedrpms = new List<double> { 600, 300, 200, 100 };
 
@@ -527,7 +537,7 @@ namespace Phoneword
                     // The X axis runs from 0 to the highest reference speed, 600, in steps of 100.
                     ctrlSkiaPlot.SetXAxisScale(0, Math.Ceiling(listStandard.Max(x => x.Key)), 100);
                     ctrlSkiaPlot.AddFittedData(fittedrpms.ToArray(), fitteddials.ToArray());
-                    ctrlSkiaPlot.AddData(fittedrpms.ToArray(), dials.ToArray());
+                    ctrlSkiaPlot.AddData(rpms.ToArray(), dials.ToArray());
                 });
                 return;
             }

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Phoneword.Data;
 using Phoneword.Models;
 using Viscometer;
@@ -45,7 +46,7 @@ namespace Phoneword.Tests
         static string Comments() => "calibration " + Guid.NewGuid().ToString("N");
 
         [Fact]
-        public void Calibration_OfA100cPFluid_MeasuresTheStandardReadings_FitNearOne_AndIsArchived()
+        public async Task Calibration_OfA100cPFluid_MeasuresTheStandardReadings_FitNearOne_AndIsArchived()
         {
             Fluid fluid = Fluid.Newtonian(100);
             Start(fluid);
@@ -56,7 +57,17 @@ namespace Phoneword.Tests
             // The sample temperature is read first (about 5 s at 300 rpm).
             Tap("imgSampleTemp");
             Until(() => Enabled("imgSampleTemp"), "the sample temperature", 10);
-            Assert.Equal("25", Text("txtSampleTemp"));
+            Assert.Equal("25.00", Text("txtSampleTemp"));
+
+            // With the link down Play is refused each time it is pressed, and starts once it is back.
+            Interface900 wifi = OptionsInterface.GetWifiInterface();
+            wifi.Disconnect();
+            for (int press = 0; press < 2; press++)
+            {
+                Tap("imgPlay");
+                Assert.StartsWith("ALERT Connection Error:", Answer("OK"));
+            }
+            await wifi.Connect();
 
             // Conditioning, then 600, 300, 200 and 100 rpm, one step time each.
             Tap("imgPlay");
@@ -89,10 +100,28 @@ namespace Phoneword.Tests
             Assert.Equal(25, archived.CalibrationData.CalibrationTemperature, 1);
             Assert.Equal(fluid.Dial(600), archived.CalibrationData.MeasuredR600.Value, 1);
             Assert.Equal(fluid.Dial(100), archived.CalibrationData.MeasuredR100.Value, 1);
+
+            // Back on the page, run again with no averaging window (each step's last reading)
+            // while the motor keeps 10 rpm short of 600: that reading is left out, and the run
+            // still ends and is archived without it.
+            Host.Platform.Run(() => { Application.Current.Properties["AveragingTime"] = "0"; OptionsInterface.settingsUpdate(); });
+            Tap("imgPrevious");
+            OnPage<Calibration>();
+            string shortOf600 = Comments();
+            Type("txtComments", shortOf600, completed: true);
+            Tap("imgPlay");
+            Until(() => Last("< S") == "< S600", "the 600 rpm step", 20);
+            wifi.SetSpeed(590);
+            Until(() => SyncDB.Instance().GetItemsNotDone().Any(i => i.CalibrationComments == shortOf600), "the end of the second run", 5 * 15 + 10);
+            Assert.Equal("198.0", Text("txtR600"));
+            TestData second = new DBInterface().GetAllArchivedData().Single(t => t.CalibrationData.CalibrationComments == shortOf600);
+            Assert.Equal(0, second.CalibrationData.MeasuredR600.Value);
+            Assert.Equal(fluid.Dial(300), second.CalibrationData.MeasuredR300.Value, 1);
+            Assert.Equal(fluid.Dial(100), second.CalibrationData.MeasuredR100.Value, 1);
         }
 
         [Fact]
-        public void Calibration_BeforeTheSampleTemperatureIsRead_DoesNotStart()
+        public async Task Calibration_BeforeTheSampleTemperatureIsRead_DoesNotStart()
         {
             Start(Fluid.Newtonian(100));
             TapRow("lst", 2);
@@ -104,6 +133,19 @@ namespace Phoneword.Tests
             Thread.Sleep(600);
             Assert.DoesNotMatch(@"< S[1-9]", log.ToString());
             Assert.True(Enabled("imgPlay"));
+
+            // With the link down the reading is refused each time it is asked for, and leaves
+            // nothing behind: once the link is back, the temperature stays unread until asked.
+            Interface900 wifi = OptionsInterface.GetWifiInterface();
+            wifi.Disconnect();
+            for (int press = 0; press < 2; press++)
+            {
+                Tap("imgSampleTemp");
+                Assert.StartsWith("ALERT Connection Error:", Answer("OK"));
+            }
+            await wifi.Connect();
+            Thread.Sleep(1500);
+            Assert.Equal("0.00", Text("txtSampleTemp"));
 
             // Previous stops what runs (here the temperature reading, 5 s at 300 rpm).
             Tap("imgSampleTemp");
