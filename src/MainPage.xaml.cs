@@ -95,6 +95,13 @@ namespace Phoneword
                 m900.SetSpeed(0);
                 m900.SetHeating(0);
             }
+            // The shared connection lets go of this page; SyncSettingPage binds it again after
+            // the PID read when the page appears.
+            Interface900 wifi = Data.OptionsInterface.GetWifiInterface();
+            wifi.OnConnected -= M900_OnConnected;
+            wifi.OnDataUpdated -= M900_OnDataUpdated;
+            wifi.OnDisconnected -= M900_OnDisconnected;
+            wifi.OnConnectionFailed -= M900_OnConnectionFailed;
             // If validation fails this returns false, nothing is written, and an error alert is
             // shown instead.
             await SaveConnectionInfo();
@@ -200,6 +207,7 @@ namespace Phoneword
             double StepTime, TestCond, TestAvg;
             string[] strIPAddress;
             double IPOctect;
+            int Port;
 
             if (!double.TryParse(txtStepTime.Text.Trim(), out StepTime))
             {
@@ -253,6 +261,12 @@ namespace Phoneword
                     DisplayAlert("Error", "Invalid IP Address.", "OK");
                     return false;
                 }
+            }
+            // Connecting reads the stored port back as a number.
+            if (!int.TryParse(txtPortNumber.Text.Trim(), out Port) || Port < 0 || Port > 65535)
+            {
+                DisplayAlert("Error", "Invalid Port Number.", "OK");
+                return false;
             }
             return true;
         }
@@ -407,7 +421,7 @@ namespace Phoneword
                 {
                     DisplayAlert("Connection Error", "There was an issue with the connection to device " + deviceModel + ". Please restart the device.", "OK");
                 });
-                m900.Disconnect();
+                m900?.Disconnect();
                 // Called directly so the buttons are reset and the PID fields are cleared, just as
                 // when the device reports a disconnect.
                 M900_OnDisconnected("", 0);

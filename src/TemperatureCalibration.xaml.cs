@@ -47,7 +47,8 @@ namespace Phoneword {
         }
 
         /// <summary>
-        /// Stops the timer so its ticks no longer change rows after the page is left.
+        /// Stops the timer and lets go of the instrument's handlers, so neither changes rows after
+        /// the page is left.
         /// </summary>
         void ContentPage_Disappearing(object sender, EventArgs e) {
             if (timer != null) {
@@ -59,6 +60,11 @@ namespace Phoneword {
                 }
             }
             timer = null;
+            if (m900 != null) {
+                m900.OnConnected -= M900_OnConnected;
+                m900.OnDataUpdated -= M900_OnDataUpdated;
+                m900.OnDisconnected -= M900_OnDisconnected;
+            }
         }
         async void imgPrevious_Clicked(object sender, EventArgs e) {
             await Navigation.PushAsync(new Calibration(), false);
@@ -186,6 +192,10 @@ namespace Phoneword {
 
             if (!m900.IsConnected) {
                 DisplayAlert("Connection Error", "WiFi Connection to " + deviceModel + " could not be established. Please check your WiFi connection.", "OK");
+                // The handlers just attached are let go with the interface.
+                m900.OnConnected -= M900_OnConnected;
+                m900.OnDataUpdated -= M900_OnDataUpdated;
+                m900.OnDisconnected -= M900_OnDisconnected;
                 m900 = null;
                 return;
             }

@@ -84,6 +84,15 @@ namespace Phoneword.Tests
                 Back();
                 OnPage<HomePage>();
                 Until(() => HomeStatus() == "No Connection", "Home shows the disconnect");
+                // A temperature reading asked for meanwhile is refused and leaves nothing on the link.
+                TapRow("lst", 2);
+                OnPage<Calibration>();
+                Tap("btnCalibrateTemperature");
+                OnPage<TemperatureCalibration>();
+                Tap(Host.Platform.Run(() => Rows("listData")[0].View.LogicalChildren.OfType<Button>().Single()));
+                Assert.StartsWith("ALERT Connection Error:", Answer("OK"));
+                Tap("imgLogo");
+                OnPage<HomePage>();
                 TapRow("lst", 3);
                 OnPage<MainPage>();
                 Until(() => Enabled("btnConnect"), "Connect enabled");
@@ -123,6 +132,9 @@ namespace Phoneword.Tests
                 int port800 = e800.Start(0, "800E", Fluid.Newtonian(100));
                 Tap("btnDisconnect");
                 Check("rbModel800");
+                Type("txtPortNumber", "");
+                Tap("btnConnect");
+                Assert.Equal("ALERT Error: Invalid Port Number. [OK]", Answer("OK"));
                 Type("txtPortNumber", port800.ToString());
                 Tap("btnConnect");
                 Until(() => Text("txtPIDP") == "1" && Text("txtPIDI") == "0.1" && Text("txtPIDD") == "0", "the 800E's PID values");
