@@ -54,7 +54,10 @@ namespace Phoneword
 
                 if (result)
                 {
-                    Process.GetCurrentProcess().CloseMainWindow();
+                    // A mobile app has no main window to close: the properties are stored, then
+                    // the process ends.
+                    await Xamarin.Forms.Application.Current.SavePropertiesAsync();
+                    Process.GetCurrentProcess().Kill();
                 }
             });
 
@@ -140,14 +143,14 @@ namespace Phoneword
             if (deviceModel == "Model M900")
             {
                 MemoryStream stream = new MemoryStream(Properties.Resources._900WithCase);
-                // The factory hands back the same stream every time it is called, so a second read
-                // would start at its end position.
-                this.img900.Source = ImageSource.FromStream(() => { return stream; });
+                // The factory hands back a new stream over the same bytes every time it is called,
+                // so a second read starts at the beginning too.
+                this.img900.Source = ImageSource.FromStream(() => { return new MemoryStream(stream.ToArray()); });
             }
             else
             {
                 MemoryStream stream = new MemoryStream(Properties.Resources.Model800E);
-                this.img900.Source = ImageSource.FromStream(() => { return stream; });
+                this.img900.Source = ImageSource.FromStream(() => { return new MemoryStream(stream.ToArray()); });
             }
 
             // The list is rebuilt on each appearance; Modules is not used by the ListView, which
