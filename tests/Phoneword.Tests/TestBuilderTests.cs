@@ -147,6 +147,7 @@ namespace Phoneword.Tests
                 Tap("imgPlay");
                 Until(() => Text("lblStatus") == "Test stopped", "the end of the stored plan", 20);
                 // The heater is set to each heat step's temperature, then off.
+                Until(() => log.ToString().Substring(logStart).Contains("< Q0"), "the heater off");
                 Assert.Equal(new[] { "40", "45", "0" }, Regex.Matches(log.ToString().Substring(logStart), @"< Q(\S+)").Cast<Match>().Select(m => m.Groups[1].Value).Where(q => q != "-1"));
                 Assert.Contains(new DBInterface().GetAllArchivedData(), t => t.TestName == "Heats" && t.TestType == 8);
             }
