@@ -228,8 +228,6 @@ namespace Phoneword
             m900 = OptionsInterface.GetWifiInterface();
             m900.OnConnected -= M900_OnConnected;
             m900.OnConnected += M900_OnConnected;
-            m900.OnDataUpdated -= M900_OnDataUpdated;
-            m900.OnDataUpdated += M900_OnDataUpdated;
             m900.OnDisconnected -= M900_OnDisconnected;
             m900.OnDisconnected += M900_OnDisconnected;
             if (!m900.IsConnected)
@@ -246,6 +244,10 @@ namespace Phoneword
             testSchedule = new TestSchedule();
             testSteps = testSchedule.CalibrationSteps(0);
             StartTest();
+            // The run's handler is attached once its step and clock are reset, so an update
+            // arriving during the press cannot end or save the previous run.
+            m900.OnDataUpdated -= M900_OnDataUpdated;
+            m900.OnDataUpdated += M900_OnDataUpdated;
         }
 
         /// <summary>
@@ -259,8 +261,6 @@ namespace Phoneword
             m900 = OptionsInterface.GetWifiInterface();
             m900.OnConnected -= M900_OnConnected;
             m900.OnConnected += M900_OnConnected;
-            m900.OnDataUpdated -= M900_OnDataUpdated1;
-            m900.OnDataUpdated += M900_OnDataUpdated1;
             m900.OnDisconnected -= M900_OnDisconnected;
             m900.OnDisconnected += M900_OnDisconnected;
             if (!m900.IsConnected)
@@ -277,6 +277,10 @@ namespace Phoneword
             // then.
             m900.SetSpeed(300);
             stepStartTime = DateTime.Now.ToOADate();
+            // Attached only now: with an older start time the first update would end the reading
+            // at once.
+            m900.OnDataUpdated -= M900_OnDataUpdated1;
+            m900.OnDataUpdated += M900_OnDataUpdated1;
             timer = new System.Timers.Timer();
             timer.Interval = 500;
             timer.Elapsed += Timer_Elapsed;

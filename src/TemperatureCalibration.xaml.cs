@@ -185,8 +185,6 @@ namespace Phoneword {
             // twice, which would record every sample twice.
             m900.OnConnected -= M900_OnConnected;
             m900.OnConnected += M900_OnConnected;
-            m900.OnDataUpdated -= M900_OnDataUpdated;
-            m900.OnDataUpdated += M900_OnDataUpdated;
             m900.OnDisconnected -= M900_OnDisconnected;
             m900.OnDisconnected += M900_OnDisconnected;
 
@@ -194,7 +192,6 @@ namespace Phoneword {
                 DisplayAlert("Connection Error", "WiFi Connection to " + deviceModel + " could not be established. Please check your WiFi connection.", "OK");
                 // The handlers just attached are let go with the interface.
                 m900.OnConnected -= M900_OnConnected;
-                m900.OnDataUpdated -= M900_OnDataUpdated;
                 m900.OnDisconnected -= M900_OnDisconnected;
                 m900 = null;
                 return;
@@ -218,6 +215,10 @@ namespace Phoneword {
 
             // A fresh list per run, so the average covers only this row's samples.
             measData = new List<double>();
+            // The samples are taken only once the row and the list are set, so an update during
+            // the press cannot write the previous row.
+            m900.OnDataUpdated -= M900_OnDataUpdated;
+            m900.OnDataUpdated += M900_OnDataUpdated;
 
             startTime = DateTime.Now.ToOADate();
             timer = new Timer() {
