@@ -586,7 +586,7 @@ namespace Phoneword
                         dest1 = new SKRect(100, 500, 800, 1010);
                     }
                     // graphBitmap is the image from the last on-screen paint; a plot that never
-                    // painted (no readings) leaves the chart out.
+                    // painted leaves the chart out.
                     if (graphBitmap != null) page1canvas.DrawBitmap(graphBitmap, dest1);
                 }
             }
@@ -1018,7 +1018,9 @@ namespace Phoneword
                 {
                     maxY1 = Math.Max(maxY1, dials.Max());
                 }
-                if (fittedDials != null && fittedDials.Count > 0)
+                // A fit of readings that are all 0 is NaN throughout and leaves the axis to the
+                // readings.
+                if (fittedDials != null && fittedDials.Count > 0 && !double.IsNaN(fittedDials.Max()))
                 {
                     maxY1 = Math.Max(maxY1, fittedDials.Max());
                 }
@@ -1671,9 +1673,17 @@ namespace Phoneword
                 }
                 DrawLabels(canvas, info);
 
-                // A snapshot of the last paint is kept as a bitmap so the PDF exports can embed
-                // the chart. Before the first paint it is null.
-                using (SKImage image = surface.Snapshot())
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message + "\n" + ex.StackTrace);
+            }
+            finally
+            {
+                // A snapshot of the last paint, also of one that failed midway, is kept as a
+                // bitmap so the PDF exports embed the chart as shown. Before the first paint it is
+                // null.
+                using (SKImage image = e.Surface.Snapshot())
                 {
                     using (SKData data = image.Encode(SKEncodedImageFormat.Png, 100))
                     {
@@ -1681,11 +1691,6 @@ namespace Phoneword
                         graphBitmap = SKBitmap.Decode(data);
                     }
                 }
-
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(ex.Message + "\n" + ex.StackTrace);
             }
         }
 

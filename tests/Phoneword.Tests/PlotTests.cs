@@ -61,20 +61,20 @@ namespace Phoneword.Tests
         /// <summary>
         /// The Host console (Program.Main) run on the commands, with the stored settings pointing at
         /// the Viscometer stand-in and the current test's readings those of a Newtonian fluid
-        /// (600, 300, 200, 100, 6, 3 rpm read 60, 30, 20, 10, 0.6, 0.3), opened as "Last Saved
-        /// Rheology": its dial-against-speed plot is 2520x820 pixels, 100 rpm at x 500 (linear)
-        /// or 1700 (log).
+        /// (600, 300, 200, 100, 6, 3 rpm read r600 and r600 / 2, 3, 6, 100, 200), opened as "Last
+        /// Saved Rheology": its dial-against-speed plot is 2520x820 pixels, 100 rpm at x 500
+        /// (linear) or 1700 (log).
         /// </summary>
-        static void RunConsole(params string[] commands)
+        static void RunConsole(double r600, params string[] commands)
         {
             DBInterface db = new DBInterface();
             TestData test = db.GetCurrentData();
-            test.Rheology.R600 = 60;
-            test.Rheology.R300 = 30;
-            test.Rheology.R200 = 20;
-            test.Rheology.R100 = 10;
-            test.Rheology.R6 = 0.6;
-            test.Rheology.R3 = 0.3;
+            test.Rheology.R600 = r600;
+            test.Rheology.R300 = r600 / 2;
+            test.Rheology.R200 = r600 / 3;
+            test.Rheology.R100 = r600 / 6;
+            test.Rheology.R6 = r600 / 100;
+            test.Rheology.R3 = r600 / 200;
             db.SaveCurrentData(test);
             var device = new Viscometer.Device();
             int port = device.Start(0, "M900", Viscometer.Fluid.Newtonian(100));
@@ -121,7 +121,7 @@ namespace Phoneword.Tests
         [Fact]
         public void TouchCommand_HoldsTheNearestReadingsReadOutOnTheResultPlot_UntilReleased()
         {
-            RunConsole("plot " + Png("before"), "touch 520 400", "plot " + Png("held"), "touch", "plot " + Png("released"));
+            RunConsole(60, "plot " + Png("before"), "touch 520 400", "plot " + Png("held"), "touch", "plot " + Png("released"));
 
             // The fit is read at its own point nearest 100 rpm: 3·200^(13/19) = 112.7 rpm.
             AssertReadOut(Png("before"), Png("held"), Png("released"), 520, "RPM = 100", "Dial = 10.0", "Visc = 30.0", "Fit = 11.3");
@@ -130,9 +130,21 @@ namespace Phoneword.Tests
         [Fact]
         public void TouchOnALogSpeedAxis_ReadsBackTheSpeedTouched()
         {
-            RunConsole("tap isLogX", "plot " + Png("logBefore"), "touch 1700 400", "plot " + Png("logHeld"), "touch", "plot " + Png("logReleased"));
+            RunConsole(60, "tap isLogX", "plot " + Png("logBefore"), "touch 1700 400", "plot " + Png("logHeld"), "touch", "plot " + Png("logReleased"));
 
             AssertReadOut(Png("logBefore"), Png("logHeld"), Png("logReleased"), 1700, "RPM = 100", "Dial = 10.0", "Visc = 30.0", "Fit = 11.3");
+        }
+
+        [Fact]
+        public void ResultPlot_OfATestWithNoReadings_IsDrawnWhole()
+        {
+            // Every fitted dial is NaN; the dial axis keeps 0 to 50 and the readings are drawn on it.
+            RunConsole(0, "plot " + Png("noReadings"));
+
+            using (SKBitmap shown = SKBitmap.Decode(Png("noReadings")))
+            {
+                Assert.Contains(SKColors.Salmon, shown.Pixels);
+            }
         }
 
         [Fact]
