@@ -11,7 +11,7 @@ using static Phoneword.Tests.Drive;
 namespace Phoneword.Tests
 {
     /// <summary>
-    /// Manual rheology (issue 9, job 6): Home → Standard Rheology Test → Manual Rheology, the control
+    /// Manual rheology: Home → Standard Rheology Test → Manual Rheology, the control
     /// panel's entries and buttons pressed while the Viscometer stand-in turns.
     /// </summary>
     public class ManualRheologyTests

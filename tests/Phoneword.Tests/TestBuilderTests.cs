@@ -12,7 +12,7 @@ using static Phoneword.Tests.Drive;
 namespace Phoneword.Tests
 {
     /// <summary>
-    /// Test builder (issue 9, job 5): Home → Standard Rheology Test → Test Builder, its rows pressed
+    /// Test builder: Home → Standard Rheology Test → Test Builder, its rows pressed
     /// through the list view's templated cells, then the built test run on the result page against
     /// the Viscometer stand-in.
     /// </summary>
