@@ -50,7 +50,7 @@ namespace Phoneword
         private static double lastCaptureTime = 0;
         private static double timeElapsed = 0;
         private TestData testData;
-        private int testType = 9;
+        private int testType = Constants.ModuleID.ManualRheology;
         private String rheologyTestType = "Manual Rheology";
         private String deviceModel = "Model M900";
         private Interface900 m900;
@@ -90,7 +90,7 @@ namespace Phoneword
 
         private Rheology rheology;
 
-        public RheologyManual(int TestType = 9, string RheologyTestType = "Manual Rheology")
+        public RheologyManual(int TestType = Constants.ModuleID.ManualRheology, string RheologyTestType = "Manual Rheology")
         {
             InitializeComponent();
             testType = TestType;
@@ -509,7 +509,7 @@ namespace Phoneword
                 {
                     testData.DeviceName = deviceModel;
                 	testData.TestName = "Manual Rheology";
-                    testData.TestType = 9;
+                    testData.TestType = Constants.ModuleID.ManualRheology;
                     testData.CurrentDate = DateTime.Now;
                     saveDataFlag = true;
                     if (timer != null)

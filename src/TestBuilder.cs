@@ -154,7 +154,7 @@ namespace Phoneword {
             {
                 // Only the test name is passed on; the run page reads the steps stored under that
                 // name, so unsaved edits are not seen unless PromptSave saved them first.
-                var nextPage = new RheologyResult(8, cbTestBuilder.SelectedItem.ToString(), false);
+                var nextPage = new RheologyResult(Constants.ModuleID.TestBuilder, cbTestBuilder.SelectedItem.ToString(), false);
                 await Navigation.PushAsync(nextPage, false);
                 clickDebounce = false;
             }
