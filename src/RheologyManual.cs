@@ -272,7 +272,7 @@ namespace Phoneword
             btnConnect.IsEnabled = false;
 
             // Start the process
-            var notificationOptions1 = new NotificationOptions()
+            var notificationOptions = new NotificationOptions()
             {
                 Title = "Testing Connection",
                 Description = "Establishing Connection",
@@ -281,7 +281,7 @@ namespace Phoneword
 
             var toastNotificator = DependencyService.Get<IToastNotificator>();
             if (toastNotificator != null)
-                toastNotificator.Notify(notificationOptions1);
+                toastNotificator.Notify(notificationOptions);
 
             // Setup engine
             var ipAddress = ReadProperty.ReadString(ReadProperty.GetProperty("IPAddress", ""));
@@ -361,14 +361,14 @@ namespace Phoneword
                 return false;
             }
 
-            double captureRate = 0;
-            if (!Double.TryParse(captureIntervalText, out captureRate))
+            double interval = 0;
+            if (!Double.TryParse(captureIntervalText, out interval))
             {
                 DisplayAlert("Error", "Capture Interval invalid input.", "OK");
                 return false;
             }
             // Compared against 0.499 so that exactly 0.5 s is accepted.
-            if (captureRate <= 0.499f)
+            if (interval <= 0.499f)
             {
                 DisplayAlert("Error", "Capture Interval must be at least 500 ms.", "OK");
                 return false;

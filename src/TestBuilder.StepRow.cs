@@ -17,10 +17,10 @@ namespace Phoneword
             INameScope nameScope = new NameScope();
             NameScope.SetNameScope(cell, nameScope);
 
-            MyEntry txtRPM = CreateLogEntry("txtRPM", "RPM", "100", ReturnType.Next, nameScope);
-            MyEntry txtDuration = CreateLogEntry("txtDuration", "Duration", "10", ReturnType.Next, nameScope);
-            MyEntry txtTemperature = CreateLogEntry("txtTemperature", "Temperature", "0", ReturnType.Next, nameScope);
-            MyEntry txtRampTemp = CreateLogEntry("txtRampTemp", "RampTime", "0", ReturnType.Done, nameScope);
+            MyEntry txtRPM = CreateStepEntry("txtRPM", "RPM", "100", ReturnType.Next, nameScope);
+            MyEntry txtDuration = CreateStepEntry("txtDuration", "Duration", "10", ReturnType.Next, nameScope);
+            MyEntry txtTemperature = CreateStepEntry("txtTemperature", "Temperature", "0", ReturnType.Next, nameScope);
+            MyEntry txtRampTemp = CreateStepEntry("txtRampTemp", "RampTime", "0", ReturnType.Done, nameScope);
 
             // Focus chaining: completing RPM moves to Duration, Duration to Temperature,
             // Temperature to RampTime. RampTime has no behavior and uses ReturnType.Done, so its
@@ -82,7 +82,7 @@ namespace Phoneword
         /// The placeholder shows a sample value; it does not set the bound value, so an untouched
         /// field stays whatever the item holds.
         /// </summary>
-        private MyEntry CreateLogEntry(string name, string path, string placeholder, ReturnType returnType, INameScope nameScope)
+        private MyEntry CreateStepEntry(string name, string path, string placeholder, ReturnType returnType, INameScope nameScope)
         {
             MyEntry entry = new MyEntry();
             nameScope.RegisterName(name, entry);
