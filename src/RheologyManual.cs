@@ -96,8 +96,7 @@ namespace Phoneword
             testType = TestType;
             rheologyTestType = RheologyTestType;
 
-            DBInterface dBInterface = new DBInterface();
-            testData = dBInterface.GetCurrentData();
+            testData = new DBInterface().GetCurrentData();
 
             // 32 °F is the Fahrenheit equivalent of the 0 °C default.
             TargetTemp = OptionsInterface.tempUnit.Equals("Celsius") ? "0" : "32";

@@ -134,8 +134,7 @@ namespace Phoneword {
         private async void imgPrevious_Clicked(object sender, EventArgs e)
         {
             if (!await PromptSave()) return;
-            var nextPage = new RheologyTest(this.testType); 
-            await Navigation.PushAsync(nextPage, false);
+            await Navigation.PushAsync(new RheologyTest(this.testType), false);
         }
 
         private async void imgNext_Clicked(object sender, EventArgs e)
@@ -154,8 +153,7 @@ namespace Phoneword {
             {
                 // Only the test name is passed on; the run page reads the steps stored under that
                 // name, so unsaved edits are not seen unless PromptSave saved them first.
-                var nextPage = new RheologyResult(Constants.ModuleID.TestBuilder, cbTestBuilder.SelectedItem.ToString(), false);
-                await Navigation.PushAsync(nextPage, false);
+                await Navigation.PushAsync(new RheologyResult(Constants.ModuleID.TestBuilder, cbTestBuilder.SelectedItem.ToString(), false), false);
                 clickDebounce = false;
             }
             else
@@ -742,8 +740,7 @@ namespace Phoneword {
                 bool answer = await DisplayAlert("Save Changes", $"Save changes to test \"{unsavedTestName}\"?", "OK", "Cancel");
                 if (answer)
                 {
-                    bool success = await OnTestSave();
-                    if(!success) return false;
+                    if(!await OnTestSave()) return false;
                 }
                 testUnsaved = false;
                 unsavedTestName = null;
