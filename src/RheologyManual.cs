@@ -50,7 +50,7 @@ namespace Phoneword
         private static double lastCaptureTime = 0;
         private static double timeElapsed = 0;
         private TestData testData;
-        private int testType = 9;
+        private int testType = Constants.ModuleID.ManualRheology;
         private String rheologyTestType = "Manual Rheology";
         private String deviceModel = "Model M900";
         private Interface900 m900;
@@ -90,14 +90,13 @@ namespace Phoneword
 
         private Rheology rheology;
 
-        public RheologyManual(int TestType = 9, string RheologyTestType = "Manual Rheology")
+        public RheologyManual(int TestType = Constants.ModuleID.ManualRheology, string RheologyTestType = "Manual Rheology")
         {
             InitializeComponent();
             testType = TestType;
             rheologyTestType = RheologyTestType;
 
-            DBInterface dBInterface = new DBInterface();
-            testData = dBInterface.GetCurrentData();
+            testData = new DBInterface().GetCurrentData();
 
             // 32 °F is the Fahrenheit equivalent of the 0 °C default.
             TargetTemp = OptionsInterface.tempUnit.Equals("Celsius") ? "0" : "32";
@@ -272,7 +271,7 @@ namespace Phoneword
             btnConnect.IsEnabled = false;
 
             // Start the process
-            var notificationOptions1 = new NotificationOptions()
+            var notificationOptions = new NotificationOptions()
             {
                 Title = "Testing Connection",
                 Description = "Establishing Connection",
@@ -281,7 +280,7 @@ namespace Phoneword
 
             var toastNotificator = DependencyService.Get<IToastNotificator>();
             if (toastNotificator != null)
-                toastNotificator.Notify(notificationOptions1);
+                toastNotificator.Notify(notificationOptions);
 
             // Setup engine
             var ipAddress = ReadProperty.ReadString(ReadProperty.GetProperty("IPAddress", ""));
@@ -361,14 +360,14 @@ namespace Phoneword
                 return false;
             }
 
-            double captureRate = 0;
-            if (!Double.TryParse(captureIntervalText, out captureRate))
+            double interval = 0;
+            if (!Double.TryParse(captureIntervalText, out interval))
             {
                 DisplayAlert("Error", "Capture Interval invalid input.", "OK");
                 return false;
             }
             // Compared against 0.499 so that exactly 0.5 s is accepted.
-            if (captureRate <= 0.499f)
+            if (interval <= 0.499f)
             {
                 DisplayAlert("Error", "Capture Interval must be at least 500 ms.", "OK");
                 return false;
@@ -509,7 +508,7 @@ namespace Phoneword
                 {
                     testData.DeviceName = deviceModel;
                 	testData.TestName = "Manual Rheology";
-                    testData.TestType = 9;
+                    testData.TestType = Constants.ModuleID.ManualRheology;
                     testData.CurrentDate = DateTime.Now;
                     saveDataFlag = true;
                     if (timer != null)
