@@ -16,10 +16,10 @@ namespace Phoneword
             currentTime = DateTime.Now.ToOADate();
             // ToOADate values count days, so the difference times 86400 gives seconds. For
             // example, 0.001 days is 86.4 s.
-            double testDurationSec = 86400.0 * (currentTime - stepStartTime);
+            double stepElapsedSec = 86400.0 * (currentTime - stepStartTime);
             // Each call checks once whether the step has run its full duration. If it has, the
             // step closes. If not, samples may be buffered for averaging or gel peaks.
-            if (testDurationSec >= step.Duration)
+            if (stepElapsedSec >= step.Duration)
             {
                 if (string.IsNullOrEmpty(step.GelStep) && step.State == "Rotate")
                 {
@@ -91,7 +91,7 @@ namespace Phoneword
                     }
                 }
             }
-            else if ((testDurationSec >= step.Duration - averageBufferTime) || (step.GelStep != string.Empty))
+            else if ((stepElapsedSec >= step.Duration - averageBufferTime) || (step.GelStep != string.Empty))
             {
                 // Rotate steps buffer only the last averageBufferTime seconds before the step
                 // ends. Gel steps buffer for the whole step, so the later Max picks up the peak

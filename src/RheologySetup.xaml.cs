@@ -133,8 +133,8 @@ namespace Phoneword {
             var image = sender as ImageButton;
             if (image == null)
                 return;
-            var imageData = (ModuleNames)image.CommandParameter;
-            await showModule(imageData.Id);
+            var selectedModule = (ModuleNames)image.CommandParameter;
+            await showModule(selectedModule.Id);
         }
 
         private async void imgPrevious_Clicked(object sender, System.EventArgs e) {

@@ -156,11 +156,11 @@ namespace Phoneword
 
 		void imgHelp_Clicked(System.Object sender, System.EventArgs e)
 		{
-			string editfilename = "";
-            editfilename = HelpFile.GetHelp("RHEOLOGY");
-            if (!string.IsNullOrEmpty(editfilename))
+			string helpText = "";
+            helpText = HelpFile.GetHelp("RHEOLOGY");
+            if (!string.IsNullOrEmpty(helpText))
             {
-                DisplayAlert("Rheology Test", editfilename, "Close");
+                DisplayAlert("Rheology Test", helpText, "Close");
             }
         }
 		/// <summary>
