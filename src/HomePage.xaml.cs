@@ -159,11 +159,11 @@ namespace Phoneword
             this.modules = new ObservableCollection<ModuleNames>();
             // Id is the key showModule switches on, not the list position; Ids 1 to 3 are not
             // offered here.
-            this.modules.Add(new ModuleNames { Id = 0, ModuleTitle = "Standard Rheology Test" });
-            this.modules.Add(new ModuleNames { Id = 4, ModuleTitle = "Hydraulics Analysis" });
-            this.modules.Add(new ModuleNames { Id = 5, ModuleTitle = "Calibrations" });
-            this.modules.Add(new ModuleNames { Id = 6, ModuleTitle = "Settings" });
-            this.modules.Add(new ModuleNames { Id = 7, ModuleTitle = "Browse Database" });
+            this.modules.Add(new ModuleNames { Id = Constants.ModuleID.StandardRheology, ModuleTitle = "Standard Rheology Test" });
+            this.modules.Add(new ModuleNames { Id = Constants.ModuleID.Hydraulics, ModuleTitle = "Hydraulics Analysis" });
+            this.modules.Add(new ModuleNames { Id = Constants.ModuleID.Calibration, ModuleTitle = "Calibrations" });
+            this.modules.Add(new ModuleNames { Id = Constants.ModuleID.Settings, ModuleTitle = "Settings" });
+            this.modules.Add(new ModuleNames { Id = Constants.ModuleID.Database, ModuleTitle = "Browse Database" });
 
             lst.ItemsSource = this.modules;
         }
@@ -199,23 +199,23 @@ namespace Phoneword
         {
             switch (ID)
             {
-                case 0:
-                    await this.Navigation.PushAsync(new RheologyTest(0), false);
+                case Constants.ModuleID.StandardRheology:
+                    await this.Navigation.PushAsync(new RheologyTest(Constants.ModuleID.StandardRheology), false);
                     break;
 
-                case 4:
+                case Constants.ModuleID.Hydraulics:
                     await this.Navigation.PushAsync(new HydraulicsInput(), false);
                     break;
 
-                case 5:
+                case Constants.ModuleID.Calibration:
                     await this.Navigation.PushAsync(new Calibration(), false);
                     break;
 
-                case 6:
+                case Constants.ModuleID.Settings:
                     await this.Navigation.PushAsync(new MainPage(), false);
                     break;
 
-                case 7:
+                case Constants.ModuleID.Database:
                 // Id 7 and any unknown Id both open the database browser.
                 default:
                     await this.Navigation.PushAsync(new BrowseDatabase(), false);
