@@ -82,20 +82,20 @@ namespace Phoneword
 			rheology.Temperature = testData.Rheology.Temperature;
 			modules = new ObservableCollection<ModuleNames>();
 			modulesTimeBased = new ObservableCollection<ModuleNames>();
-			modules.Add(new ModuleNames() { Id = 0, ModuleTitle = "Standard Rheology Test" });
-			modules.Add(new ModuleNames() { Id = 1, ModuleTitle = "Quick Rheology Test" });
-			modules.Add(new ModuleNames() { Id = 3, ModuleTitle = "Last Saved Rheology" });
+			modules.Add(new ModuleNames() { Id = Constants.ModuleID.StandardRheology, ModuleTitle = "Standard Rheology Test" });
+			modules.Add(new ModuleNames() { Id = Constants.ModuleID.QuickRheology, ModuleTitle = "Quick Rheology Test" });
+			modules.Add(new ModuleNames() { Id = Constants.ModuleID.LastRheology, ModuleTitle = "Last Saved Rheology" });
 			lst.ItemsSource = modules;
 			// Height is 50 per row plus 5 for each row short of four: three modules give 50*3 +
 			// 5*1 = 155; four or more get no padding.
 			lst.HeightRequest = 50 * modules.Count + 5 * (Math.Max(0, 4 - modules.Count));
             // testType 4 is the hydraulics workflow; time-based tests are only listed outside it,
             // and back navigation returns to HydraulicsInput for the same value.
-            if (testType != 4)
+            if (testType != Constants.ModuleID.Hydraulics)
             {
-				modulesTimeBased.Add(new ModuleNames() { Id = 2, ModuleTitle = "Continuous Rheology Test" });
-				modulesTimeBased.Add(new ModuleNames() { Id = 9, ModuleTitle = "Manual Rheology" });
-				modulesTimeBased.Add(new ModuleNames() { Id = 8, ModuleTitle = "Test Builder" });
+				modulesTimeBased.Add(new ModuleNames() { Id = Constants.ModuleID.ContinuousRheology, ModuleTitle = "Continuous Rheology Test" });
+				modulesTimeBased.Add(new ModuleNames() { Id = Constants.ModuleID.ManualRheology, ModuleTitle = "Manual Rheology" });
+				modulesTimeBased.Add(new ModuleNames() { Id = Constants.ModuleID.TestBuilder, ModuleTitle = "Test Builder" });
 			}
 			else
             {
@@ -133,7 +133,7 @@ namespace Phoneword
 			{
 				return;
 			}
-            if (testType == 4)
+            if (testType == Constants.ModuleID.Hydraulics)
             {
 				await Navigation.PushAsync(new HydraulicsInput(), false);
 			}
@@ -175,7 +175,7 @@ namespace Phoneword
 			// Opening the last saved result copies the stored temperature into this page; every
 			// other test stores this page's temperature and test type (4 from the hydraulics
 			// menu) with the current test data first.
-			if (ID == 3)
+			if (ID == Constants.ModuleID.LastRheology)
 			{
 				rheology.Temperature = testData.Rheology.Temperature;
 			}
@@ -184,29 +184,29 @@ namespace Phoneword
 				testData.Rheology.Temperature = rheology.Temperature;
 				new DBInterface().SaveCurrentData(testData);
 			}
-			if (ID == 9)
+			if (ID == Constants.ModuleID.ManualRheology)
 			{
-				await Navigation.PushAsync(new RheologyManual(9, "Manual Rheology"), false);
+				await Navigation.PushAsync(new RheologyManual(Constants.ModuleID.ManualRheology, "Manual Rheology"), false);
 			}
-			else if (ID == 8)
+			else if (ID == Constants.ModuleID.TestBuilder)
 			{
-				await Navigation.PushAsync(new TestBuilder(8, ID), false);
+				await Navigation.PushAsync(new TestBuilder(Constants.ModuleID.TestBuilder, ID), false);
 			}
-			else if (ID == 0)
+			else if (ID == Constants.ModuleID.StandardRheology)
             {
-				await Navigation.PushAsync(new RheologySetup(0, "Standard Rheology Test", false), false);
+				await Navigation.PushAsync(new RheologySetup(Constants.ModuleID.StandardRheology, "Standard Rheology Test", false), false);
 			}
-			else if (ID == 1)
+			else if (ID == Constants.ModuleID.QuickRheology)
 			{
-				await Navigation.PushAsync(new RheologySetup(1, "Quick Rheology Test", false), false);
+				await Navigation.PushAsync(new RheologySetup(Constants.ModuleID.QuickRheology, "Quick Rheology Test", false), false);
 			}
-			else if (ID == 2)
+			else if (ID == Constants.ModuleID.ContinuousRheology)
             {
-				await Navigation.PushAsync(new RheologySetup(2, "Continuous Rheology Test", false), false);
+				await Navigation.PushAsync(new RheologySetup(Constants.ModuleID.ContinuousRheology, "Continuous Rheology Test", false), false);
 			}
-			else if(ID == 3)
+			else if(ID == Constants.ModuleID.LastRheology)
 			{
-				await Navigation.PushAsync(new RheologyResult(3,"Last Saved Rheology",true), false);
+				await Navigation.PushAsync(new RheologyResult(Constants.ModuleID.LastRheology,"Last Saved Rheology",true), false);
             }
 		}
 
