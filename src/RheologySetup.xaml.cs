@@ -51,7 +51,7 @@ namespace Phoneword {
             Data.DBInterface dbInterface = new Data.DBInterface();
             this.testData = dbInterface.GetCurrentData();
             // A run from the hydraulics menu keeps its stored type 4.
-            if (testData.TestType != 4) testData.TestType = testType;
+            if (testData.TestType != Constants.ModuleID.Hydraulics) testData.TestType = testType;
 
             this.testName.Text = RheologyTestType + " Setup";
             setDisplay();
@@ -112,12 +112,12 @@ namespace Phoneword {
             // Quick (1) and Continuous (2) tests hide the gel options. Standard (0) keeps them
             // visible.
             switch (testType) {
-                case 0: //Standard
+                case Constants.ModuleID.StandardRheology: //Standard
                     break;
-                case 1: //Quick
+                case Constants.ModuleID.QuickRheology: //Quick
                     lblTestGel.IsVisible = false;
                     break;
-                case 2: //Continuous
+                case Constants.ModuleID.ContinuousRheology: //Continuous
                     lblTestGel.IsVisible = false;
                     break;
             }
@@ -146,11 +146,11 @@ namespace Phoneword {
         private async void imgNext_Clicked(object sender, System.EventArgs e) {
             if (!VerifySettings())
                 return;
-            if (testType == 0) {
+            if (testType == Constants.ModuleID.StandardRheology) {
                 await this.Navigation.PushAsync(new RheologyResult(testType, RheologyTestType, false), false);
-            } else if (testType == 1) {
+            } else if (testType == Constants.ModuleID.QuickRheology) {
                 await this.Navigation.PushAsync(new RheologyResult(testType, RheologyTestType, false), false);
-            } else if (testType == 2) {
+            } else if (testType == Constants.ModuleID.ContinuousRheology) {
                 await this.Navigation.PushAsync(new RheologyResult(testType, RheologyTestType, false), false);
             }
         }
@@ -189,23 +189,23 @@ namespace Phoneword {
 
             // ID 3 reopens the last saved test, so the stored temperature is pulled back into
             // rheology instead of being overwritten by it.
-            if (ID != 3) {
+            if (ID != Constants.ModuleID.LastRheology) {
                 testData.Rheology.Temperature = rheology.Temperature;
             } else {
                 rheology.Temperature = testData.Rheology.Temperature;
             }
-            if (ID == 9) {
+            if (ID == Constants.ModuleID.ManualRheology) {
                 await this.Navigation.PushAsync(new RheologyManual(ID, "Manual Rheology"), false);
-            } else if (ID == 8) {
+            } else if (ID == Constants.ModuleID.TestBuilder) {
                 await this.Navigation.PushAsync(new TestBuilder(ID, ID), false);
-            } else if (ID == 0) {
-                await this.Navigation.PushAsync(new RheologyResult(0, "Standard Rheology Test", false), false);
-            } else if (ID == 1) {
-                await this.Navigation.PushAsync(new RheologyResult(1, "Quick Rheology Test", false), false);
-            } else if (ID == 2) {
-                await this.Navigation.PushAsync(new RheologyResult(2, "Continuous Rheology Test", false), false);
-            } else if (ID == 3) {
-                await this.Navigation.PushAsync(new RheologyResult(3, "Last Saved Rheology", true), false);
+            } else if (ID == Constants.ModuleID.StandardRheology) {
+                await this.Navigation.PushAsync(new RheologyResult(Constants.ModuleID.StandardRheology, "Standard Rheology Test", false), false);
+            } else if (ID == Constants.ModuleID.QuickRheology) {
+                await this.Navigation.PushAsync(new RheologyResult(Constants.ModuleID.QuickRheology, "Quick Rheology Test", false), false);
+            } else if (ID == Constants.ModuleID.ContinuousRheology) {
+                await this.Navigation.PushAsync(new RheologyResult(Constants.ModuleID.ContinuousRheology, "Continuous Rheology Test", false), false);
+            } else if (ID == Constants.ModuleID.LastRheology) {
+                await this.Navigation.PushAsync(new RheologyResult(Constants.ModuleID.LastRheology, "Last Saved Rheology", true), false);
             }
         }
         private void radio_Changed(object sender, EventArgs e) {
