@@ -86,7 +86,7 @@ namespace Phoneword
                             DBInterface db = new DBInterface();
                             testData.CurrentDate = DateTime.Now;
                             PlotDataInterface.SavePlotToFile(testData, timePlotData);
-                            if (testData.TestType != 4) db.ArchiveCurrentData(testData);
+                            if (testData.TestType != Constants.ModuleID.Hydraulics) db.ArchiveCurrentData(testData);
                         }
                     }
                 }
@@ -187,7 +187,7 @@ namespace Phoneword
             tempTolerance = OptionsInterface.getTolerance();
             tempToleranceMode = OptionsInterface.getTempMode().Equals("Tolerance");
             tempList.Clear();
-            if (testData.TestType != 4) testData.TestType = testType;
+            if (testData.TestType != Constants.ModuleID.Hydraulics) testData.TestType = testType;
             testData.TestName = rheologyTestType;
             testData.DeviceName = deviceModel;
             testData.PlotDataFile = null;
@@ -250,7 +250,7 @@ namespace Phoneword
                     updatePlot(testComplete);
                 }
             }
-            if (testComplete && testData.TestType == 8)
+            if (testComplete && testData.TestType == Constants.ModuleID.TestBuilder)
             {
                 testData.CurrentDate = DateTime.Now;
                 DBInterface db = new DBInterface();
@@ -474,7 +474,7 @@ namespace Phoneword
                 timePlotData = new List<ManualPlot>();
             }
             lblTempText.Text = OptionsInterface.tempUnit.Equals("Celsius")?"T (°C)":"T (°F)";
-            if (testType == 8)
+            if (testType == Constants.ModuleID.TestBuilder)
             {
                 lblTestType.Text = "Test Builder - " + rheologyTestType;
                 stackTestInfoB.IsVisible = true;
@@ -643,9 +643,9 @@ namespace Phoneword
             {
                 await Navigation.PushAsync(new RheologyTest(testType), false);
             }
-            else if (testType == 8)
+            else if (testType == Constants.ModuleID.TestBuilder)
             {
-                await Navigation.PushAsync(new TestBuilder(testType, 8), false);
+                await Navigation.PushAsync(new TestBuilder(testType, Constants.ModuleID.TestBuilder), false);
             }
             else
             {
@@ -665,16 +665,16 @@ namespace Phoneword
             }
             // Test Builder keeps type 8. Other types take the type stored with the test data
             // before routing.
-            if (testType != 8)
+            if (testType != Constants.ModuleID.TestBuilder)
             {
                 testType = testData.TestType;
             }
 
-            if(testType <= 1)
+            if(testType <= Constants.ModuleID.QuickRheology)
             {
                 await Navigation.PushAsync(new ArchivePage(testType, rheologyTestType, timePlotData), false);
             }
-            else if (testType == 3)
+            else if (testType == Constants.ModuleID.LastRheology)
             {
                 await Navigation.PushAsync(new ArchivePage(testType, rheologyTestType, timePlotData), false);
             }
@@ -695,19 +695,19 @@ namespace Phoneword
             {
                 switch (testType)
                 {
-                    case 0:
+                    case Constants.ModuleID.StandardRheology:
                         helpString += "\n\nThe standard rheology will perform gel tests after the initial RPM readings. The gel test selection can be made in the previous page.";
                         break;
-                    case 1:
+                    case Constants.ModuleID.QuickRheology:
                         helpString += "\n\nThe quick rheology will only perform the initial RPM readings. No gel tests are performed.";
                         break;
-                    case 2:
+                    case Constants.ModuleID.ContinuousRheology:
                         helpString += "\n\nThe continuous rheology will perform an RPM sweep and record its sensor readings. Only the raw CSV data is generated to be emailed.";
                         break;
-                    case 8:
+                    case Constants.ModuleID.TestBuilder:
                         helpString += "\n\nThe test builder will perform a custom test and record its sensor readings. Only the raw CSV data is generated to be emailed.";
                         break;
-                    case 4:
+                    case Constants.ModuleID.Hydraulics:
                         helpString += "\n\nThe hydraulics will perform a DR vs RPM test and adjust it based on hydraulic inputs.";
                         break;
                 }
@@ -731,7 +731,7 @@ namespace Phoneword
         /// </summary>
         private void UpdateStatus(bool testActive)
         {
-            if (testType != 8)
+            if (testType != Constants.ModuleID.TestBuilder)
             {
                 return;
             }

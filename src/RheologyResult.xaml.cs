@@ -113,7 +113,7 @@ namespace Phoneword
                 timePlotData = null;
             }
             // Only test type 3 warns when plot data is missing. The page still loads without it.
-            if (testType == 3)
+            if (testType == Constants.ModuleID.LastRheology)
             {
                 if (timePlotData == null || testData.PlotDataFile == null)
                 {
@@ -456,7 +456,7 @@ namespace Phoneword
             }
             else
             {
-                if(testType == 8)
+                if(testType == Constants.ModuleID.TestBuilder)
                 {
                     DataUpdateTestBuilder(ProcessedData, currentTestStep, lastStep);
                 }
