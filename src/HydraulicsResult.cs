@@ -18,6 +18,16 @@ namespace Phoneword
         private string rheologyTestType;
         private bool testingDisabled = false;
         private string deviceModel = "Model M900";
+        public HydraulicsResult()
+        {
+            InitializeComponent();
+
+            ctrlSkiaPlot.AddLabelYP("");
+            ctrlSkiaPlot.AddLabelMPLN("");
+            // The label text is one string, its captions separated by newlines.
+            ctrlSkiaPlot.AddLabelMPLN1("Total Loss = " +"\nAnnulus Loss = " + "\nECD at Casing Shoe =" + "\nBit Nozzle Loss = " +"\nPipe Loss = " + "\nECD At TD = ");
+        }
+
         public HydraulicsResult(int testType, string rheologyTestType, bool TestingDisabled = false)
         {
             InitializeComponent();
