@@ -140,11 +140,11 @@ namespace Phoneword
         {
             ctrlSkiaPlot.TimeBasedPlot = false;
             ctrlSkiaPlot.SetTitles("RPM", "Dial Reading", "", "");
-            // This list holds the dial readings, despite its name. Its order matches the speeds in
+            // This list holds the dial readings. Its order matches the speeds in
             // the next list, from 600 down to 3.
-            List<double> speedValues = new List<double>() { rheology.R600, rheology.R300, rheology.R200, rheology.R100, rheology.R6, rheology.R3 };
+            List<double> readingValues = new List<double>() { rheology.R600, rheology.R300, rheology.R200, rheology.R100, rheology.R6, rheology.R3 };
             // This list holds the rotor speeds and is plotted as x against the readings above.
-            List<double> readingValues = new List<double>() { 600, 300, 200, 100, 6, 3 };
+            List<double> speedValues = new List<double>() { 600, 300, 200, 100, 6, 3 };
             double Speed = 600;
             // The ratio (600/3)^(1/19) spaces 20 points evenly on a log scale, so x runs from 3
             // RPM at i = 0 to 600 RPM at i = 19 (factor is about 1.32).
@@ -162,7 +162,7 @@ namespace Phoneword
 
             }
             ctrlSkiaPlot.AddFittedData(xValues.ToArray(), yValues.ToArray());
-            ctrlSkiaPlot.AddData(readingValues.ToArray(), speedValues.ToArray());
+            ctrlSkiaPlot.AddData(speedValues.ToArray(), readingValues.ToArray());
         }
 
         private async void imgPrevious_Clicked(object sender, EventArgs e)
