@@ -43,23 +43,23 @@ namespace Phoneword
             // Rheology".
             switch (tappedItem.TestType)
             {
-                case 5:
+                case Constants.ModuleID.Calibration:
                     await Navigation.PushAsync(new Calibration(), false);            
                     break;
-                case 4:
+                case Constants.ModuleID.Hydraulics:
                     await Navigation.PushAsync(new HydraulicsResult(tappedItem.TestType, "Last Saved Rheology", false), false);
                     break;
-                case 2:
+                case Constants.ModuleID.ContinuousRheology:
                     await Navigation.PushAsync(new RheologyResult(tappedItem.TestType, "Continuous Rheology Test", true), false);
                     break;
-                case 9:
-                    await Navigation.PushAsync(new RheologyManual(9, "Manual Rheology"), false);
+                case Constants.ModuleID.ManualRheology:
+                    await Navigation.PushAsync(new RheologyManual(Constants.ModuleID.ManualRheology, "Manual Rheology"), false);
                     break;
-                case 8:
-                    await Navigation.PushAsync(new RheologyResult(8, tappedItem.TestName, true), false);
+                case Constants.ModuleID.TestBuilder:
+                    await Navigation.PushAsync(new RheologyResult(Constants.ModuleID.TestBuilder, tappedItem.TestName, true), false);
                     break;
                 default:
-                    await Navigation.PushAsync(new RheologyResult(3, "Last Saved Rheology", true), false);
+                    await Navigation.PushAsync(new RheologyResult(Constants.ModuleID.LastRheology, "Last Saved Rheology", true), false);
                     break;
             }
         }
@@ -75,7 +75,7 @@ namespace Phoneword
             // result whatever the record's test type.
             item.DBID = lastVisited.DBID;
             dbconnector.SaveCurrentData(item);
-            await Navigation.PushAsync(new RheologyResult(3, "Last Saved Rheology", true), false);
+            await Navigation.PushAsync(new RheologyResult(Constants.ModuleID.LastRheology, "Last Saved Rheology", true), false);
         }
         void getAllData()
         {
@@ -125,21 +125,21 @@ namespace Phoneword
         {
             switch (x.TestType)
             {
-                case 0:
+                case Constants.ModuleID.StandardRheology:
                     return "Standard Rheology";
-                case 1:
+                case Constants.ModuleID.QuickRheology:
                     return "Quick Rheology";
-                case 3:
+                case Constants.ModuleID.LastRheology:
                     return "Last Rheology";
-                case 2:
+                case Constants.ModuleID.ContinuousRheology:
                     return "Continuous Rheology";
-                case 4:
+                case Constants.ModuleID.Hydraulics:
                     return "Hydraulics Analysis";
-                case 5:
+                case Constants.ModuleID.Calibration:
                     return "Calibration Check";
-                case 9:
+                case Constants.ModuleID.ManualRheology:
                     return "Manual Testing";
-                case 8:
+                case Constants.ModuleID.TestBuilder:
                     return "Test Builder";
                 default:
                     return "Rheology";

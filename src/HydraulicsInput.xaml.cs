@@ -70,7 +70,7 @@ namespace Phoneword
             Data.DBInterface db = new Data.DBInterface();
             testData = db.GetCurrentData();
             // Marks the record as test type 4, the same number passed to the next test step.
-            testData.TestType = 4;
+            testData.TestType = Data.Constants.ModuleID.Hydraulics;
 
             setBindings();
         }
@@ -89,7 +89,7 @@ namespace Phoneword
 
         async void imgNext_Clicked(object sender, EventArgs e)
         {
-            await Navigation.PushAsync(new RheologyTest(4), false);
+            await Navigation.PushAsync(new RheologyTest(Data.Constants.ModuleID.Hydraulics), false);
         }
 
         void imgHelp_Clicked(object sender, EventArgs e)
