@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Xamarin.Forms;
+using Phoneword.Data;
 
 namespace Phoneword
 {
@@ -18,21 +19,21 @@ namespace Phoneword
                 int type = (int)value;
                 switch (type)
                 {
-                    case 0:
+                    case Constants.ModuleID.StandardRheology:
                         return Color.LightSalmon;
-                    case 1:
+                    case Constants.ModuleID.QuickRheology:
                         return Color.LightSalmon;
-                    case 2:
+                    case Constants.ModuleID.ContinuousRheology:
                         return Color.LightGoldenrodYellow;
-                    case 9:
+                    case Constants.ModuleID.ManualRheology:
                         return Color.LightGoldenrodYellow;
-                    case 8:
+                    case Constants.ModuleID.TestBuilder:
                         return Color.LightGoldenrodYellow;
-                    case 3:
+                    case Constants.ModuleID.LastRheology:
                         return Color.LightSalmon;
-                    case 4:
+                    case Constants.ModuleID.Hydraulics:
                         return Color.Lime;
-                    case 5:
+                    case Constants.ModuleID.Calibration:
                         return Color.DeepSkyBlue;
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Xamarin.Forms;
+using Phoneword.Data;
 
 namespace Phoneword
 {
@@ -18,21 +19,21 @@ namespace Phoneword
                 int type = (int)value;
                 switch (type)
                 {
-                    case 0:
+                    case Constants.ModuleID.StandardRheology:
                         return "Standard Rheology";
-                    case 1:
+                    case Constants.ModuleID.QuickRheology:
                         return "Quick Rheology";
-                    case 2:
+                    case Constants.ModuleID.ContinuousRheology:
                         return "Continuous Rheology";
-                    case 9:
+                    case Constants.ModuleID.ManualRheology:
                         return "Manual Testing";
-                    case 8:
+                    case Constants.ModuleID.TestBuilder:
                         return "Test Builder";
-                    case 3:
+                    case Constants.ModuleID.LastRheology:
                         return "Last Rheology";
-                    case 4:
+                    case Constants.ModuleID.Hydraulics:
                         return "Hydraulics Analysis";
-                    case 5:
+                    case Constants.ModuleID.Calibration:
                         return "Calibration Check";
                 }
             }
