@@ -112,18 +112,18 @@ namespace Phoneword
         }
         void imgHelp_Clicked(object sender, EventArgs e)
         {
-            string hp = HelpFile.GetHelp("DATABASEVIEW");
-            if (!string.IsNullOrEmpty(hp))
-                DisplayAlert("About", hp, "Close");
+            string helpText = HelpFile.GetHelp("DATABASEVIEW");
+            if (!string.IsNullOrEmpty(helpText))
+                DisplayAlert("About", helpText, "Close");
         }
 
         /// <summary>
         /// These strings are the text searched by test type, so renaming one changes which search
         /// terms match.
         /// </summary>
-        string getTestType(TestData x)
+        string getTestType(TestData testData)
         {
-            switch (x.TestType)
+            switch (testData.TestType)
             {
                 case Constants.ModuleID.StandardRheology:
                     return "Standard Rheology";
@@ -201,11 +201,11 @@ namespace Phoneword
 
         async void SwipeItem_Invoked(object sender, EventArgs e)
         {
-            var mi = sender as Button;
-            if (mi == null) return;
+            var deleteButton = sender as Button;
+            if (deleteButton == null) return;
             var opt = await DisplayAlert("Delete", "Are you sure you want to delete this test?", "Yes", "Cancel");
             if (!opt) return;
-            TestData data = (TestData)mi.CommandParameter;
+            TestData data = (TestData)deleteButton.CommandParameter;
             var dbconnector = new DBInterface();
             dbconnector.ClearDataById(data.DBID);
             // Reloads from the database after the delete, which also clears any active filter.

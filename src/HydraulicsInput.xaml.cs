@@ -94,11 +94,11 @@ namespace Phoneword
 
         void imgHelp_Clicked(object sender, EventArgs e)
         {
-            string showHelp = Data.HelpFile.GetHelp("HYDRAULICS");
+            string helpText = Data.HelpFile.GetHelp("HYDRAULICS");
 
-            if (!string.IsNullOrEmpty(showHelp))
+            if (!string.IsNullOrEmpty(helpText))
             {
-				DisplayAlert("Hydraulics Analysis", showHelp, "Close");
+				DisplayAlert("Hydraulics Analysis", helpText, "Close");
             }
         }
 
