@@ -279,8 +279,8 @@ namespace Phoneword
             stepStartTime = DateTime.Now.ToOADate();
             // Attached only now: with an older start time the first update would end the reading
             // at once.
-            m900.OnDataUpdated -= M900_OnDataUpdated1;
-            m900.OnDataUpdated += M900_OnDataUpdated1;
+            m900.OnDataUpdated -= M900_OnSampleTempUpdated;
+            m900.OnDataUpdated += M900_OnSampleTempUpdated;
             timer = new System.Timers.Timer();
             timer.Interval = 500;
             timer.Elapsed += Timer_Elapsed;
@@ -437,7 +437,7 @@ namespace Phoneword
         /// Every update writes the latest sample temperature. Once 5 s have passed the test is
         /// stopped, though an update already in progress still records its value.
         /// </summary>
-        private void M900_OnDataUpdated1(ProcessedData ProcessedData)
+        private void M900_OnSampleTempUpdated(ProcessedData ProcessedData)
         {
             currentTime = DateTime.Now.ToOADate();
             var testStepDuration = 24 * 60 * 60 * (currentTime - stepStartTime);
@@ -490,7 +490,7 @@ namespace Phoneword
                 m900.OnConnected -= M900_OnConnected;
                 m900.OnDataUpdated -= M900_OnDataUpdated;
                 m900.OnDisconnected -= M900_OnDisconnected;
-                m900.OnDataUpdated -= M900_OnDataUpdated1;
+                m900.OnDataUpdated -= M900_OnSampleTempUpdated;
             }
             playImage.ButtonEnabled = true;
             imgSampleTemp.IsEnabled = true;
