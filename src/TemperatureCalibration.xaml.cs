@@ -71,9 +71,9 @@ namespace Phoneword {
         }
 
         void imgHelp_Clicked(object sender, EventArgs e) {
-            string th = HelpFile.GetHelp("TEMPERATURECALIBRATION");
-            if (!string.IsNullOrEmpty(th)) {
-                DisplayAlert("About", th, "Close");
+            string message = HelpFile.GetHelp("TEMPERATURECALIBRATION");
+            if (!string.IsNullOrEmpty(message)) {
+                DisplayAlert("About", message, "Close");
             }
         }
 
@@ -95,9 +95,9 @@ namespace Phoneword {
             // A missing or unparsable value falls back to slope 1 and offset 0, which leave
             // readings unchanged.
             if (ReadProperty.PropertyExist("TemperatureCalibrationSlope")) {
-                double ts;
-                if (double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("TemperatureCalibrationSlope", "")), out ts)) {
-                    oldSlope = ts;
+                double storedSlope;
+                if (double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("TemperatureCalibrationSlope", "")), out storedSlope)) {
+                    oldSlope = storedSlope;
                 } else {
                     oldSlope = 1;
                 }
@@ -105,9 +105,9 @@ namespace Phoneword {
                 oldSlope = 1;
             }
             if (ReadProperty.PropertyExist("TemperatureCalibrationOffset")) {
-                double ts;
-                if (double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("TemperatureCalibrationOffset", "")), out ts)) {
-                    oldOffset = ts;
+                double storedOffset;
+                if (double.TryParse(ReadProperty.ReadString(ReadProperty.GetProperty("TemperatureCalibrationOffset", "")), out storedOffset)) {
+                    oldOffset = storedOffset;
                 } else {
                     oldOffset = 0;
                 }
@@ -164,8 +164,8 @@ namespace Phoneword {
         }
 
         async void btnReset_Clicked(object sender, EventArgs e) {
-            bool b = await DisplayAlert("Reset Calibration", "Are you sure you want to reset calibrations?", "Yes", "No");
-            if (b) {
+            bool confirmed = await DisplayAlert("Reset Calibration", "Are you sure you want to reset calibrations?", "Yes", "No");
+            if (confirmed) {
                 // Slope 1 and offset 0 map each reading to itself, so resetting stores and sends
                 // the identity calibration.
                 slope = 1;
@@ -200,12 +200,12 @@ namespace Phoneword {
             Button b = sender as Button;
             if (b == null)
                 return;
-            TemperatureCalibrationData c = (TemperatureCalibrationData)b.CommandParameter;
-            if (c == null)
+            TemperatureCalibrationData row = (TemperatureCalibrationData)b.CommandParameter;
+            if (row == null)
                 return;
             // The row index comes from the bound item, so the timer and data handlers update the
             // row whose button was pressed.
-            stepIndex = listTempData.IndexOf(c);
+            stepIndex = listTempData.IndexOf(row);
             if (stepIndex == -1)
                 return;
 
@@ -241,20 +241,20 @@ namespace Phoneword {
 
             // Entries hold values in the user's unit, while the stored slope and offset are always
             // worked out in Celsius.
-            double A = TemperatureInterface.convertToCelsius(listTempData[0].MeasuredTemperature);
-            double B = TemperatureInterface.convertToCelsius(listTempData[1].MeasuredTemperature);
-            double C = TemperatureInterface.convertToCelsius(listTempData[0].RawReading);
-            double D = TemperatureInterface.convertToCelsius(listTempData[1].RawReading);
+            double firstReference = TemperatureInterface.convertToCelsius(listTempData[0].MeasuredTemperature);
+            double secondReference = TemperatureInterface.convertToCelsius(listTempData[1].MeasuredTemperature);
+            double firstReading = TemperatureInterface.convertToCelsius(listTempData[0].RawReading);
+            double secondReading = TemperatureInterface.convertToCelsius(listTempData[1].RawReading);
 
             // Two-point linear fit in Celsius: slope is the ratio of reference span to sensor
             // span, e.g. references 20 and 80 against readings 21 and 83 give 60 / 62 ≈ 0.9677.
-            slope = (A - B) / (C - D);
+            slope = (firstReference - secondReference) / (firstReading - secondReading);
             // The offset is chosen so the line passes through the midpoint of both pairs; in the
             // example the sensor midpoint is 52, the reference midpoint is 50 and the offset is 50
             // - 0.9677 * 52 ≈ -0.32.
-            double ts = 0.5 * (C + D);
-            double to = 0.5 * (A + B);
-            offset = to - slope * ts;
+            double readingMidpoint = 0.5 * (firstReading + secondReading);
+            double referenceMidpoint = 0.5 * (firstReference + secondReference);
+            offset = referenceMidpoint - slope * readingMidpoint;
             return true;
         }
 
@@ -313,8 +313,8 @@ namespace Phoneword {
 
             // OLE Automation dates count days, so the difference times 86400 gives elapsed
             // seconds; sampling ends after 10 seconds.
-            double tr = (currentTime - startTime) * 24 * 60 * 60;
-            if (tr >= 10) {
+            double elapsedSeconds = (currentTime - startTime) * 24 * 60 * 60;
+            if (elapsedSeconds >= 10) {
                 StopTest();
                 return;
             }
