@@ -12,7 +12,7 @@ using System.Diagnostics;
 namespace Phoneword {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TemperatureCalibration : ContentPage {
-        int stepIndex = -1;
+        int rowIndex = -1;
         double oldSlope;
         double oldOffset;
         double? slope;
@@ -205,13 +205,13 @@ namespace Phoneword {
                 return;
             // The row index comes from the bound item, so the timer and data handlers update the
             // row whose button was pressed.
-            stepIndex = listTempData.IndexOf(row);
-            if (stepIndex == -1)
+            rowIndex = listTempData.IndexOf(row);
+            if (rowIndex == -1)
                 return;
 
-            listTempData[stepIndex].EnabledImage = "connect0.png";
-            listTempData[stepIndex].DisabledImage = "connect1.png";
-            listTempData[stepIndex].ButtonState = 1;
+            listTempData[rowIndex].EnabledImage = "connect0.png";
+            listTempData[rowIndex].DisabledImage = "connect1.png";
+            listTempData[rowIndex].ButtonState = 1;
 
             // A fresh list per run, so the average covers only this row's samples.
             measData = new List<double>();
@@ -277,13 +277,13 @@ namespace Phoneword {
             }
             // The row keeps the mean of every sample from the run, rounded to 2 decimals in the
             // user's unit, in place of the last live value.
-            if (measData.Count > 0 && stepIndex > -1) {
+            if (measData.Count > 0 && rowIndex > -1) {
                 double avg = measData.Average();
-                listTempData[stepIndex].RawReading = Math.Round(TemperatureInterface.getTempUnitPreference(avg), 2);
+                listTempData[rowIndex].RawReading = Math.Round(TemperatureInterface.getTempUnitPreference(avg), 2);
             }
 
             // Returns the row to idle so its button can start another reading.
-            listTempData[stepIndex].ButtonState = 0;
+            listTempData[rowIndex].ButtonState = 0;
         }
 
         void M900_OnConnected(string HostAddress, int PortNumber) {
@@ -297,7 +297,7 @@ namespace Phoneword {
             // Samples are kept in the instrument's unit for averaging; only the displayed copy is
             // converted.
             measData.Add(ProcessedData.SampleTemp);
-            listTempData[stepIndex].RawReading = Math.Round(TemperatureInterface.getTempUnitPreference(ProcessedData.SampleTemp), 2);
+            listTempData[rowIndex].RawReading = Math.Round(TemperatureInterface.getTempUnitPreference(ProcessedData.SampleTemp), 2);
         }
 
         void Timer_Elapsed(object sender, ElapsedEventArgs e) {
@@ -305,10 +305,10 @@ namespace Phoneword {
 
             // Each 500 ms tick swaps the row between states 1 and 2 so its button blinks while
             // sampling. State 0 is idle and is left untouched.
-            if (listTempData[stepIndex].ButtonState == 1) {
-                listTempData[stepIndex].ButtonState = 2;
-            } else if (listTempData[stepIndex].ButtonState == 2) {
-                listTempData[stepIndex].ButtonState = 1;
+            if (listTempData[rowIndex].ButtonState == 1) {
+                listTempData[rowIndex].ButtonState = 2;
+            } else if (listTempData[rowIndex].ButtonState == 2) {
+                listTempData[rowIndex].ButtonState = 1;
             }
 
             // OLE Automation dates count days, so the difference times 86400 gives elapsed
