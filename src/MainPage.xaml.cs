@@ -541,8 +541,8 @@ namespace Phoneword
 
             // The password is shown in plain text in this confirmation so the user can check it
             // before it is sent.
-            bool input = await DisplayAlert("Notice", "Are you sure you want to apply the following WiFi settings to " + deviceModel + "?\n\nName: " + name + "\nPassword: " + pass, "Yes", "No");
-            if (input)
+            bool confirmed = await DisplayAlert("Notice", "Are you sure you want to apply the following WiFi settings to " + deviceModel + "?\n\nName: " + name + "\nPassword: " + pass, "Yes", "No");
+            if (confirmed)
             {
                 // User has selected Yes
                 if (m900 != null)
