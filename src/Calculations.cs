@@ -230,13 +230,13 @@ namespace Phoneword
             bool m_stop = false; 
             double Ty,n,k;
             // The upper bound starts at the two-point linear intercept, clamped at 0.
-            double Phithollow = 2 * SecondDial - FirstDial;
-            if (Phithollow < 0) { Phithollow = 0; }
+            double Tyhigh = 2 * SecondDial - FirstDial;
+            if (Tyhigh < 0) { Tyhigh = 0; }
             double Tylow = 0;
             double Phimid;
             do
             {
-                Ty = 0.5*(Phithollow + Tylow);
+                Ty = 0.5*(Tyhigh + Tylow);
                 // The first two points fix n and k for each trial yield. 1.7023 converts rpm to
                 // shear rate in s⁻¹.
                 n = Math.Log((FirstDial - Ty) / (SecondDial - Ty)) / (Math.Log(FirstRPM / SecondRPM));
@@ -245,7 +245,7 @@ namespace Phoneword
                 // The last pair is averaged in rpm and converted to shear rate, as k above is.
                 Phimid = Ty + k * Math.Pow(1.7023 * AvgGammaRPM, n);
                 
-                if ((Math.Abs(Phimid - AvgGammaDial) < 0.01) || Math.Abs(Phithollow - Tylow) < 0.01)
+                if ((Math.Abs(Phimid - AvgGammaDial) < 0.01) || Math.Abs(Tyhigh - Tylow) < 0.01)
                 {
                     m_stop = true;
                 }
@@ -261,7 +261,7 @@ namespace Phoneword
                 // the upper bound moves down.
                 if (Phimid > AvgGammaDial)
                 {
-                    Phithollow = Ty;
+                    Tyhigh = Ty;
                 }
                 else
                 {
@@ -295,10 +295,10 @@ namespace Phoneword
         { 
             double[] Y = new double[6]; 
 
-            double Phithollow = 2 * InputRheology.R300 - InputRheology.R600; 
-            if (Phithollow < 0) { Phithollow = 0.1; }
+            double Tyhigh = 2 * InputRheology.R300 - InputRheology.R600; 
+            if (Tyhigh < 0) { Tyhigh = 0.1; }
             double Phimid;
-            double YOptimum = 1;
+            double nOptimum = 1;
 
             // 1.067 converts dial readings to lbf/100ft²; the back-calculation below divides by it
             // again.
@@ -321,7 +321,7 @@ namespace Phoneword
             
             for (int i = 0; i < NumFractions; i++)
             {
-                Phimid = i * Phithollow / 100.0; 
+                Phimid = i * Tyhigh / 100.0; 
                 Y = new double[6];
 
                 for (int j = 0; j < 6; j++)
@@ -351,14 +351,14 @@ namespace Phoneword
                     r = rSquared;
                     YOpt = Phimid;
                     b1 = intercept;
-                    YOptimum = slope;
+                    nOptimum = slope;
                 }
                 
             }
 
                        
             testData = new TestData();
-            testData.Rheology.MPLN = YOptimum;
+            testData.Rheology.MPLN = nOptimum;
             testData.Rheology.MPLK = Math.Exp(b1);
             testData.Rheology.MPLTy = YOpt;
 
@@ -544,25 +544,25 @@ namespace Phoneword
             // Target shear rate in rpm midway between 3 and 6; it is matched to the average of the
             // R3 and R6 readings.
             double r = 4.5;
-            double rpmhigh = 0.5 * (testData.Rheology.R3 + testData.Rheology.R6);
+            double TargetDial = 0.5 * (testData.Rheology.R3 + testData.Rheology.R6);
             int iter = 0; 
             bool m_stop = false;
             
-            double Phitlow = 2 * testData.Rheology.R300 - testData.Rheology.R600;
-            if (Phitlow < 0) { Phitlow = 0; }
-            double Ty = 0;
+            double Tyhigh = 2 * testData.Rheology.R300 - testData.Rheology.R600;
+            if (Tyhigh < 0) { Tyhigh = 0; }
+            double Tylow = 0;
             double Phit, n, k;
 
             do
             {
-                // Bisection on yield between 0 and the YP-based bound. The bounds are named Ty
-                // (lower) and Phitlow (upper).
-                Phit = 0.5 * (Phitlow + Ty);
+                // Bisection on yield between 0 and the YP-based bound. The bounds are named Tylow
+                // (lower) and Tyhigh (upper).
+                Phit = 0.5 * (Tyhigh + Tylow);
                 n = 3.321928 * Math.Log10((testData.Rheology.R600 - Phit) / (testData.Rheology.R300 - Phit));
                 k = (testData.Rheology.R300 - Phit) / (Math.Pow(511, n));
-                double Yield = Phit + k * (Math.Pow(1.703 * r, n));
+                double FittedDial = Phit + k * (Math.Pow(1.703 * r, n));
 
-                if (Math.Abs(Yield - rpmhigh) < 0.01 || Math.Abs(Phitlow - Ty) < 0.01)
+                if (Math.Abs(FittedDial - TargetDial) < 0.01 || Math.Abs(Tyhigh - Tylow) < 0.01)
                 {
                     m_stop = true;
                 }
@@ -573,13 +573,13 @@ namespace Phoneword
                 {
                     m_stop = true;
                 }
-                if (Yield > rpmhigh)
+                if (FittedDial > TargetDial)
                 {
-                    Phitlow = Phit;
+                    Tyhigh = Phit;
                 }
                 else
                 {
-                    Ty = Phit;
+                    Tylow = Phit;
                 }
             } while (m_stop == false);
 
@@ -653,30 +653,30 @@ namespace Phoneword
                 double sumOfY = 0;
                 double sumOfXSq = 0;
                 double sumOfYSq = 0;
-                double ssX = 0;
+                double sumOfXY = 0;
                 double count = 0;
                 for (int ctr = 0; ctr < xVals.Length; ctr++)
                 {
                     double x = xVals[ctr];
                     double y = yVals[ctr];
-                    ssX += x * y;
+                    sumOfXY += x * y;
                     sumOfX = sumOfX + x;
                     sumOfY = sumOfY + y;
                     sumOfXSq = sumOfXSq + x * x;
                     sumOfYSq = sumOfYSq + y * y;
                 }
                 count = xVals.Length;
-                double ssy = sumOfXSq - ((sumOfX * sumOfX) / count);
-                double sxy = ssX - ((sumOfX * sumOfY) / count);
-                double oro = count * sumOfXSq - (sumOfX * sumOfX);
-                double s1 = count * sumOfYSq - (sumOfY * sumOfY);
-                double sx = ssX - ((sumOfX * sumOfY) / count);
-                double s2 = sumOfX / count;
-                double s3 = sumOfY / count;
-                double s4 = (count * ssX - sumOfX * sumOfY) / Math.Sqrt(oro * s1);
-                rSquared = s4 * s4;
-                yIntercept = s3 - ((sx / ssy) * s2);
-                slope = sx / ssy;
+                double sxx = sumOfXSq - ((sumOfX * sumOfX) / count);
+                double sxy = sumOfXY - ((sumOfX * sumOfY) / count);
+                double nSxx = count * sumOfXSq - (sumOfX * sumOfX);
+                double nSyy = count * sumOfYSq - (sumOfY * sumOfY);
+                double sx = sumOfXY - ((sumOfX * sumOfY) / count);
+                double meanX = sumOfX / count;
+                double meanY = sumOfY / count;
+                double r = (count * sumOfXY - sumOfX * sumOfY) / Math.Sqrt(nSxx * nSyy);
+                rSquared = r * r;
+                yIntercept = meanY - ((sx / sxx) * meanX);
+                slope = sx / sxx;
             
         }
         
