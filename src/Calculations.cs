@@ -436,9 +436,7 @@ namespace Phoneword
             else
             {
 
-                double Re = Density * velocity * velocity / (19.36 * yshear);
-
-                return Re;
+                return Density * velocity * velocity / (19.36 * yshear);
                 
             }
 
