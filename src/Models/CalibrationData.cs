@@ -291,7 +291,7 @@ namespace Phoneword.Models
             yBar = (measuredR600.GetValueOrDefault() + measuredR300.GetValueOrDefault() + measuredR200.GetValueOrDefault() + measuredR100.GetValueOrDefault()) / 4;
 
             sxx = Math.Pow((x1 - xBar), 2) + Math.Pow(x2 - xBar, 2) + Math.Pow(x3 - xBar, 2) + Math.Pow(x4 - xBar, 2);
-            double sums = Math.Pow((measuredR600.GetValueOrDefault() - yBar), 2) + Math.Pow(measuredR300.GetValueOrDefault() - yBar, 2) + Math.Pow(measuredR200.GetValueOrDefault() - yBar, 2) + Math.Pow(measuredR100.GetValueOrDefault() - yBar, 2);
+            double syy = Math.Pow((measuredR600.GetValueOrDefault() - yBar), 2) + Math.Pow(measuredR300.GetValueOrDefault() - yBar, 2) + Math.Pow(measuredR200.GetValueOrDefault() - yBar, 2) + Math.Pow(measuredR100.GetValueOrDefault() - yBar, 2);
             sxy = (x1 - xBar) * (measuredR600.GetValueOrDefault() - yBar) +
                            (x2 - xBar) * (measuredR300.GetValueOrDefault() - yBar) +
                            (x3 - xBar) * (measuredR200.GetValueOrDefault() - yBar) +
@@ -299,8 +299,8 @@ namespace Phoneword.Models
 
             // Returns 0 when either spread is zero: viscosity 0 makes all x equal, and identical
             // measured values make syy 0, so no division by zero occurs.
-            if (sxx * sums != 0)
-                return (sxy * sxy) / (sxx * sums);
+            if (sxx * syy != 0)
+                return (sxy * sxy) / (sxx * syy);
 
             return 0;
         }
