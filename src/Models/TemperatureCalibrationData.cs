@@ -17,7 +17,7 @@ namespace Phoneword.Models
         private string buttonText = "default";
         private string enabledImage;
         private string disabledImage;
-        private string playImage;
+        private string buttonImage;
         private string initialImage;
 
         private int buttonState = 0;
@@ -54,7 +54,7 @@ namespace Phoneword.Models
 
         /// <summary>
         /// The image setters are write-only and do not notify. They must be set before ButtonState,
-        /// because ButtonState copies the current image into playImage.
+        /// because ButtonState copies the current image into buttonImage.
         /// </summary>
         public string InitialImage
         {
@@ -82,7 +82,7 @@ namespace Phoneword.Models
 
         public string ButtonImage
         {
-            get { return playImage; }
+            get { return buttonImage; }
         }
 
         /// <summary>
@@ -111,17 +111,17 @@ namespace Phoneword.Models
 
                 if (value == 0)
                 {
-                    playImage = initialImage;
+                    buttonImage = initialImage;
                     buttonText = "Measure";
                 }
                 else if (value == 1)
                 {
-                    playImage = enabledImage;
+                    buttonImage = enabledImage;
                     buttonText = "Wait";
                 }
                 else
                 {
-                    playImage = disabledImage;
+                    buttonImage = disabledImage;
                     buttonText = "Waiting";
                 }
                 OnPropertyChanged("ButtonEnabled");
