@@ -58,7 +58,7 @@ namespace Phoneword
         /// Characters in one data record after newlines, carriage returns, commas and "&gt;" are
         /// stripped. It must match the field offsets used in ParseString.
         /// </summary>
-        int devicePayloadSize = 82;
+        int devicePayloadSize = Constants.DeviceCommUPayloadSize.M900;
         double fluidDR;
         public Interface900()
         {
@@ -88,11 +88,11 @@ namespace Phoneword
             //update device interface here
             if (deviceModel == "Model 800E")
             {
-                devicePayloadSize = 60;
+                devicePayloadSize = Constants.DeviceCommUPayloadSize.E800;
             }
             else
             {
-                devicePayloadSize = 82;
+                devicePayloadSize = Constants.DeviceCommUPayloadSize.M900;
             }
         }
 
@@ -366,7 +366,7 @@ namespace Phoneword
 
                     // keep waiting until ">" and the 30 characters of P, I and D after it are in.
                     // (waited in VHM with a 5 sec timeout.)
-                    while (buffer.IndexOf(">") < 0 || buffer.Length - buffer.IndexOf(">") - 1 < 30)
+                    while (buffer.IndexOf(">") < 0 || buffer.Length - buffer.IndexOf(">") - 1 < Constants.DeviceCommUPayloadSize.U5)
                     {
                         if (!IsConnected)
                         {
@@ -444,7 +444,7 @@ namespace Phoneword
                         // the P field. A set cut short (a later marker with fewer than 30
                         // characters after it) is asked for again below.
                         buffer = buffer.Substring(tempInd + 1, buffer.Length - tempInd - 1);
-                        if (buffer.Length < 30) break;
+                        if (buffer.Length < Constants.DeviceCommUPayloadSize.U5) break;
                         result.PID_P = buffer.Substring(0, 10).Trim();
 
                         result.PID_I = buffer.Substring(10, 10).Trim();
@@ -493,7 +493,7 @@ namespace Phoneword
                         // A set is accepted only when all three fields parse and the next ">"
                         // comes exactly 30 characters later, or when none follows, since a missing
                         // marker is mapped to the buffer length.
-                        if (good && (tempInt == 30 || tempInt < 0))
+                        if (good && (tempInt == Constants.DeviceCommUPayloadSize.U5 || tempInt < 0))
                             Stop = true;
 
                         if (tempInt >= 0) buffer = buffer.Substring(tempInt, buffer.Length - tempInt);
