@@ -355,7 +355,7 @@ namespace Phoneword
 
             ProcessedData processedData = new ProcessedData();
             DateTime startTime = DateTime.Now;
-            double lastEqValue = startTime.ToOADate();
+            double requestStart = startTime.ToOADate();
             if (IsConnected)
             {
                 lock (BufferMutexLock)
@@ -399,8 +399,8 @@ namespace Phoneword
                             {
                                 DateTime currentTime = DateTime.Now;
                                 // Elapsed seconds since the request, used to give up after 5 s.
-                                double currentValue = (currentTime.ToOADate() - lastEqValue) * 86400;
-                                if (currentValue < 5)
+                                double elapsedSeconds = (currentTime.ToOADate() - requestStart) * 86400;
+                                if (elapsedSeconds < 5)
                                 {
                                     if (usb.IsConnected())
                                     {
@@ -408,7 +408,7 @@ namespace Phoneword
                                         // above, so their count is used directly.
                                         bytesRead = Length;
                                     }
-                                    else if (socket != null && socket.Poll((int)((5 - currentValue) * 1000000), SelectMode.SelectRead))
+                                    else if (socket != null && socket.Poll((int)((5 - elapsedSeconds) * 1000000), SelectMode.SelectRead))
                                     {
                                         bytesRead = socket.Receive(myBytes);
                                     }
@@ -429,21 +429,21 @@ namespace Phoneword
                         }
 
                         // Note: extra data is not actually sent, punctuation added in recBuffer just for display readability
-                        string TempBuf1 = System.Text.Encoding.ASCII.GetString(myBytes, 0, bytesRead);
-                        TempBuf1 = TempBuf1.Replace("\n", string.Empty);
-                        TempBuf1 = TempBuf1.Replace("\r", string.Empty);
-                        TempBuf1 = TempBuf1.Replace(",", string.Empty);
-                        buffer = buffer + TempBuf1;
+                        string received = System.Text.Encoding.ASCII.GetString(myBytes, 0, bytesRead);
+                        received = received.Replace("\n", string.Empty);
+                        received = received.Replace("\r", string.Empty);
+                        received = received.Replace(",", string.Empty);
+                        buffer = buffer + received;
                     }
                     if (socket != null) socket.Blocking = true; // put back to blocking mode for the receive in Interface900_Valve.
 
                     while (buffer.Length > 0 && !Stop)
                     {
-                        int tempInd = buffer.IndexOf(">");
+                        int marker = buffer.IndexOf(">");
                         // Drops everything up to and including the first ">", so parsing starts at
                         // the P field. A set cut short (a later marker with fewer than 30
                         // characters after it) is asked for again below.
-                        buffer = buffer.Substring(tempInd + 1, buffer.Length - tempInd - 1);
+                        buffer = buffer.Substring(marker + 1, buffer.Length - marker - 1);
                         if (buffer.Length < Constants.DeviceCommUPayloadSize.U5) break;
                         result.PID_P = buffer.Substring(0, 10).Trim();
 
@@ -487,16 +487,16 @@ namespace Phoneword
                         processedData.PID_I = PID_I;
                         processedData.PID_D = PID_D;
 
-                        int tempInt = buffer.IndexOf(">"); // test for end of data set (first ">")
-                        if (tempInt < 0) tempInt = buffer.Length;
+                        int nextMarker = buffer.IndexOf(">"); // test for end of data set (first ">")
+                        if (nextMarker < 0) nextMarker = buffer.Length;
 
                         // A set is accepted only when all three fields parse and the next ">"
                         // comes exactly 30 characters later, or when none follows, since a missing
                         // marker is mapped to the buffer length.
-                        if (good && (tempInt == Constants.DeviceCommUPayloadSize.U5 || tempInt < 0))
+                        if (good && (nextMarker == Constants.DeviceCommUPayloadSize.U5 || nextMarker < 0))
                             Stop = true;
 
-                        if (tempInt >= 0) buffer = buffer.Substring(tempInt, buffer.Length - tempInt);
+                        if (nextMarker >= 0) buffer = buffer.Substring(nextMarker, buffer.Length - nextMarker);
                         else buffer = "";
                     }
                     if (!Stop)
@@ -552,16 +552,16 @@ namespace Phoneword
 
             double now = DateTime.Now.ToOADate();
 
-            string outsideTempBuf = "V\r";
+            string versionCommand = "V\r";
 
             
             if (IsConnected)
             {
-                SendData(outsideTempBuf); // reset to prevent same-string get double-detected
+                SendData(versionCommand); // reset to prevent same-string get double-detected
                 System.Threading.Thread.Sleep(300);
             }
 
-            string outsideTempBuf1;
+            string reply;
 
             lock (BufferMutexLock)
             {
@@ -575,13 +575,13 @@ namespace Phoneword
                 if (IsConnected)
                 {
                     DateTime current = DateTime.Now;
-                    double equ = (current.ToOADate() - now) * 86400;
+                    double elapsedSeconds = (current.ToOADate() - now) * 86400;
 
                     if (usb.IsConnected())
                     {
                         bytesRead = myBytes.Length;
                     }
-                    else if (equ < 5 && socket != null && socket.Poll((int)((5 - equ) * 1000000), SelectMode.SelectRead))
+                    else if (elapsedSeconds < 5 && socket != null && socket.Poll((int)((5 - elapsedSeconds) * 1000000), SelectMode.SelectRead))
                     {
                         // A single read after the 300 ms wait; a reply not there yet is waited
                         // for until 5 s after the request.
@@ -589,10 +589,10 @@ namespace Phoneword
                     }
                 }
 
-                outsideTempBuf1 = System.Text.Encoding.ASCII.GetString(myBytes, 0, bytesRead);
-                outsideTempBuf1 = outsideTempBuf1.Replace("\n", string.Empty);
-                outsideTempBuf1 = outsideTempBuf1.Replace("\r", string.Empty);
-                buffer = buffer + outsideTempBuf1;
+                reply = System.Text.Encoding.ASCII.GetString(myBytes, 0, bytesRead);
+                reply = reply.Replace("\n", string.Empty);
+                reply = reply.Replace("\r", string.Empty);
+                buffer = buffer + reply;
 
                 if (socket != null) socket.Blocking = true;
 
@@ -603,7 +603,7 @@ namespace Phoneword
 
             lastSuccessfulPacket = DateTime.Now.ToOADate();
 
-            return (outsideTempBuf1.Contains("VERSION 1.0"));
+            return (reply.Contains("VERSION 1.0"));
         }
 
         /// <summary>
@@ -844,7 +844,7 @@ namespace Phoneword
             lastSuccessfulPacket = DateTime.Now.ToOADate();
 
             double? DialRPM = null;
-            double? DialBuffer = null;
+            double? RawEncoder = null;
             double? ShearStress = null;
             double? ShearRate = null;
             double? Viscosity = null;
@@ -884,7 +884,7 @@ namespace Phoneword
 
             if (double.TryParse(Data.RawEncoder, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedValue))
             {
-                DialBuffer = parsedValue;
+                RawEncoder = parsedValue;
             }
 
 
@@ -999,7 +999,7 @@ namespace Phoneword
                     processedData.RampFlag = RampFlag.GetValueOrDefault();
                     processedData.Mode = Data.Mode;
                     processedData.RPM = DialRPM.GetValueOrDefault();
-                    processedData.RawEncoder = DialBuffer.GetValueOrDefault();
+                    processedData.RawEncoder = RawEncoder.GetValueOrDefault();
                     processedData.ShearStress = ShearStress.GetValueOrDefault();
                     processedData.ShearRate = ShearRate.GetValueOrDefault();
                     processedData.Viscosity = Viscosity.GetValueOrDefault();
