@@ -39,7 +39,7 @@ namespace Phoneword {
         
         public InterfaceStatus() {
             this.InitializeComponent();
-            ((Label)(this.lblStatus)).BindingContext = this;
+            this.lblStatus.BindingContext = this;
             this.m900 = OptionsInterface.GetWifiInterface();
             this.m900.OnConnected += this.M900_OnConnected;
             this.m900.OnDisconnected += this.M900_OnDisconnected;
