@@ -235,14 +235,12 @@ namespace Phoneword
             // whatever the culture, since the device reads a comma as a field separator.
             if (IsConnected && RPM >= 0)
             {
-                string msg = "S" + RPM.ToString(CultureInfo.InvariantCulture);
-                SendData(msg);
+                SendData("S" + RPM.ToString(CultureInfo.InvariantCulture));
             }
         }
         public void SetHeating(double tempC)
         {
-            string msg = "Q" + tempC.ToString(CultureInfo.InvariantCulture);
-            SendData(msg);
+            SendData("Q" + tempC.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>

@@ -88,9 +88,7 @@ namespace Phoneword.Data
             item.WellDepth = CurrentData.WellDepth;
             #endregion
 
-            var result = syncDB.SaveItem(item); // perform synchronisation
-
-            return result; // return result
+            return syncDB.SaveItem(item); // perform synchronisation
 
         }
 
