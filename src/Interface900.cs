@@ -36,7 +36,7 @@ namespace Phoneword
 
         Timer timer;
         string buffer = string.Empty;
-        bool startBuffer;
+        bool markerSeen;
         Data900 displayData;
         string ipAddress;
         int portNumber;
@@ -662,7 +662,7 @@ namespace Phoneword
             {
                 // A ">" anywhere in this chunk marks that a record boundary has been seen. The
                 // flag stays set until the next completed assembly step clears it.
-                startBuffer = true;
+                markerSeen = true;
             }
 
             returnValue = returnValue.Replace("\n", string.Empty);
@@ -713,7 +713,7 @@ namespace Phoneword
                     }
 
 
-                    if (startBuffer)
+                    if (markerSeen)
                     {
                         lock (BufferMutexLock)
                         {
@@ -748,7 +748,7 @@ namespace Phoneword
 
                             }
 
-                            startBuffer = false;
+                            markerSeen = false;
                         }
                     }
                 }
