@@ -386,24 +386,24 @@ namespace Phoneword
                     paintY = 275;
                     if (testData.TestType == 4)
                     {
-                        page1canvas.DrawText("Hydraulics Analysis Results", new SKPoint((float)800, (float)60), textpaint);
+                        page1canvas.DrawText("Hydraulics Analysis Results", new SKPoint(800, 60), textpaint);
                     }
                     else
                     {
-                        page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint((float)800, (float)60), textpaint);
+                        page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint(800, 60), textpaint);
                     }
                     textpaint.TextSize = 12;
-                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)800, (float)90), textpaint);
+                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(800, 90), textpaint);
                     textpaint.TextAlign = SKTextAlign.Left;
                     //Draw Main Header Line
                     strokepaint.StrokeWidth = 2;
-                    page1canvas.DrawLine((float)paintX, (float)100, (float)800, (float)100, strokepaint);
+                    page1canvas.DrawLine((float)paintX, 100, 800, 100, strokepaint);
                     strokepaint.StrokeWidth = 0;
                     paintY = 160;
 
                     //Meta data
-                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)100, (float)paintY), textpaint);
-                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint((float)100, (float)paintY + 25), textpaint);
+                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint(100, (float)paintY + 25), textpaint);
                     paintY = paintY + 50;
 
                     //Data Input Text
@@ -445,7 +445,7 @@ namespace Phoneword
 
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     textpaint.TextAlign = SKTextAlign.Center;
 
                     //Paint data header
@@ -469,7 +469,7 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
 
                     //Test Results Text
-                    page1canvas.DrawText("Test Results", new SKPoint((float)100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Test Results", new SKPoint(100, (float)paintY), textpaint);
 
                     //Data Header
                     stringLocs = new double[] { 100, 100, 100, 100, 150, 150 };
@@ -480,7 +480,7 @@ namespace Phoneword
                     //Paing Data Header Box and Controls
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     textpaint.TextAlign = SKTextAlign.Center;
                     for (int i = 0; i < 6; i++)
                     {
@@ -511,7 +511,7 @@ namespace Phoneword
                         stringsData = new string[] { testData.TotalLoss.ToString("N0"), testData.AnnLoss.ToString("N0"), testData.PipeLoss.ToString("N0"), testData.BitLoss.ToString("N0"), testData.ECDCsg.ToString("N2"), testData.ECDTD.ToString("N2") };
                         page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                         page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                        page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, textpaint);
+                        page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, textpaint);
                         textpaint.TextAlign = SKTextAlign.Center;
                         for (int i = 0; i < 6; i++)
                         {
@@ -653,19 +653,19 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
                     paintX = 100;
                     paintY = 275;
-                    page1canvas.DrawText("Calibration Results - " + testData.DeviceName, new SKPoint((float)800, (float)60), textpaint);
+                    page1canvas.DrawText("Calibration Results - " + testData.DeviceName, new SKPoint(800, 60), textpaint);
                     textpaint.TextSize = 12;
-                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)800, (float)90), textpaint);
+                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(800, 90), textpaint);
                     textpaint.TextAlign = SKTextAlign.Left;
                     //Draw Main Header Line
                     strokepaint.StrokeWidth = 2;
-                    page1canvas.DrawLine((float)paintX, (float)100, (float)800, (float)100, strokepaint);
+                    page1canvas.DrawLine((float)paintX, 100, 800, 100, strokepaint);
                     strokepaint.StrokeWidth = 0;
                     paintY = 160;
 
                     //Meta data
-                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)100, (float)paintY), textpaint);
-                    page1canvas.DrawText("Comments: " + calibrationData.CalibrationComments, new SKPoint((float)100, (float)paintY + 25), textpaint);
+                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Comments: " + calibrationData.CalibrationComments, new SKPoint(100, (float)paintY + 25), textpaint);
                     textpaint.FakeBoldText = false;
                     paintY = paintY + 50;
 
@@ -680,7 +680,7 @@ namespace Phoneword
                         testData.DeviceName, calibrationData.CalibrationBob, calibrationData.CalibrationSpring  };
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     textpaint.TextAlign = SKTextAlign.Center;
                     for (int i = 0; i < 5; i++)
                     {
@@ -711,7 +711,7 @@ namespace Phoneword
                     //Data Header
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 125, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     for (int i = 0; i < 6; i++)
                     {
                         textpaint.TextAlign = SKTextAlign.Center;
@@ -735,19 +735,19 @@ namespace Phoneword
                     dataCal.Add(new string[] { "600", calibrationData.MeasuredR600.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR600.ToString("N1"), calDRDiff.ToString("N1"), passFail });
 
                     //300
-                    calDial = calibrationData.MeasuredR300.GetValueOrDefault() * 300 / (double)300;
+                    calDial = calibrationData.MeasuredR300.GetValueOrDefault() * 300 / 300;
                     calDRDiff = calibrationData.StandardR300 - calibrationData.MeasuredR300.GetValueOrDefault();
                     if (Math.Abs(calDRDiff) > 1.5) passFail = "Fail"; else passFail = "Pass";
                     dataCal.Add(new string[] { "300", calibrationData.MeasuredR300.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR300.ToString("N1"), calDRDiff.ToString("N1"), passFail });
 
                     //200
-                    calDial = calibrationData.MeasuredR200.GetValueOrDefault() * 300 / (double)200;
+                    calDial = calibrationData.MeasuredR200.GetValueOrDefault() * 300 / 200;
                     calDRDiff = calibrationData.StandardR200 - calibrationData.MeasuredR200.GetValueOrDefault();
                     if (Math.Abs(calDRDiff) > 1.5) passFail = "Fail"; else passFail = "Pass";
                     dataCal.Add(new string[] { "200", calibrationData.MeasuredR200.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR200.ToString("N1"), calDRDiff.ToString("N1"), passFail });
 
                     //100
-                    calDial = calibrationData.MeasuredR100.GetValueOrDefault() * 300 / (double)100;
+                    calDial = calibrationData.MeasuredR100.GetValueOrDefault() * 300 / 100;
                     calDRDiff = calibrationData.StandardR100 - calibrationData.MeasuredR100.GetValueOrDefault();
                     if (Math.Abs(calDRDiff) > 1.5) passFail = "Fail"; else passFail = "Pass";
                     dataCal.Add(new string[] { "100", calibrationData.MeasuredR100.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR100.ToString("N1"), calDRDiff.ToString("N1"), passFail });
@@ -780,7 +780,7 @@ namespace Phoneword
                         if (ii < 5)
                         {
                             strokepaint.Color = SKColors.Gray;
-                            page1canvas.DrawLine((float)paintX, (float)paintY + 30 + ii * 25, (float)800, (float)paintY + 30 + ii * 25, strokepaint);
+                            page1canvas.DrawLine((float)paintX, (float)paintY + 30 + ii * 25, 800, (float)paintY + 30 + ii * 25, strokepaint);
                         }
                         else
                         {
@@ -880,19 +880,19 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
                     paintX = 100;
                     paintY = 275;
-                    page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint((float)800, (float)60), textpaint);
+                    page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint(800, 60), textpaint);
                     textpaint.TextSize = 12;
-                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)800, (float)90), textpaint);
+                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(800, 90), textpaint);
                     textpaint.TextAlign = SKTextAlign.Left;
                     //Draw Main Header Line
                     strokepaint.StrokeWidth = 2;
-                    page1canvas.DrawLine((float)paintX, (float)100, (float)800, (float)100, strokepaint);
+                    page1canvas.DrawLine((float)paintX, 100, 800, 100, strokepaint);
                     strokepaint.StrokeWidth = 0;
                     paintY = 160;
 
                     //Meta data
-                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)100, (float)paintY), textpaint);
-                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint((float)100, (float)paintY + 25), textpaint);
+                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint(100, (float)paintY + 25), textpaint);
                     paintY = paintY + 50;
 
                     //Data Input Text
@@ -946,7 +946,7 @@ namespace Phoneword
                             page1canvas.DrawLine((float)paintX, (float)paintY + (20 * (i + 1)), (float)paintX + (3 * 100), (float)paintY + (20 * (i + 1)), strokepaint);
                         }
                     }
-                    page1canvas.DrawRect((float)paintX, (float)paintY, 100 * 3, (float)(20 * (testSteps.Count + 1)), strokepaint);
+                    page1canvas.DrawRect((float)paintX, (float)paintY, 100 * 3, 20 * (testSteps.Count + 1), strokepaint);
                     page1canvas.DrawLine((float)paintX + 100, (float)paintY, (float)paintX + 100, (float)paintY + (20 * (testSteps.Count+1)), strokepaint);
                     page1canvas.DrawLine((float)paintX + 200, (float)paintY, (float)paintX + 200, (float)paintY + (20 * (testSteps.Count + 1)), strokepaint);
                     
@@ -1093,7 +1093,7 @@ namespace Phoneword
                     TextSize = 30
                 };
                 //Background fill
-                canvas.DrawRoundRect(0, 0, (float)info.Width, (float)info.Height, 15, 15, fillPaint);
+                canvas.DrawRoundRect(0, 0, info.Width, info.Height, 15, 15, fillPaint);
 
                 //Plot Window
                 Color plotColor = Color.FromRgb(220, 220, 220);
@@ -1338,7 +1338,7 @@ namespace Phoneword
                                 }
                                 strokePaint.Color = SKColors.White;
                                 strokePaint.StrokeWidth = 0;
-                                canvas.DrawLine((float)touchPixelPoint.X, (float)plotTop, (float)touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
+                                canvas.DrawLine(touchPixelPoint.X, (float)plotTop, touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
                             }
                         }//mutex        
                     }
@@ -1503,7 +1503,7 @@ namespace Phoneword
                                 }
                                 strokePaint.Color = SKColors.White;
                                 strokePaint.StrokeWidth = 0;
-                                canvas.DrawLine((float)touchPixelPoint.X, (float)plotTop, (float)touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
+                                canvas.DrawLine(touchPixelPoint.X, (float)plotTop, touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
                             }
                         }//mutex
                     }
@@ -1666,7 +1666,7 @@ namespace Phoneword
                                 }
                                 strokePaint.Color = SKColors.White;
                                 strokePaint.StrokeWidth = 0;
-                                canvas.DrawLine((float)touchPixelPoint.X, (float)plotTop, (float)touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
+                                canvas.DrawLine(touchPixelPoint.X, (float)plotTop, touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
                             }
                         }
                     }
@@ -1931,8 +1931,8 @@ namespace Phoneword
                 int ind = rpms.IndexOf(closestRPM);
                 if (ind > -1)
                 {
-                    OutRPM = (double)rpms[ind];
-                    Dial = (double)dials[ind];
+                    OutRPM = rpms[ind];
+                    Dial = dials[ind];
                     if (fittedRPMS.Count > 0)
                     {
                         // The fitted curve is sampled at the fitted RPM nearest the measured
@@ -1943,7 +1943,7 @@ namespace Phoneword
                         // bounds-checked against fittedDials.
                         if (indFit > -1 && indFit < fittedDials.Count)
                         {
-                            FittedDial = (double)fittedDials[indFit];
+                            FittedDial = fittedDials[indFit];
                         }
                     }
                     return 0;
