@@ -384,7 +384,7 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
                     paintX = 100;
                     paintY = 275;
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
                         page1canvas.DrawText("Hydraulics Analysis Results", new SKPoint(800, 60), textpaint);
                     }
@@ -496,7 +496,7 @@ namespace Phoneword
                     }
 
                     //Pressure Loss Box for Hydraulics Test
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
                         paintX = 100;
 
@@ -575,7 +575,7 @@ namespace Phoneword
                     }
 
                     SKRect dest1;
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
                         // Hydraulics reports put a smaller chart lower down, below the pressure
                         // loss and geometry tables.
@@ -806,7 +806,7 @@ namespace Phoneword
                     }
 
                     SKRect dest1;
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
                         dest1 = new SKRect(210, 720, 590, 1020);
                     }
