@@ -1070,7 +1070,7 @@ namespace Phoneword
                 // The paint objects are rebuilt on every pass because the drawing below changes
                 // their colour and width as it goes.
                 canvas.Clear();
-                double plotX = 0;
+                double dividerY = 0;
 
                 //Our painting objects
                 strokePaint = new SKPaint
@@ -1108,8 +1108,8 @@ namespace Phoneword
                     double axis3Font = 50;
 
                     //Draw lines and data
-                    plotX = 0;
-                    canvas.DrawLine((float)(plotLeft ), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    dividerY = 0;
+                    canvas.DrawLine((float)(plotLeft ), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
                     double plotTopX = plotTop;
@@ -1142,17 +1142,17 @@ namespace Phoneword
                     localX = (plotLeft) + wholeXdist;
                     // The first horizontal grid line sits one tenth of the plot height below the
                     // top. Each later line is computed fresh from ii, not accumulated.
-                    plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr;
+                    plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Right;
                     textPaint.Color = SKColors.Salmon;
                     textPaint.TextSize = 20;
-                    canvas.DrawText(maxY3.ToString("N1"), (float)(plotLeft - 10), (float)(plotX + textPaint.TextSize + plotTop), textPaint);
+                    canvas.DrawText(maxY3.ToString("N1"), (float)(plotLeft - 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
                         canvas.DrawLine((float)(localX), (float)plotTopX, (float)widthPlot, (float)(plotTopX), strokePaint);
-                        double calValue = GetTemp(plotTopX, info.Height - bottomGap, plotX + plotTop);
+                        double calValue = GetTemp(plotTopX, info.Height - bottomGap, dividerY + plotTop);
                         canvas.DrawText(calValue.ToString("N1"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr * (ii + 1);
+                        plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY3.ToString("N1"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1161,17 +1161,17 @@ namespace Phoneword
                     localX = (plotLeft + axis3Offset) * 1.5;
                     widthPlot = localX + 30;
                     localX = (plotLeft) + wholeXdist;
-                    plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr;
+                    plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Right;
                     textPaint.Color = SKColors.Blue;
                     textPaint.TextSize = 20;
-                    canvas.DrawText(maxY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(plotX + textPaint.TextSize + plotTop), textPaint);
+                    canvas.DrawText(maxY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
                         canvas.DrawLine((float)(plotLeft + axis3Offset), (float)plotTopX, (float)(widthPlot), (float)(plotTopX), strokePaint);
-                        double calValue = GetRPMY(plotTopX, info.Height - bottomGap, plotX + plotTop);
+                        double calValue = GetRPMY(plotTopX, info.Height - bottomGap, dividerY + plotTop);
                         canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr * (ii + 1);
+                        plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(info.Height - bottomGap), textPaint);
 
@@ -1179,17 +1179,17 @@ namespace Phoneword
                     wholeIncr = 10;
                     localX = (info.Width - rightGap);
                     widthPlot = localX + 30;
-                    plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr;
+                    plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Left;
                     textPaint.Color = SKColors.LimeGreen;
                     textPaint.TextSize = 20;
-                    canvas.DrawText(maxY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(plotX + textPaint.TextSize + plotTop), textPaint);
+                    canvas.DrawText(maxY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
                         canvas.DrawLine((float)(localX), (float)plotTopX, (float)(widthPlot), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, plotX + plotTop);
+                        double calValue = GetDial(plotTopX, info.Height - bottomGap, dividerY + plotTop);
                         canvas.DrawText(calValue.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr * (ii + 1);
+                        plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1212,41 +1212,41 @@ namespace Phoneword
                     textPaint.Color = SKColors.Salmon;
                     SKPath pathY3 = new SKPath();
                     double textWidthY3 = textPaint.MeasureText(titleY1);
-                    pathY3.MoveTo((float)(plotLeft - axis3Font - 10), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY3));
-                    pathY3.LineTo((float)(plotLeft - axis3Font - 10), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY3));
+                    pathY3.MoveTo((float)(plotLeft - axis3Font - 10), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY3));
+                    pathY3.LineTo((float)(plotLeft - axis3Font - 10), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY3));
                     canvas.DrawTextOnPath(titleY1, pathY3, 0.0f, 0.0f, textPaint);
                     pathY3.Dispose();
 
                     // The white stroke at y = 0 paints over the top-edge line drawn earlier at
-                    // plotX.
+                    // dividerY.
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)(plotLeft), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)(plotLeft), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     textPaint.Color = SKColors.Blue;
                     SKPath pathY2 = new SKPath();
                     double textWidthY2 = textPaint.MeasureText(titleY3);
-                    pathY2.MoveTo((float)(plotLeft - axis3Font + axis3Offset), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY2));
-                    pathY2.LineTo((float)(plotLeft - axis3Font + axis3Offset), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY2));
+                    pathY2.MoveTo((float)(plotLeft - axis3Font + axis3Offset), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY2));
+                    pathY2.LineTo((float)(plotLeft - axis3Font + axis3Offset), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY2));
                     canvas.DrawTextOnPath(titleY3, pathY2, 0.0f, 0.0f, textPaint);
                     pathY2.Dispose();
 
                     //Axis 3
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)(plotLeft + axis3Offset + axis3Font), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)(plotLeft + axis3Offset + axis3Font), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     textPaint.Color = SKColors.LimeGreen;
                     SKPath pathY1 = new SKPath();
                     double textWidthY1 = textPaint.MeasureText(titleY2);
-                    pathY1.MoveTo((float)(info.Width - rightGap + 55), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY1));
-                    pathY1.LineTo((float)(info.Width - rightGap + 55), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY1));
+                    pathY1.MoveTo((float)(info.Width - rightGap + 55), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY1));
+                    pathY1.LineTo((float)(info.Width - rightGap + 55), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY1));
                     canvas.DrawTextOnPath(titleY2, pathY1, 0.0f, 0.0f, textPaint);
                     pathY1.Dispose();
 
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)((info.Width - rightGap) + axis3Offset + 10), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)((info.Width - rightGap) + axis3Offset + 10), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
 
                     textPaint.TextAlign = SKTextAlign.Left;
                     textPaint.Color = SKColors.Black;
@@ -1261,13 +1261,13 @@ namespace Phoneword
                         {
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(0, 0, 255));
                             strokePaint.StrokeWidth = 6;
-                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], info.Height - bottomGap, plotX + plotTop));
+                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], info.Height - bottomGap, dividerY + plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < Math.Min(times.Count, rpms.Count); ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], info.Height - bottomGap, plotX + plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], info.Height - bottomGap, dividerY + plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1276,13 +1276,13 @@ namespace Phoneword
 
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(255, 92, 92));
                             strokePaint.StrokeWidth = 6;
-                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[0], info.Height - bottomGap, plotX + plotTop));
+                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[0], info.Height - bottomGap, dividerY + plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < Math.Min(times.Count, temps.Count); ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[ii], info.Height - bottomGap, plotX + plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[ii], info.Height - bottomGap, dividerY + plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1291,13 +1291,13 @@ namespace Phoneword
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(0, 255, 0));
                             strokePaint.StrokeWidth = 6;
 
-                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, plotX + plotTop));
+                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, dividerY + plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < Math.Min(times.Count, dials.Count); ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, plotX + plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, dividerY + plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1346,9 +1346,9 @@ namespace Phoneword
                 else if (timeBasedPlot)
                 {
                     //Setup scales for Axis 1, Time scale doesn't change, always zero based
-                    plotX = 0.4 * ((info.Height - bottomGap) - plotTop);
+                    dividerY = 0.4 * ((info.Height - bottomGap) - plotTop);
                     //Draw lines and data
-                    canvas.DrawLine((float)plotLeft, (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)plotLeft, (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
                     double plotTopX = plotTop;
@@ -1376,16 +1376,16 @@ namespace Phoneword
                     wholeIncr = (int)((maxY2 - minY2) / incrY2);
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
-                    plotTopX = (plotTop) + (plotX - plotTop) / wholeIncr;
+                    plotTopX = (plotTop) + (dividerY - plotTop) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
                         canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
-                        // The RPM band runs from plotX at the bottom up to plotTop.
-                        double calValue = GetRPMY(plotTopX, plotX, plotTop);
+                        // The RPM band runs from dividerY at the bottom up to plotTop.
+                        double calValue = GetRPMY(plotTopX, dividerY, plotTop);
                         canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (plotX - plotTop) / wholeIncr;
+                        plotTopX = plotTopX + (dividerY - plotTop) / wholeIncr;
                     }
                     canvas.DrawText(maxY2.ToString(), (float)(plotLeft - 10), (float)(plotTop + 0.5 * textPaint.TextSize), textPaint);
 
@@ -1393,17 +1393,17 @@ namespace Phoneword
                     wholeIncr = (int)((maxY1 - minY1) / incrY1);
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
-                    // The dial band runs from plotX down to the bottom edge of the plot.
-                    plotTopX = plotX + (info.Height - bottomGap - plotX) / wholeIncr;
+                    // The dial band runs from dividerY down to the bottom edge of the plot.
+                    plotTopX = dividerY + (info.Height - bottomGap - dividerY) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxY1.ToString("N0"), (float)(plotLeft - 10), (float)(plotX + textPaint.TextSize), textPaint);
+                    canvas.DrawText(maxY1.ToString("N0"), (float)(plotLeft - 10), (float)(dividerY + textPaint.TextSize), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
                         canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, plotX);
+                        double calValue = GetDial(plotTopX, info.Height - bottomGap, dividerY);
                         canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (info.Height - bottomGap - plotX) / wholeIncr;
+                        plotTopX = plotTopX + (info.Height - bottomGap - dividerY) / wholeIncr;
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1420,22 +1420,22 @@ namespace Phoneword
                     //Axis 2
                     SKPath pathY2 = new SKPath();
                     double textWidthY2 = textPaint.MeasureText(titleY2);
-                    pathY2.MoveTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * plotX + 0.5 * textWidthY2));
-                    pathY2.LineTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * plotX - 0.5 * textWidthY2));
+                    pathY2.MoveTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * dividerY + 0.5 * textWidthY2));
+                    pathY2.LineTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * dividerY - 0.5 * textWidthY2));
                     canvas.DrawTextOnPath(titleY2, pathY2, 0.0f, 0.0f, textPaint);
                     pathY2.Dispose();
 
                     //Axis 3
                     SKPath pathY1 = new SKPath();
                     double textWidthY1 = textPaint.MeasureText(titleY1);
-                    pathY1.MoveTo((float)(0.5 * plotLeft), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY1));
-                    pathY1.LineTo((float)(0.5 * plotLeft), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY1));
+                    pathY1.MoveTo((float)(0.5 * plotLeft), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY1));
+                    pathY1.LineTo((float)(0.5 * plotLeft), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY1));
                     canvas.DrawTextOnPath(titleY1, pathY1, 0.0f, 0.0f, textPaint);
                     pathY1.Dispose();
 
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)(plotLeft), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)(plotLeft), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
 
                     //Draw plot data
                     if (times.Count > 0)
@@ -1446,7 +1446,7 @@ namespace Phoneword
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(0, 255, 0));
                             strokePaint.StrokeWidth = 6;
 
-                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], plotX, plotTop));
+                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], dividerY, plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
@@ -1454,7 +1454,7 @@ namespace Phoneword
                                 // at least as long as times.
                                 for (int ii = 1; ii < times.Count; ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], plotX, plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], dividerY, plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1463,13 +1463,13 @@ namespace Phoneword
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(255, 92, 92));
                             strokePaint.StrokeWidth = 6;
 
-                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, plotX));
+                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, dividerY));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < times.Count; ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, plotX));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, dividerY));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
