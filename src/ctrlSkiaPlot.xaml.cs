@@ -410,7 +410,7 @@ namespace Phoneword
                     page1canvas.DrawText("Test Data", new SKPoint((float)paintX, (float)paintY), textpaint);
 
                     //Data header
-                    double[] stringLocs;
+                    double[] columnWidths;
                     string[] stringsHeader;
                     string[] stringsData;
 
@@ -437,7 +437,7 @@ namespace Phoneword
                     }
 
                     // Column widths add up to 700, so the table fills x 100..800.
-                    stringLocs = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
+                    columnWidths = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
                     stringsHeader = new string[] { tStringHeader, "R600 (DR)", "R300 (DR)", "R200 (DR)", "R100 (DR)", "R6 (DR)", "R3 (DR)", "Gel-10s (DR)", "Gel-10M (DR)", "Gel-30M (DR)" };
                     stringsData = new string[] { tStringData.ToString("N1"), rheology.R600.ToString("N1"), rheology.R300.ToString("N1"),
                         rheology.R200.ToString("N1"), rheology.R100.ToString("N1"), rheology.R6.ToString("N1"), rheology.R3.ToString("N1"),
@@ -454,12 +454,12 @@ namespace Phoneword
                         page1canvas.DrawLine((float)paintX, (float)paintY + 5, (float)paintX, (float)paintY + 55, strokepaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20), textpaint);
+                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20), textpaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 45), textpaint);
+                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 45), textpaint);
 
-                        paintX = paintX + stringLocs[i];
+                        paintX = paintX + columnWidths[i];
                     }
 
                     //Change paint controls and move cursor
@@ -472,7 +472,7 @@ namespace Phoneword
                     page1canvas.DrawText("Test Results", new SKPoint(100, (float)paintY), textpaint);
 
                     //Data Header
-                    stringLocs = new double[] { 100, 100, 100, 100, 150, 150 };
+                    columnWidths = new double[] { 100, 100, 100, 100, 150, 150 };
                     // The header cells are spaced 100, 100, 100, 100, 150, 150 to fill 700.
                     stringsHeader = new string[] { "PV", "YP", "LSYP", "MPLN", "MPLK", "MPLTy" };
                     stringsData = new string[] { rheology.PV.ToString("N1"), rheology.YP.ToString("N1"), rheology.LSYP.ToString("N1"), rheology.MPLN.ToString("N3"), rheology.MPLK.ToString("N1"), rheology.MPLTy.ToString("N1") };
@@ -487,12 +487,12 @@ namespace Phoneword
                         page1canvas.DrawLine((float)paintX, (float)paintY + 5, (float)paintX, (float)paintY + 55, strokepaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20), textpaint);
+                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20), textpaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 50), textpaint);
+                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 50), textpaint);
 
-                        paintX = paintX + stringLocs[i];
+                        paintX = paintX + columnWidths[i];
                     }
 
                     //Pressure Loss Box for Hydraulics Test
@@ -506,7 +506,7 @@ namespace Phoneword
                         page1canvas.DrawText("Pressure Loss Results", (float)paintX, (float)paintY, textpaint);
 
                         //Data Header
-                        stringLocs = new double[] { 100, 100, 100, 100, 150, 150 };
+                        columnWidths = new double[] { 100, 100, 100, 100, 150, 150 };
                         stringsHeader = new string[] { "Total (psi)", "Ann (psi)", "Pipe (psi)", "Bit (psi)", "ECD @Shoe (lb/gal)", "ECD @TD (lb/gal)" };
                         stringsData = new string[] { testData.TotalLoss.ToString("N0"), testData.AnnLoss.ToString("N0"), testData.PipeLoss.ToString("N0"), testData.BitLoss.ToString("N0"), testData.ECDCsg.ToString("N2"), testData.ECDTD.ToString("N2") };
                         page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
@@ -518,12 +518,12 @@ namespace Phoneword
                             page1canvas.DrawLine((float)paintX, (float)paintY + 5, (float)paintX, (float)paintY + 55, textpaint);
 
                             textpaint.FakeBoldText = false;
-                            page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20, textpaint);
+                            page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20, textpaint);
 
                             textpaint.FakeBoldText = false;
-                            page1canvas.DrawText(stringsData[i], (float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 45, textpaint);
+                            page1canvas.DrawText(stringsData[i], (float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 45, textpaint);
 
-                            paintX = paintX + stringLocs[i];
+                            paintX = paintX + columnWidths[i];
                         }
 
                         //Move cursor and change text controls
@@ -674,7 +674,7 @@ namespace Phoneword
                     page1canvas.DrawText("Calibration Parameters", new SKPoint((float)paintX, (float)paintY), textpaint);
 
                     //Data Header
-                    double[] stringLocs = new double[] { 140, 140, 140, 140, 140 };
+                    double[] columnWidths = new double[] { 140, 140, 140, 140, 140 };
                     string[] stringsHeader = new string[] { "Reference Visc (cP)", "Reference Temp (°C)", "Model", "Bob", "Spring" };
                     string[] stringsData = new string[] { calibrationData.CalibrationViscosity.ToString(), calibrationData.CalibrationTemperature.ToString(),
                         testData.DeviceName, calibrationData.CalibrationBob, calibrationData.CalibrationSpring  };
@@ -689,21 +689,21 @@ namespace Phoneword
                         textpaint.FakeBoldText = false;
                         if (!(String.IsNullOrEmpty(stringsHeader[i])))
                         {
-                            page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20), textpaint);
+                            page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20), textpaint);
                         }
 
                         textpaint.FakeBoldText = false;
                         if (!(String.IsNullOrEmpty(stringsData[i])))
                         {
-                            page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 45), textpaint);
+                            page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 45), textpaint);
                         }
-                        paintX = paintX + stringLocs[i];
+                        paintX = paintX + columnWidths[i];
                     }
 
                     paintX = 100;
                     paintY += 75;
                     stringsHeader = new string[] { "RPM", "DR", "Visc", "Expected DR", "Deviation", "Pass/Fail" };
-                    stringLocs = new double[] { 110, 110, 110, 110, 110, 150 };
+                    columnWidths = new double[] { 110, 110, 110, 110, 110, 150 };
                     textpaint.TextAlign = SKTextAlign.Left;
                     textpaint.FakeBoldText = false;
                     page1canvas.DrawText("Calibration Data", new SKPoint((float)paintX, (float)paintY), textpaint);
@@ -716,9 +716,9 @@ namespace Phoneword
                     {
                         textpaint.TextAlign = SKTextAlign.Center;
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20, textpaint);
-                        page1canvas.DrawLine((float)paintX + (float)stringLocs[i], (float)paintY + 5, (float)paintX + (float)stringLocs[i], (float)paintY + 130, strokepaint);
-                        paintX = paintX + stringLocs[i];
+                        page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20, textpaint);
+                        page1canvas.DrawLine((float)paintX + (float)columnWidths[i], (float)paintY + 5, (float)paintX + (float)columnWidths[i], (float)paintY + 130, strokepaint);
+                        paintX = paintX + columnWidths[i];
                     }
                     paintY += 25;
 
@@ -772,8 +772,8 @@ namespace Phoneword
                             {
                                 textpaint.Color = SKColors.Black;
                             }
-                            page1canvas.DrawText(arrCurr[jj], (float)(paintX + 0.5 * stringLocs[jj]), (float)paintY + 20 + ii * 25, textpaint);
-                            paintX = paintX + stringLocs[jj];
+                            page1canvas.DrawText(arrCurr[jj], (float)(paintX + 0.5 * columnWidths[jj]), (float)paintY + 20 + ii * 25, textpaint);
+                            paintX = paintX + columnWidths[jj];
                         }
                         paintX = 100;
                         // dataCal always has 4 rows, so a grey separator is drawn under every row.
@@ -899,9 +899,9 @@ namespace Phoneword
                     page1canvas.DrawText("Test Steps", new SKPoint((float)paintX, (float)paintY), textpaint);
 
                     //Data header
-                    double[] stringLocs;
+                    double[] columnWidths;
                     string[,] stringsData;
-                    stringLocs = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
+                    columnWidths = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
 
                     // Row 0 holds the headers, so the table has one more row than there are steps.
                     stringsData = new string[testSteps.Count + 1, 3];
