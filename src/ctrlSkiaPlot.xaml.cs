@@ -1738,17 +1738,17 @@ namespace Phoneword
             }
         }
 
-        private double GetRPMX(double Y, double MinY, double MaxY)
+        private double GetRPMX(double X, double PlotLeft, double PlotRight)
         {
             // In log mode this undoes the log10 placing of GetScaledRPMX.
             if (isLogX)
             {
-                return Math.Pow(10, Math.Log10(minX) + (Y - MinY) * (Math.Log10(maxX) - Math.Log10(minX)) / (MaxY - MinY));
+                return Math.Pow(10, Math.Log10(minX) + (X - PlotLeft) * (Math.Log10(maxX) - Math.Log10(minX)) / (PlotRight - PlotLeft));
             }
-            double m = (MaxY - MinY) / (maxX - minX);
-            double b = MinY - m * minX;
+            double m = (PlotRight - PlotLeft) / (maxX - minX);
+            double b = PlotLeft - m * minX;
 
-            return ((Y - b) / m);
+            return ((X - b) / m);
         }
 
         private double GetScaledRPMY(double RPM, double MinY, double MaxY)
@@ -1805,15 +1805,15 @@ namespace Phoneword
 
         //Little Scale Functions to help Draw
         //Need min and max to figure out scaling
-        private double GetScaledTemp(double Dial, double MinY, double MaxY)
+        private double GetScaledTemp(double Temp, double MinY, double MaxY)
         {
-            // Temperature uses the Y3 range, and the parameter named Dial here is actually a
+            // Temperature uses the Y3 range, and the parameter named Temp here is actually a
             // temperature value. Callers pass the bottom pixel first, so higher temperatures draw
             // higher.
             double m = (MaxY - MinY) / (maxY3 - minY3);
             double b = MinY - m * minY3;
 
-            return m * Dial + b;
+            return m * Temp + b;
         }
 
         private double GetTemp(double Y, double MinY, double MaxY)
