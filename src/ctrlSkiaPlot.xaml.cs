@@ -1112,8 +1112,8 @@ namespace Phoneword
                     canvas.DrawLine((float)(plotLeft ), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
-                    double plotTopX = plotTop;
-                    double plotBottomX = (info.Height - bottomGap);
+                    double gridY = plotTop;
+                    double plotBottomY = (info.Height - bottomGap);
                     int wholeIncr = 10;
                     // The shared plot always uses 10 grid divisions whatever the scales are.
                     // Labels come from inverting the pixel position.
@@ -1123,17 +1123,17 @@ namespace Phoneword
 
                     //Axis 1, X Values
                     textPaint.TextAlign = SKTextAlign.Left;
-                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomY + 25), textPaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(localX), (float)plotBottomX, strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(localX), (float)plotBottomY, strokePaint);
                         double calValue = GetTime(localX, plotLeft, (info.Width - rightGap));
-                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomX + 25), textPaint);
+                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomY + 25), textPaint);
                         localX = localX + (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     }
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomY + 25), textPaint);
 
                     //Axis 2 - Temperature
                     wholeIncr = 10;
@@ -1142,17 +1142,17 @@ namespace Phoneword
                     localX = (plotLeft) + wholeXdist;
                     // The first horizontal grid line sits one tenth of the plot height below the
                     // top. Each later line is computed fresh from ii, not accumulated.
-                    plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
+                    gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Right;
                     textPaint.Color = SKColors.Salmon;
                     textPaint.TextSize = 20;
                     canvas.DrawText(maxY3.ToString("N1"), (float)(plotLeft - 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)widthPlot, (float)(plotTopX), strokePaint);
-                        double calValue = GetTemp(plotTopX, info.Height - bottomGap, dividerY + plotTop);
-                        canvas.DrawText(calValue.ToString("N1"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)widthPlot, (float)(gridY), strokePaint);
+                        double calValue = GetTemp(gridY, info.Height - bottomGap, dividerY + plotTop);
+                        canvas.DrawText(calValue.ToString("N1"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY3.ToString("N1"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1161,17 +1161,17 @@ namespace Phoneword
                     localX = (plotLeft + axis3Offset) * 1.5;
                     widthPlot = localX + 30;
                     localX = (plotLeft) + wholeXdist;
-                    plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
+                    gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Right;
                     textPaint.Color = SKColors.Blue;
                     textPaint.TextSize = 20;
                     canvas.DrawText(maxY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft + axis3Offset), (float)plotTopX, (float)(widthPlot), (float)(plotTopX), strokePaint);
-                        double calValue = GetRPMY(plotTopX, info.Height - bottomGap, dividerY + plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
+                        canvas.DrawLine((float)(plotLeft + axis3Offset), (float)gridY, (float)(widthPlot), (float)(gridY), strokePaint);
+                        double calValue = GetRPMY(gridY, info.Height - bottomGap, dividerY + plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(info.Height - bottomGap), textPaint);
 
@@ -1179,17 +1179,17 @@ namespace Phoneword
                     wholeIncr = 10;
                     localX = (info.Width - rightGap);
                     widthPlot = localX + 30;
-                    plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
+                    gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Left;
                     textPaint.Color = SKColors.LimeGreen;
                     textPaint.TextSize = 20;
                     canvas.DrawText(maxY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(widthPlot), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, dividerY + plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(widthPlot), (float)(gridY), strokePaint);
+                        double calValue = GetDial(gridY, info.Height - bottomGap, dividerY + plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1351,8 +1351,8 @@ namespace Phoneword
                     canvas.DrawLine((float)plotLeft, (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
-                    double plotTopX = plotTop;
-                    double plotBottomX = (info.Height - bottomGap);
+                    double gridY = plotTop;
+                    double plotBottomY = (info.Height - bottomGap);
                     int wholeIncr = 10;
                     double wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     double localX = (plotLeft) + wholeXdist;
@@ -1360,32 +1360,32 @@ namespace Phoneword
 
                     //Axis 1, X Values
                     textPaint.TextAlign = SKTextAlign.Left;
-                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomY + 25), textPaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(localX), (float)plotBottomX, strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(localX), (float)plotBottomY, strokePaint);
                         double calValue = GetTime(localX, plotLeft, (info.Width - rightGap));
-                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomX + 25), textPaint);
+                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomY + 25), textPaint);
                         localX = localX + (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     }
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomY + 25), textPaint);
 
                     //Axis 2 - Viscometers
                     wholeIncr = (int)((maxY2 - minY2) / incrY2);
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
-                    plotTopX = (plotTop) + (dividerY - plotTop) / wholeIncr;
+                    gridY = (plotTop) + (dividerY - plotTop) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
+                        canvas.DrawLine((float)(plotLeft), (float)gridY, (float)(info.Width - rightGap), (float)(gridY), strokePaint);
                         // The RPM band runs from dividerY at the bottom up to plotTop.
-                        double calValue = GetRPMY(plotTopX, dividerY, plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (dividerY - plotTop) / wholeIncr;
+                        double calValue = GetRPMY(gridY, dividerY, plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = gridY + (dividerY - plotTop) / wholeIncr;
                     }
                     canvas.DrawText(maxY2.ToString(), (float)(plotLeft - 10), (float)(plotTop + 0.5 * textPaint.TextSize), textPaint);
 
@@ -1394,16 +1394,16 @@ namespace Phoneword
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     // The dial band runs from dividerY down to the bottom edge of the plot.
-                    plotTopX = dividerY + (info.Height - bottomGap - dividerY) / wholeIncr;
+                    gridY = dividerY + (info.Height - bottomGap - dividerY) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
                     canvas.DrawText(maxY1.ToString("N0"), (float)(plotLeft - 10), (float)(dividerY + textPaint.TextSize), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, dividerY);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (info.Height - bottomGap - dividerY) / wholeIncr;
+                        canvas.DrawLine((float)(plotLeft), (float)gridY, (float)(info.Width - rightGap), (float)(gridY), strokePaint);
+                        double calValue = GetDial(gridY, info.Height - bottomGap, dividerY);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = gridY + (info.Height - bottomGap - dividerY) / wholeIncr;
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1516,8 +1516,8 @@ namespace Phoneword
                     //Draw lines and data
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
-                    double plotTopX = plotTop;
-                    double plotBottomX = (info.Height - bottomGap);
+                    double gridY = plotTop;
+                    double plotBottomY = (info.Height - bottomGap);
                     int wholeIncr = ReadProperty.ReadInteger(((maxX - minX) / incrX));
                     if(isLogX)
                     {
@@ -1531,21 +1531,21 @@ namespace Phoneword
 
                     //Axis 1, X Values
                     textPaint.TextAlign = SKTextAlign.Left;
-                    canvas.DrawText(minX.ToString("N0"), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(minX.ToString("N0"), (float)(plotLeft), (float)(plotBottomY + 25), textPaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(localX), (float)plotBottomX, strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(localX), (float)plotBottomY, strokePaint);
                         double calValue = ii * maxX / wholeIncr;
                         if(isLogX)
                         {
                             calValue = minX * Math.Pow(10, ii);
                         }
-                        canvas.DrawText(calValue.ToString("N0"), (float)(localX), (float)(plotBottomX + 25), textPaint);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(localX), (float)(plotBottomY + 25), textPaint);
                         localX = localX + (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     }
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxX.ToString("N0"), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(maxX.ToString("N0"), (float)(info.Width - rightGap), (float)(plotBottomY + 25), textPaint);
 
                     //Axis 2 - Viscometers
                     wholeIncr = ReadProperty.ReadInteger((maxY1 - minY1) / incrY1);
@@ -1556,16 +1556,16 @@ namespace Phoneword
                     }
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
-                    plotTopX = (plotTop) + (info.Height - bottomGap - plotTop) / wholeIncr;
+                    gridY = (plotTop) + (info.Height - bottomGap - plotTop) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
                     canvas.DrawText(maxY1.ToString("N0"), (float)(plotLeft - 10), (float)(textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (info.Height - bottomGap - plotTop) / wholeIncr;
+                        canvas.DrawLine((float)(plotLeft), (float)gridY, (float)(info.Width - rightGap), (float)(gridY), strokePaint);
+                        double calValue = GetDial(gridY, info.Height - bottomGap, plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = gridY + (info.Height - bottomGap - plotTop) / wholeIncr;
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
