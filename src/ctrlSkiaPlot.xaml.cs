@@ -1138,7 +1138,7 @@ namespace Phoneword
                     //Axis 2 - Temperature
                     wholeIncr = 10;
                     localX = plotLeft;
-                    double widthPlot = info.Width - rightGap;
+                    double gridEndX = info.Width - rightGap;
                     localX = (plotLeft) + wholeXdist;
                     // The first horizontal grid line sits one tenth of the plot height below the
                     // top. Each later line is computed fresh from ii, not accumulated.
@@ -1149,7 +1149,7 @@ namespace Phoneword
                     canvas.DrawText(maxY3.ToString("N1"), (float)(plotLeft - 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)gridY, (float)widthPlot, (float)(gridY), strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)gridEndX, (float)(gridY), strokePaint);
                         double calValue = GetTemp(gridY, info.Height - bottomGap, dividerY + plotTop);
                         canvas.DrawText(calValue.ToString("N1"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
                         gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
@@ -1159,7 +1159,7 @@ namespace Phoneword
                     //Axis 2 - 
                     wholeIncr = 10;
                     localX = (plotLeft + axis3Offset) * 1.5;
-                    widthPlot = localX + 30;
+                    gridEndX = localX + 30;
                     localX = (plotLeft) + wholeXdist;
                     gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Right;
@@ -1168,7 +1168,7 @@ namespace Phoneword
                     canvas.DrawText(maxY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft + axis3Offset), (float)gridY, (float)(widthPlot), (float)(gridY), strokePaint);
+                        canvas.DrawLine((float)(plotLeft + axis3Offset), (float)gridY, (float)(gridEndX), (float)(gridY), strokePaint);
                         double calValue = GetRPMY(gridY, info.Height - bottomGap, dividerY + plotTop);
                         canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
                         gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
@@ -1178,7 +1178,7 @@ namespace Phoneword
                     //Axis 3
                     wholeIncr = 10;
                     localX = (info.Width - rightGap);
-                    widthPlot = localX + 30;
+                    gridEndX = localX + 30;
                     gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Left;
                     textPaint.Color = SKColors.LimeGreen;
@@ -1186,7 +1186,7 @@ namespace Phoneword
                     canvas.DrawText(maxY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)gridY, (float)(widthPlot), (float)(gridY), strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(gridEndX), (float)(gridY), strokePaint);
                         double calValue = GetDial(gridY, info.Height - bottomGap, dividerY + plotTop);
                         canvas.DrawText(calValue.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
                         gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
