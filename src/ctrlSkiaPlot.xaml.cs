@@ -384,33 +384,33 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
                     paintX = 100;
                     paintY = 275;
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
-                        page1canvas.DrawText("Hydraulics Analysis Results", new SKPoint((float)800, (float)60), textpaint);
+                        page1canvas.DrawText("Hydraulics Analysis Results", new SKPoint(800, 60), textpaint);
                     }
                     else
                     {
-                        page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint((float)800, (float)60), textpaint);
+                        page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint(800, 60), textpaint);
                     }
                     textpaint.TextSize = 12;
-                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)800, (float)90), textpaint);
+                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(800, 90), textpaint);
                     textpaint.TextAlign = SKTextAlign.Left;
                     //Draw Main Header Line
                     strokepaint.StrokeWidth = 2;
-                    page1canvas.DrawLine((float)paintX, (float)100, (float)800, (float)100, strokepaint);
+                    page1canvas.DrawLine((float)paintX, 100, 800, 100, strokepaint);
                     strokepaint.StrokeWidth = 0;
                     paintY = 160;
 
                     //Meta data
-                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)100, (float)paintY), textpaint);
-                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint((float)100, (float)paintY + 25), textpaint);
+                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint(100, (float)paintY + 25), textpaint);
                     paintY = paintY + 50;
 
                     //Data Input Text
                     page1canvas.DrawText("Test Data", new SKPoint((float)paintX, (float)paintY), textpaint);
 
                     //Data header
-                    double[] stringLocs;
+                    double[] columnWidths;
                     string[] stringsHeader;
                     string[] stringsData;
 
@@ -437,7 +437,7 @@ namespace Phoneword
                     }
 
                     // Column widths add up to 700, so the table fills x 100..800.
-                    stringLocs = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
+                    columnWidths = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
                     stringsHeader = new string[] { tStringHeader, "R600 (DR)", "R300 (DR)", "R200 (DR)", "R100 (DR)", "R6 (DR)", "R3 (DR)", "Gel-10s (DR)", "Gel-10M (DR)", "Gel-30M (DR)" };
                     stringsData = new string[] { tStringData.ToString("N1"), rheology.R600.ToString("N1"), rheology.R300.ToString("N1"),
                         rheology.R200.ToString("N1"), rheology.R100.ToString("N1"), rheology.R6.ToString("N1"), rheology.R3.ToString("N1"),
@@ -445,7 +445,7 @@ namespace Phoneword
 
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     textpaint.TextAlign = SKTextAlign.Center;
 
                     //Paint data header
@@ -454,12 +454,12 @@ namespace Phoneword
                         page1canvas.DrawLine((float)paintX, (float)paintY + 5, (float)paintX, (float)paintY + 55, strokepaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20), textpaint);
+                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20), textpaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 45), textpaint);
+                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 45), textpaint);
 
-                        paintX = paintX + stringLocs[i];
+                        paintX = paintX + columnWidths[i];
                     }
 
                     //Change paint controls and move cursor
@@ -469,10 +469,10 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
 
                     //Test Results Text
-                    page1canvas.DrawText("Test Results", new SKPoint((float)100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Test Results", new SKPoint(100, (float)paintY), textpaint);
 
                     //Data Header
-                    stringLocs = new double[] { 100, 100, 100, 100, 150, 150 };
+                    columnWidths = new double[] { 100, 100, 100, 100, 150, 150 };
                     // The header cells are spaced 100, 100, 100, 100, 150, 150 to fill 700.
                     stringsHeader = new string[] { "PV", "YP", "LSYP", "MPLN", "MPLK", "MPLTy" };
                     stringsData = new string[] { rheology.PV.ToString("N1"), rheology.YP.ToString("N1"), rheology.LSYP.ToString("N1"), rheology.MPLN.ToString("N3"), rheology.MPLK.ToString("N1"), rheology.MPLTy.ToString("N1") };
@@ -480,23 +480,23 @@ namespace Phoneword
                     //Paing Data Header Box and Controls
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     textpaint.TextAlign = SKTextAlign.Center;
                     for (int i = 0; i < 6; i++)
                     {
                         page1canvas.DrawLine((float)paintX, (float)paintY + 5, (float)paintX, (float)paintY + 55, strokepaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20), textpaint);
+                        page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20), textpaint);
 
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 50), textpaint);
+                        page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 50), textpaint);
 
-                        paintX = paintX + stringLocs[i];
+                        paintX = paintX + columnWidths[i];
                     }
 
                     //Pressure Loss Box for Hydraulics Test
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
                         paintX = 100;
 
@@ -506,24 +506,24 @@ namespace Phoneword
                         page1canvas.DrawText("Pressure Loss Results", (float)paintX, (float)paintY, textpaint);
 
                         //Data Header
-                        stringLocs = new double[] { 100, 100, 100, 100, 150, 150 };
+                        columnWidths = new double[] { 100, 100, 100, 100, 150, 150 };
                         stringsHeader = new string[] { "Total (psi)", "Ann (psi)", "Pipe (psi)", "Bit (psi)", "ECD @Shoe (lb/gal)", "ECD @TD (lb/gal)" };
                         stringsData = new string[] { testData.TotalLoss.ToString("N0"), testData.AnnLoss.ToString("N0"), testData.PipeLoss.ToString("N0"), testData.BitLoss.ToString("N0"), testData.ECDCsg.ToString("N2"), testData.ECDTD.ToString("N2") };
                         page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                         page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                        page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, textpaint);
+                        page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, textpaint);
                         textpaint.TextAlign = SKTextAlign.Center;
                         for (int i = 0; i < 6; i++)
                         {
                             page1canvas.DrawLine((float)paintX, (float)paintY + 5, (float)paintX, (float)paintY + 55, textpaint);
 
                             textpaint.FakeBoldText = false;
-                            page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20, textpaint);
+                            page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20, textpaint);
 
                             textpaint.FakeBoldText = false;
-                            page1canvas.DrawText(stringsData[i], (float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 45, textpaint);
+                            page1canvas.DrawText(stringsData[i], (float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 45, textpaint);
 
-                            paintX = paintX + stringLocs[i];
+                            paintX = paintX + columnWidths[i];
                         }
 
                         //Move cursor and change text controls
@@ -575,7 +575,7 @@ namespace Phoneword
                     }
 
                     SKRect dest1;
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
                         // Hydraulics reports put a smaller chart lower down, below the pressure
                         // loss and geometry tables.
@@ -653,19 +653,19 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
                     paintX = 100;
                     paintY = 275;
-                    page1canvas.DrawText("Calibration Results - " + testData.DeviceName, new SKPoint((float)800, (float)60), textpaint);
+                    page1canvas.DrawText("Calibration Results - " + testData.DeviceName, new SKPoint(800, 60), textpaint);
                     textpaint.TextSize = 12;
-                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)800, (float)90), textpaint);
+                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(800, 90), textpaint);
                     textpaint.TextAlign = SKTextAlign.Left;
                     //Draw Main Header Line
                     strokepaint.StrokeWidth = 2;
-                    page1canvas.DrawLine((float)paintX, (float)100, (float)800, (float)100, strokepaint);
+                    page1canvas.DrawLine((float)paintX, 100, 800, 100, strokepaint);
                     strokepaint.StrokeWidth = 0;
                     paintY = 160;
 
                     //Meta data
-                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)100, (float)paintY), textpaint);
-                    page1canvas.DrawText("Comments: " + calibrationData.CalibrationComments, new SKPoint((float)100, (float)paintY + 25), textpaint);
+                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Comments: " + calibrationData.CalibrationComments, new SKPoint(100, (float)paintY + 25), textpaint);
                     textpaint.FakeBoldText = false;
                     paintY = paintY + 50;
 
@@ -674,13 +674,13 @@ namespace Phoneword
                     page1canvas.DrawText("Calibration Parameters", new SKPoint((float)paintX, (float)paintY), textpaint);
 
                     //Data Header
-                    double[] stringLocs = new double[] { 140, 140, 140, 140, 140 };
+                    double[] columnWidths = new double[] { 140, 140, 140, 140, 140 };
                     string[] stringsHeader = new string[] { "Reference Visc (cP)", "Reference Temp (°C)", "Model", "Bob", "Spring" };
                     string[] stringsData = new string[] { calibrationData.CalibrationViscosity.ToString(), calibrationData.CalibrationTemperature.ToString(),
                         testData.DeviceName, calibrationData.CalibrationBob, calibrationData.CalibrationSpring  };
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 50, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     textpaint.TextAlign = SKTextAlign.Center;
                     for (int i = 0; i < 5; i++)
                     {
@@ -689,21 +689,21 @@ namespace Phoneword
                         textpaint.FakeBoldText = false;
                         if (!(String.IsNullOrEmpty(stringsHeader[i])))
                         {
-                            page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20), textpaint);
+                            page1canvas.DrawText(stringsHeader[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20), textpaint);
                         }
 
                         textpaint.FakeBoldText = false;
                         if (!(String.IsNullOrEmpty(stringsData[i])))
                         {
-                            page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 45), textpaint);
+                            page1canvas.DrawText(stringsData[i], new SKPoint((float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 45), textpaint);
                         }
-                        paintX = paintX + stringLocs[i];
+                        paintX = paintX + columnWidths[i];
                     }
 
                     paintX = 100;
                     paintY += 75;
                     stringsHeader = new string[] { "RPM", "DR", "Visc", "Expected DR", "Deviation", "Pass/Fail" };
-                    stringLocs = new double[] { 110, 110, 110, 110, 110, 150 };
+                    columnWidths = new double[] { 110, 110, 110, 110, 110, 150 };
                     textpaint.TextAlign = SKTextAlign.Left;
                     textpaint.FakeBoldText = false;
                     page1canvas.DrawText("Calibration Data", new SKPoint((float)paintX, (float)paintY), textpaint);
@@ -711,14 +711,14 @@ namespace Phoneword
                     //Data Header
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 25, fillpaint);
                     page1canvas.DrawRect((float)paintX, (float)paintY + 5, 700, 125, strokepaint);
-                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, (float)800, (float)paintY + 30, strokepaint);
+                    page1canvas.DrawLine((float)paintX, (float)paintY + 30, 800, (float)paintY + 30, strokepaint);
                     for (int i = 0; i < 6; i++)
                     {
                         textpaint.TextAlign = SKTextAlign.Center;
                         textpaint.FakeBoldText = false;
-                        page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * stringLocs[i]), (float)paintY + 20, textpaint);
-                        page1canvas.DrawLine((float)paintX + (float)stringLocs[i], (float)paintY + 5, (float)paintX + (float)stringLocs[i], (float)paintY + 130, strokepaint);
-                        paintX = paintX + stringLocs[i];
+                        page1canvas.DrawText(stringsHeader[i], (float)(paintX + 0.5 * columnWidths[i]), (float)paintY + 20, textpaint);
+                        page1canvas.DrawLine((float)paintX + (float)columnWidths[i], (float)paintY + 5, (float)paintX + (float)columnWidths[i], (float)paintY + 130, strokepaint);
+                        paintX = paintX + columnWidths[i];
                     }
                     paintY += 25;
 
@@ -735,19 +735,19 @@ namespace Phoneword
                     dataCal.Add(new string[] { "600", calibrationData.MeasuredR600.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR600.ToString("N1"), calDRDiff.ToString("N1"), passFail });
 
                     //300
-                    calDial = calibrationData.MeasuredR300.GetValueOrDefault() * 300 / (double)300;
+                    calDial = calibrationData.MeasuredR300.GetValueOrDefault() * 300 / 300;
                     calDRDiff = calibrationData.StandardR300 - calibrationData.MeasuredR300.GetValueOrDefault();
                     if (Math.Abs(calDRDiff) > 1.5) passFail = "Fail"; else passFail = "Pass";
                     dataCal.Add(new string[] { "300", calibrationData.MeasuredR300.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR300.ToString("N1"), calDRDiff.ToString("N1"), passFail });
 
                     //200
-                    calDial = calibrationData.MeasuredR200.GetValueOrDefault() * 300 / (double)200;
+                    calDial = calibrationData.MeasuredR200.GetValueOrDefault() * 300 / 200;
                     calDRDiff = calibrationData.StandardR200 - calibrationData.MeasuredR200.GetValueOrDefault();
                     if (Math.Abs(calDRDiff) > 1.5) passFail = "Fail"; else passFail = "Pass";
                     dataCal.Add(new string[] { "200", calibrationData.MeasuredR200.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR200.ToString("N1"), calDRDiff.ToString("N1"), passFail });
 
                     //100
-                    calDial = calibrationData.MeasuredR100.GetValueOrDefault() * 300 / (double)100;
+                    calDial = calibrationData.MeasuredR100.GetValueOrDefault() * 300 / 100;
                     calDRDiff = calibrationData.StandardR100 - calibrationData.MeasuredR100.GetValueOrDefault();
                     if (Math.Abs(calDRDiff) > 1.5) passFail = "Fail"; else passFail = "Pass";
                     dataCal.Add(new string[] { "100", calibrationData.MeasuredR100.GetValueOrDefault().ToString("N1"), calDial.ToString("N1"), calibrationData.StandardR100.ToString("N1"), calDRDiff.ToString("N1"), passFail });
@@ -772,15 +772,15 @@ namespace Phoneword
                             {
                                 textpaint.Color = SKColors.Black;
                             }
-                            page1canvas.DrawText(arrCurr[jj], (float)(paintX + 0.5 * stringLocs[jj]), (float)paintY + 20 + ii * 25, textpaint);
-                            paintX = paintX + stringLocs[jj];
+                            page1canvas.DrawText(arrCurr[jj], (float)(paintX + 0.5 * columnWidths[jj]), (float)paintY + 20 + ii * 25, textpaint);
+                            paintX = paintX + columnWidths[jj];
                         }
                         paintX = 100;
                         // dataCal always has 4 rows, so a grey separator is drawn under every row.
                         if (ii < 5)
                         {
                             strokepaint.Color = SKColors.Gray;
-                            page1canvas.DrawLine((float)paintX, (float)paintY + 30 + ii * 25, (float)800, (float)paintY + 30 + ii * 25, strokepaint);
+                            page1canvas.DrawLine((float)paintX, (float)paintY + 30 + ii * 25, 800, (float)paintY + 30 + ii * 25, strokepaint);
                         }
                         else
                         {
@@ -806,7 +806,7 @@ namespace Phoneword
                     }
 
                     SKRect dest1;
-                    if (testData.TestType == 4)
+                    if (testData.TestType == Constants.ModuleID.Hydraulics)
                     {
                         dest1 = new SKRect(210, 720, 590, 1020);
                     }
@@ -880,28 +880,28 @@ namespace Phoneword
                     textpaint.FakeBoldText = false;
                     paintX = 100;
                     paintY = 275;
-                    page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint((float)800, (float)60), textpaint);
+                    page1canvas.DrawText("Rheology Test Results - " + testData.DeviceName, new SKPoint(800, 60), textpaint);
                     textpaint.TextSize = 12;
-                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)800, (float)90), textpaint);
+                    page1canvas.DrawText("Created: " + DateTime.Now.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(800, 90), textpaint);
                     textpaint.TextAlign = SKTextAlign.Left;
                     //Draw Main Header Line
                     strokepaint.StrokeWidth = 2;
-                    page1canvas.DrawLine((float)paintX, (float)100, (float)800, (float)100, strokepaint);
+                    page1canvas.DrawLine((float)paintX, 100, 800, 100, strokepaint);
                     strokepaint.StrokeWidth = 0;
                     paintY = 160;
 
                     //Meta data
-                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint((float)100, (float)paintY), textpaint);
-                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint((float)100, (float)paintY + 25), textpaint);
+                    page1canvas.DrawText("Test Date and Time: " + testData.CurrentDate.ToString("MMM dd yyyy HH:mm:ss"), new SKPoint(100, (float)paintY), textpaint);
+                    page1canvas.DrawText("Comments: " + testData.RheologyComments, new SKPoint(100, (float)paintY + 25), textpaint);
                     paintY = paintY + 50;
 
                     //Data Input Text
                     page1canvas.DrawText("Test Steps", new SKPoint((float)paintX, (float)paintY), textpaint);
 
                     //Data header
-                    double[] stringLocs;
+                    double[] columnWidths;
                     string[,] stringsData;
-                    stringLocs = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
+                    columnWidths = new double[] { 60, 60, 60, 60, 60, 60, 60, 93, 93, 93 };
 
                     // Row 0 holds the headers, so the table has one more row than there are steps.
                     stringsData = new string[testSteps.Count + 1, 3];
@@ -946,7 +946,7 @@ namespace Phoneword
                             page1canvas.DrawLine((float)paintX, (float)paintY + (20 * (i + 1)), (float)paintX + (3 * 100), (float)paintY + (20 * (i + 1)), strokepaint);
                         }
                     }
-                    page1canvas.DrawRect((float)paintX, (float)paintY, 100 * 3, (float)(20 * (testSteps.Count + 1)), strokepaint);
+                    page1canvas.DrawRect((float)paintX, (float)paintY, 100 * 3, 20 * (testSteps.Count + 1), strokepaint);
                     page1canvas.DrawLine((float)paintX + 100, (float)paintY, (float)paintX + 100, (float)paintY + (20 * (testSteps.Count+1)), strokepaint);
                     page1canvas.DrawLine((float)paintX + 200, (float)paintY, (float)paintX + 200, (float)paintY + (20 * (testSteps.Count + 1)), strokepaint);
                     
@@ -1070,7 +1070,7 @@ namespace Phoneword
                 // The paint objects are rebuilt on every pass because the drawing below changes
                 // their colour and width as it goes.
                 canvas.Clear();
-                double plotX = 0;
+                double dividerY = 0;
 
                 //Our painting objects
                 strokePaint = new SKPaint
@@ -1093,7 +1093,7 @@ namespace Phoneword
                     TextSize = 30
                 };
                 //Background fill
-                canvas.DrawRoundRect(0, 0, (float)info.Width, (float)info.Height, 15, 15, fillPaint);
+                canvas.DrawRoundRect(0, 0, info.Width, info.Height, 15, 15, fillPaint);
 
                 //Plot Window
                 Color plotColor = Color.FromRgb(220, 220, 220);
@@ -1108,12 +1108,12 @@ namespace Phoneword
                     double axis3Font = 50;
 
                     //Draw lines and data
-                    plotX = 0;
-                    canvas.DrawLine((float)(plotLeft ), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    dividerY = 0;
+                    canvas.DrawLine((float)(plotLeft ), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
-                    double plotTopX = plotTop;
-                    double plotBottomX = (info.Height - bottomGap);
+                    double gridY = plotTop;
+                    double plotBottomY = (info.Height - bottomGap);
                     int wholeIncr = 10;
                     // The shared plot always uses 10 grid divisions whatever the scales are.
                     // Labels come from inverting the pixel position.
@@ -1123,73 +1123,73 @@ namespace Phoneword
 
                     //Axis 1, X Values
                     textPaint.TextAlign = SKTextAlign.Left;
-                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomY + 25), textPaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(localX), (float)plotBottomX, strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(localX), (float)plotBottomY, strokePaint);
                         double calValue = GetTime(localX, plotLeft, (info.Width - rightGap));
-                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomX + 25), textPaint);
+                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomY + 25), textPaint);
                         localX = localX + (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     }
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomY + 25), textPaint);
 
                     //Axis 2 - Temperature
                     wholeIncr = 10;
                     localX = plotLeft;
-                    double widthPlot = info.Width - rightGap;
+                    double gridEndX = info.Width - rightGap;
                     localX = (plotLeft) + wholeXdist;
                     // The first horizontal grid line sits one tenth of the plot height below the
                     // top. Each later line is computed fresh from ii, not accumulated.
-                    plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr;
+                    gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Right;
                     textPaint.Color = SKColors.Salmon;
                     textPaint.TextSize = 20;
-                    canvas.DrawText(maxY3.ToString("N1"), (float)(plotLeft - 10), (float)(plotX + textPaint.TextSize + plotTop), textPaint);
+                    canvas.DrawText(maxY3.ToString("N1"), (float)(plotLeft - 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)widthPlot, (float)(plotTopX), strokePaint);
-                        double calValue = GetTemp(plotTopX, info.Height - bottomGap, plotX + plotTop);
-                        canvas.DrawText(calValue.ToString("N1"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr * (ii + 1);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)gridEndX, (float)(gridY), strokePaint);
+                        double calValue = GetTemp(gridY, info.Height - bottomGap, dividerY + plotTop);
+                        canvas.DrawText(calValue.ToString("N1"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY3.ToString("N1"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
                     //Axis 2 - 
                     wholeIncr = 10;
                     localX = (plotLeft + axis3Offset) * 1.5;
-                    widthPlot = localX + 30;
+                    gridEndX = localX + 30;
                     localX = (plotLeft) + wholeXdist;
-                    plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr;
+                    gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Right;
                     textPaint.Color = SKColors.Blue;
                     textPaint.TextSize = 20;
-                    canvas.DrawText(maxY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(plotX + textPaint.TextSize + plotTop), textPaint);
+                    canvas.DrawText(maxY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft + axis3Offset), (float)plotTopX, (float)(widthPlot), (float)(plotTopX), strokePaint);
-                        double calValue = GetRPMY(plotTopX, info.Height - bottomGap, plotX + plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr * (ii + 1);
+                        canvas.DrawLine((float)(plotLeft + axis3Offset), (float)gridY, (float)(gridEndX), (float)(gridY), strokePaint);
+                        double calValue = GetRPMY(gridY, info.Height - bottomGap, dividerY + plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY2.ToString("N0"), (float)(plotLeft - 10 + axis3Offset), (float)(info.Height - bottomGap), textPaint);
 
                     //Axis 3
                     wholeIncr = 10;
                     localX = (info.Width - rightGap);
-                    widthPlot = localX + 30;
-                    plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr;
+                    gridEndX = localX + 30;
+                    gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr;
                     textPaint.TextAlign = SKTextAlign.Left;
                     textPaint.Color = SKColors.LimeGreen;
                     textPaint.TextSize = 20;
-                    canvas.DrawText(maxY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(plotX + textPaint.TextSize + plotTop), textPaint);
+                    canvas.DrawText(maxY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(dividerY + textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(widthPlot), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, plotX + plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTop + plotX + (info.Height - bottomGap - plotX - plotTop) / wholeIncr * (ii + 1);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(gridEndX), (float)(gridY), strokePaint);
+                        double calValue = GetDial(gridY, info.Height - bottomGap, dividerY + plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = plotTop + dividerY + (info.Height - bottomGap - dividerY - plotTop) / wholeIncr * (ii + 1);
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)((info.Width - rightGap) + 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1212,41 +1212,41 @@ namespace Phoneword
                     textPaint.Color = SKColors.Salmon;
                     SKPath pathY3 = new SKPath();
                     double textWidthY3 = textPaint.MeasureText(titleY1);
-                    pathY3.MoveTo((float)(plotLeft - axis3Font - 10), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY3));
-                    pathY3.LineTo((float)(plotLeft - axis3Font - 10), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY3));
+                    pathY3.MoveTo((float)(plotLeft - axis3Font - 10), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY3));
+                    pathY3.LineTo((float)(plotLeft - axis3Font - 10), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY3));
                     canvas.DrawTextOnPath(titleY1, pathY3, 0.0f, 0.0f, textPaint);
                     pathY3.Dispose();
 
                     // The white stroke at y = 0 paints over the top-edge line drawn earlier at
-                    // plotX.
+                    // dividerY.
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)(plotLeft), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)(plotLeft), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     textPaint.Color = SKColors.Blue;
                     SKPath pathY2 = new SKPath();
                     double textWidthY2 = textPaint.MeasureText(titleY3);
-                    pathY2.MoveTo((float)(plotLeft - axis3Font + axis3Offset), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY2));
-                    pathY2.LineTo((float)(plotLeft - axis3Font + axis3Offset), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY2));
+                    pathY2.MoveTo((float)(plotLeft - axis3Font + axis3Offset), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY2));
+                    pathY2.LineTo((float)(plotLeft - axis3Font + axis3Offset), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY2));
                     canvas.DrawTextOnPath(titleY3, pathY2, 0.0f, 0.0f, textPaint);
                     pathY2.Dispose();
 
                     //Axis 3
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)(plotLeft + axis3Offset + axis3Font), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)(plotLeft + axis3Offset + axis3Font), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     textPaint.Color = SKColors.LimeGreen;
                     SKPath pathY1 = new SKPath();
                     double textWidthY1 = textPaint.MeasureText(titleY2);
-                    pathY1.MoveTo((float)(info.Width - rightGap + 55), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY1));
-                    pathY1.LineTo((float)(info.Width - rightGap + 55), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY1));
+                    pathY1.MoveTo((float)(info.Width - rightGap + 55), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY1));
+                    pathY1.LineTo((float)(info.Width - rightGap + 55), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY1));
                     canvas.DrawTextOnPath(titleY2, pathY1, 0.0f, 0.0f, textPaint);
                     pathY1.Dispose();
 
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)((info.Width - rightGap) + axis3Offset + 10), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)((info.Width - rightGap) + axis3Offset + 10), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
 
                     textPaint.TextAlign = SKTextAlign.Left;
                     textPaint.Color = SKColors.Black;
@@ -1261,13 +1261,13 @@ namespace Phoneword
                         {
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(0, 0, 255));
                             strokePaint.StrokeWidth = 6;
-                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], info.Height - bottomGap, plotX + plotTop));
+                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], info.Height - bottomGap, dividerY + plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < Math.Min(times.Count, rpms.Count); ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], info.Height - bottomGap, plotX + plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], info.Height - bottomGap, dividerY + plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1276,13 +1276,13 @@ namespace Phoneword
 
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(255, 92, 92));
                             strokePaint.StrokeWidth = 6;
-                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[0], info.Height - bottomGap, plotX + plotTop));
+                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[0], info.Height - bottomGap, dividerY + plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < Math.Min(times.Count, temps.Count); ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[ii], info.Height - bottomGap, plotX + plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledTemp(temps[ii], info.Height - bottomGap, dividerY + plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1291,13 +1291,13 @@ namespace Phoneword
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(0, 255, 0));
                             strokePaint.StrokeWidth = 6;
 
-                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, plotX + plotTop));
+                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, dividerY + plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < Math.Min(times.Count, dials.Count); ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, plotX + plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, dividerY + plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1338,7 +1338,7 @@ namespace Phoneword
                                 }
                                 strokePaint.Color = SKColors.White;
                                 strokePaint.StrokeWidth = 0;
-                                canvas.DrawLine((float)touchPixelPoint.X, (float)plotTop, (float)touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
+                                canvas.DrawLine(touchPixelPoint.X, (float)plotTop, touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
                             }
                         }//mutex        
                     }
@@ -1346,13 +1346,13 @@ namespace Phoneword
                 else if (timeBasedPlot)
                 {
                     //Setup scales for Axis 1, Time scale doesn't change, always zero based
-                    plotX = 0.4 * ((info.Height - bottomGap) - plotTop);
+                    dividerY = 0.4 * ((info.Height - bottomGap) - plotTop);
                     //Draw lines and data
-                    canvas.DrawLine((float)plotLeft, (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)plotLeft, (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
-                    double plotTopX = plotTop;
-                    double plotBottomX = (info.Height - bottomGap);
+                    double gridY = plotTop;
+                    double plotBottomY = (info.Height - bottomGap);
                     int wholeIncr = 10;
                     double wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     double localX = (plotLeft) + wholeXdist;
@@ -1360,32 +1360,32 @@ namespace Phoneword
 
                     //Axis 1, X Values
                     textPaint.TextAlign = SKTextAlign.Left;
-                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(minX.ToString(), (float)(plotLeft), (float)(plotBottomY + 25), textPaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(localX), (float)plotBottomX, strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(localX), (float)plotBottomY, strokePaint);
                         double calValue = GetTime(localX, plotLeft, (info.Width - rightGap));
-                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomX + 25), textPaint);
+                        canvas.DrawText(calValue.ToString(), (float)(localX), (float)(plotBottomY + 25), textPaint);
                         localX = localX + (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     }
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(maxX.ToString(), (float)(info.Width - rightGap), (float)(plotBottomY + 25), textPaint);
 
                     //Axis 2 - Viscometers
                     wholeIncr = (int)((maxY2 - minY2) / incrY2);
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
-                    plotTopX = (plotTop) + (plotX - plotTop) / wholeIncr;
+                    gridY = (plotTop) + (dividerY - plotTop) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
-                        // The RPM band runs from plotX at the bottom up to plotTop.
-                        double calValue = GetRPMY(plotTopX, plotX, plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (plotX - plotTop) / wholeIncr;
+                        canvas.DrawLine((float)(plotLeft), (float)gridY, (float)(info.Width - rightGap), (float)(gridY), strokePaint);
+                        // The RPM band runs from dividerY at the bottom up to plotTop.
+                        double calValue = GetRPMY(gridY, dividerY, plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = gridY + (dividerY - plotTop) / wholeIncr;
                     }
                     canvas.DrawText(maxY2.ToString(), (float)(plotLeft - 10), (float)(plotTop + 0.5 * textPaint.TextSize), textPaint);
 
@@ -1393,17 +1393,17 @@ namespace Phoneword
                     wholeIncr = (int)((maxY1 - minY1) / incrY1);
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
-                    // The dial band runs from plotX down to the bottom edge of the plot.
-                    plotTopX = plotX + (info.Height - bottomGap - plotX) / wholeIncr;
+                    // The dial band runs from dividerY down to the bottom edge of the plot.
+                    gridY = dividerY + (info.Height - bottomGap - dividerY) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxY1.ToString("N0"), (float)(plotLeft - 10), (float)(plotX + textPaint.TextSize), textPaint);
+                    canvas.DrawText(maxY1.ToString("N0"), (float)(plotLeft - 10), (float)(dividerY + textPaint.TextSize), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, plotX);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (info.Height - bottomGap - plotX) / wholeIncr;
+                        canvas.DrawLine((float)(plotLeft), (float)gridY, (float)(info.Width - rightGap), (float)(gridY), strokePaint);
+                        double calValue = GetDial(gridY, info.Height - bottomGap, dividerY);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = gridY + (info.Height - bottomGap - dividerY) / wholeIncr;
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1420,22 +1420,22 @@ namespace Phoneword
                     //Axis 2
                     SKPath pathY2 = new SKPath();
                     double textWidthY2 = textPaint.MeasureText(titleY2);
-                    pathY2.MoveTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * plotX + 0.5 * textWidthY2));
-                    pathY2.LineTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * plotX - 0.5 * textWidthY2));
+                    pathY2.MoveTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * dividerY + 0.5 * textWidthY2));
+                    pathY2.LineTo((float)(0.5 * plotLeft), (float)(0.5 * plotTop + 0.5 * dividerY - 0.5 * textWidthY2));
                     canvas.DrawTextOnPath(titleY2, pathY2, 0.0f, 0.0f, textPaint);
                     pathY2.Dispose();
 
                     //Axis 3
                     SKPath pathY1 = new SKPath();
                     double textWidthY1 = textPaint.MeasureText(titleY1);
-                    pathY1.MoveTo((float)(0.5 * plotLeft), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) + 0.5 * textWidthY1));
-                    pathY1.LineTo((float)(0.5 * plotLeft), (float)(plotX + 0.5 * ((info.Height - bottomGap) - plotX) - 0.5 * textWidthY1));
+                    pathY1.MoveTo((float)(0.5 * plotLeft), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) + 0.5 * textWidthY1));
+                    pathY1.LineTo((float)(0.5 * plotLeft), (float)(dividerY + 0.5 * ((info.Height - bottomGap) - dividerY) - 0.5 * textWidthY1));
                     canvas.DrawTextOnPath(titleY1, pathY1, 0.0f, 0.0f, textPaint);
                     pathY1.Dispose();
 
                     strokePaint.Color = SKColors.White;
                     strokePaint.StrokeWidth = 3;
-                    canvas.DrawLine((float)(plotLeft), (float)plotX, (float)(info.Width - rightGap), (float)plotX, strokePaint);
+                    canvas.DrawLine((float)(plotLeft), (float)dividerY, (float)(info.Width - rightGap), (float)dividerY, strokePaint);
 
                     //Draw plot data
                     if (times.Count > 0)
@@ -1446,7 +1446,7 @@ namespace Phoneword
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(0, 255, 0));
                             strokePaint.StrokeWidth = 6;
 
-                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], plotX, plotTop));
+                            SKPoint pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[0], dividerY, plotTop));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
@@ -1454,7 +1454,7 @@ namespace Phoneword
                                 // at least as long as times.
                                 for (int ii = 1; ii < times.Count; ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], plotX, plotTop));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledRPMY(rpms[ii], dividerY, plotTop));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1463,13 +1463,13 @@ namespace Phoneword
                             strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(255, 92, 92));
                             strokePaint.StrokeWidth = 6;
 
-                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, plotX));
+                            pointCurr = new SKPoint((float)GetScaledTime(times[0], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[0], info.Height - bottomGap, dividerY));
                             using (var path = new SKPath())
                             {
                                 path.MoveTo(pointCurr);
                                 for (int ii = 1; ii < times.Count; ii++)
                                 {
-                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, plotX));
+                                    SKPoint ptNext = new SKPoint((float)GetScaledTime(times[ii], plotLeft, info.Width - rightGap), (float)GetScaledDial(dials[ii], info.Height - bottomGap, dividerY));
                                     path.LineTo(ptNext);
                                     pointCurr = ptNext;
                                 }
@@ -1503,7 +1503,7 @@ namespace Phoneword
                                 }
                                 strokePaint.Color = SKColors.White;
                                 strokePaint.StrokeWidth = 0;
-                                canvas.DrawLine((float)touchPixelPoint.X, (float)plotTop, (float)touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
+                                canvas.DrawLine(touchPixelPoint.X, (float)plotTop, touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
                             }
                         }//mutex
                     }
@@ -1516,8 +1516,8 @@ namespace Phoneword
                     //Draw lines and data
                     strokePaint.Color = Extensions.ToSKColor(Color.FromRgb(85, 85, 85));
                     strokePaint.StrokeWidth = 1;
-                    double plotTopX = plotTop;
-                    double plotBottomX = (info.Height - bottomGap);
+                    double gridY = plotTop;
+                    double plotBottomY = (info.Height - bottomGap);
                     int wholeIncr = ReadProperty.ReadInteger(((maxX - minX) / incrX));
                     if(isLogX)
                     {
@@ -1531,21 +1531,21 @@ namespace Phoneword
 
                     //Axis 1, X Values
                     textPaint.TextAlign = SKTextAlign.Left;
-                    canvas.DrawText(minX.ToString("N0"), (float)(plotLeft), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(minX.ToString("N0"), (float)(plotLeft), (float)(plotBottomY + 25), textPaint);
                     textPaint.TextAlign = SKTextAlign.Center;
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(localX), (float)plotTopX, (float)(localX), (float)plotBottomX, strokePaint);
+                        canvas.DrawLine((float)(localX), (float)gridY, (float)(localX), (float)plotBottomY, strokePaint);
                         double calValue = ii * maxX / wholeIncr;
                         if(isLogX)
                         {
                             calValue = minX * Math.Pow(10, ii);
                         }
-                        canvas.DrawText(calValue.ToString("N0"), (float)(localX), (float)(plotBottomX + 25), textPaint);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(localX), (float)(plotBottomY + 25), textPaint);
                         localX = localX + (info.Width - rightGap - (plotLeft)) / wholeIncr;
                     }
                     textPaint.TextAlign = SKTextAlign.Right;
-                    canvas.DrawText(maxX.ToString("N0"), (float)(info.Width - rightGap), (float)(plotBottomX + 25), textPaint);
+                    canvas.DrawText(maxX.ToString("N0"), (float)(info.Width - rightGap), (float)(plotBottomY + 25), textPaint);
 
                     //Axis 2 - Viscometers
                     wholeIncr = ReadProperty.ReadInteger((maxY1 - minY1) / incrY1);
@@ -1556,16 +1556,16 @@ namespace Phoneword
                     }
                     localX = (plotLeft);
                     wholeXdist = (info.Width - rightGap - (plotLeft)) / wholeIncr;
-                    plotTopX = (plotTop) + (info.Height - bottomGap - plotTop) / wholeIncr;
+                    gridY = (plotTop) + (info.Height - bottomGap - plotTop) / wholeIncr;
                     textPaint.TextSize = 25;
                     textPaint.TextAlign = SKTextAlign.Right;
                     canvas.DrawText(maxY1.ToString("N0"), (float)(plotLeft - 10), (float)(textPaint.TextSize + plotTop), textPaint);
                     for (int ii = 1; ii < wholeIncr; ii++)
                     {
-                        canvas.DrawLine((float)(plotLeft), (float)plotTopX, (float)(info.Width - rightGap), (float)(plotTopX), strokePaint);
-                        double calValue = GetDial(plotTopX, info.Height - bottomGap, plotTop);
-                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(plotTopX + 0.5 * textPaint.TextSize), textPaint);
-                        plotTopX = plotTopX + (info.Height - bottomGap - plotTop) / wholeIncr;
+                        canvas.DrawLine((float)(plotLeft), (float)gridY, (float)(info.Width - rightGap), (float)(gridY), strokePaint);
+                        double calValue = GetDial(gridY, info.Height - bottomGap, plotTop);
+                        canvas.DrawText(calValue.ToString("N0"), (float)(plotLeft - 10), (float)(gridY + 0.5 * textPaint.TextSize), textPaint);
+                        gridY = gridY + (info.Height - bottomGap - plotTop) / wholeIncr;
                     }
                     canvas.DrawText(minY1.ToString("N0"), (float)(plotLeft - 10), (float)(info.Height - bottomGap), textPaint);
 
@@ -1666,7 +1666,7 @@ namespace Phoneword
                                 }
                                 strokePaint.Color = SKColors.White;
                                 strokePaint.StrokeWidth = 0;
-                                canvas.DrawLine((float)touchPixelPoint.X, (float)plotTop, (float)touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
+                                canvas.DrawLine(touchPixelPoint.X, (float)plotTop, touchPixelPoint.X, (float)(info.Height - bottomGap), strokePaint);
                             }
                         }
                     }
@@ -1738,17 +1738,17 @@ namespace Phoneword
             }
         }
 
-        private double GetRPMX(double Y, double MinY, double MaxY)
+        private double GetRPMX(double X, double PlotLeft, double PlotRight)
         {
             // In log mode this undoes the log10 placing of GetScaledRPMX.
             if (isLogX)
             {
-                return Math.Pow(10, Math.Log10(minX) + (Y - MinY) * (Math.Log10(maxX) - Math.Log10(minX)) / (MaxY - MinY));
+                return Math.Pow(10, Math.Log10(minX) + (X - PlotLeft) * (Math.Log10(maxX) - Math.Log10(minX)) / (PlotRight - PlotLeft));
             }
-            double m = (MaxY - MinY) / (maxX - minX);
-            double b = MinY - m * minX;
+            double m = (PlotRight - PlotLeft) / (maxX - minX);
+            double b = PlotLeft - m * minX;
 
-            return ((Y - b) / m);
+            return ((X - b) / m);
         }
 
         private double GetScaledRPMY(double RPM, double MinY, double MaxY)
@@ -1805,15 +1805,15 @@ namespace Phoneword
 
         //Little Scale Functions to help Draw
         //Need min and max to figure out scaling
-        private double GetScaledTemp(double Dial, double MinY, double MaxY)
+        private double GetScaledTemp(double Temp, double MinY, double MaxY)
         {
-            // Temperature uses the Y3 range, and the parameter named Dial here is actually a
+            // Temperature uses the Y3 range, and the parameter named Temp here is actually a
             // temperature value. Callers pass the bottom pixel first, so higher temperatures draw
             // higher.
             double m = (MaxY - MinY) / (maxY3 - minY3);
             double b = MinY - m * minY3;
 
-            return m * Dial + b;
+            return m * Temp + b;
         }
 
         private double GetTemp(double Y, double MinY, double MaxY)
@@ -1931,8 +1931,8 @@ namespace Phoneword
                 int ind = rpms.IndexOf(closestRPM);
                 if (ind > -1)
                 {
-                    OutRPM = (double)rpms[ind];
-                    Dial = (double)dials[ind];
+                    OutRPM = rpms[ind];
+                    Dial = dials[ind];
                     if (fittedRPMS.Count > 0)
                     {
                         // The fitted curve is sampled at the fitted RPM nearest the measured
@@ -1943,7 +1943,7 @@ namespace Phoneword
                         // bounds-checked against fittedDials.
                         if (indFit > -1 && indFit < fittedDials.Count)
                         {
-                            FittedDial = (double)fittedDials[indFit];
+                            FittedDial = fittedDials[indFit];
                         }
                     }
                     return 0;
