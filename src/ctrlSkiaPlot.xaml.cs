@@ -1807,9 +1807,8 @@ namespace Phoneword
         //Need min and max to figure out scaling
         private double GetScaledTemp(double Temp, double MinY, double MaxY)
         {
-            // Temperature uses the Y3 range, and the parameter named Temp here is actually a
-            // temperature value. Callers pass the bottom pixel first, so higher temperatures draw
-            // higher.
+            // Temperature uses the Y3 range. Callers pass the bottom pixel first, so higher
+            // temperatures draw higher.
             double m = (MaxY - MinY) / (maxY3 - minY3);
             double b = MinY - m * minY3;
 
