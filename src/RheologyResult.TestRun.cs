@@ -58,7 +58,7 @@ namespace Phoneword
                     // The buffer is reset per step so gel peaks and rotate averages never mix
                     // across steps.
                     averageBuffer = new List<double>();
-                    testBuilderState = 0;
+                    testBuilderState = Constants.TestBuilderStates.Initial;
                     if (currentStep >= testSteps.Count)
                     {
                         var notificator = DependencyService.Get<IToastNotificator>();
@@ -183,7 +183,7 @@ namespace Phoneword
 
             timeElapsed = 0.0;
             totalElapsedSecOffset = 0.0;
-            testBuilderState = 0;
+            testBuilderState = Constants.TestBuilderStates.Initial;
             tempTolerance = OptionsInterface.getTolerance();
             tempToleranceMode = OptionsInterface.getTempMode().Equals("Tolerance");
             tempList.Clear();
@@ -758,25 +758,25 @@ namespace Phoneword
             CurrentStatus.Step = (currentStep + 1).ToString();
             switch (testBuilderState)
             {
-                case 0:
+                case Constants.TestBuilderStates.Initial:
                     CurrentStatus.Status = "Initial step setup";
                     break;
-                case 1:
+                case Constants.TestBuilderStates.TempCondition:
                     if(tempToleranceMode)
                         CurrentStatus.Status = "Wait until sensor temp reaches " + TemperatureInterface.getTempUnitPreference(step.Temperature.ToString()) + " or greatly exceeds.";
                     else
                         CurrentStatus.Status = "Wait until sensor temp stabilizes.";
                     break;
-                case 2:
+                case Constants.TestBuilderStates.RPMCondition:
                     CurrentStatus.Status = "Setting RPM to " + step.RPM.ToString();
                     break;
-                case 3:
+                case Constants.TestBuilderStates.RampCondition:
                     // Ramp time remaining is shown as whole seconds, floored at 0 so it never
                     // shows negative.
                     var rampSec = 86400.0 * (currentTime - stepStartTime);
                     CurrentStatus.Status = "Ramp temp to target of " + TemperatureInterface.getTempUnitPreference(step.Temperature.ToString()) + " in " + step.RampTime.ToString() + " s. (" + Math.Max(0, Math.Floor(step.RampTime - rampSec)).ToString() + ")";
                     break;
-                case 4:
+                case Constants.TestBuilderStates.TimeCondition:
                     var stepSec = 86400.0 * (currentTime - stepStartTime);
                     if (step.Capturing)
                     {
@@ -787,7 +787,7 @@ namespace Phoneword
                         CurrentStatus.Status = "Holding state for duration of " + step.Duration.ToString() + " s. (" + Math.Max(0, Math.Floor(step.Duration - stepSec)).ToString() + ")";
                     }
                     break;
-                case 5:
+                case Constants.TestBuilderStates.Complete:
                     CurrentStatus.Status = "Step complete";
                     break;
                 default:

@@ -55,7 +55,7 @@ namespace Phoneword
         double timeElapsed = 0;
         static List<ManualPlot> timePlotData;
         bool tempToleranceMode = true;
-        int testBuilderState = 0;
+        int testBuilderState = Constants.TestBuilderStates.Initial;
         string deviceModel = "Model M900";
         double captureInterval = 0.5;
         PlayButtonImage playImage;
@@ -446,7 +446,7 @@ namespace Phoneword
                     stepStartTime = DateTime.Now.ToOADate();
                     connectImage.EnabledImage = "connect0.png";
                     connectImage.DisabledImage = "connect1.png";
-                    testBuilderState = 0;
+                    testBuilderState = Constants.TestBuilderStates.Initial;
                     heatingStep = false;
                     if (currentStep >= testSteps.Count)
                     {
@@ -531,17 +531,17 @@ namespace Phoneword
             {
                 switch (testBuilderState)
                 {
-                    case 0:
-                        testBuilderState = 2;
+                    case Constants.TestBuilderStates.Initial:
+                        testBuilderState = Constants.TestBuilderStates.RPMCondition;
                         break;
-                    case 2:
+                    case Constants.TestBuilderStates.RPMCondition:
                         // send rpm, wait until complete
                         m900.SetSpeed(step.RPM);
                         // The step waits until the reported RPM is within 0.5 of the requested
                         // RPM. SetSpeed is sent again on every sample while it waits.
                         if (Math.Abs(ProcessedData.RPM - step.RPM) < 0.5)
                         {
-                            testBuilderState = 3;
+                            testBuilderState = Constants.TestBuilderStates.RampCondition;
                             stepStartTime = DateTime.Now.ToOADate();
 
 
@@ -552,7 +552,7 @@ namespace Phoneword
                         }
                         break;
 
-                    case 3:
+                    case Constants.TestBuilderStates.RampCondition:
                         
                         if (double.IsNaN(startTemp))
                         {
@@ -584,7 +584,7 @@ namespace Phoneword
                             // captured timeline.
                             if ((currentTime - heatStartTime) * 86400 / step.RampTime >= 1)
                             {
-                                testBuilderState = 4;
+                                testBuilderState = Constants.TestBuilderStates.TimeCondition;
                                 if (step.Capturing == false)
                                 {
                                     totalElapsedSecOffset += (currentTime - stepStartTime) * 86400;
@@ -593,10 +593,10 @@ namespace Phoneword
                             }
                         }
                         break;
-                    case  4:
+                    case Constants.TestBuilderStates.TimeCondition:
                         if (86400 * (currentTime - stepStartTime) >= step.Duration)
                         {
-                            testBuilderState = 5;
+                            testBuilderState = Constants.TestBuilderStates.Complete;
                         }
                         break;
                 }
@@ -606,40 +606,40 @@ namespace Phoneword
             {
                 switch (testBuilderState)
                 {
-                    case 0:
+                    case Constants.TestBuilderStates.Initial:
 
                         tempList.Clear();
                         // Send out new temperature
                         m900.SetHeating(step.Temperature);
                         targetTemp = step.Temperature;
-                        testBuilderState = 1;
+                        testBuilderState = Constants.TestBuilderStates.TempCondition;
                         break;
-                    case 1:
+                    case Constants.TestBuilderStates.TempCondition:
                         // Wait until temperature stabilizes
                         if (temperatureGood(ProcessedData, step) == true)
                         {
-                            testBuilderState = 2;
+                            testBuilderState = Constants.TestBuilderStates.RPMCondition;
                         }
                         break;
 
-                    case 2:
+                    case Constants.TestBuilderStates.RPMCondition:
                         m900.SetSpeed(step.RPM);
                         if (Math.Abs(ProcessedData.RPM - step.RPM) < 0.5)
                         {
-                            testBuilderState = 4;
+                            testBuilderState = Constants.TestBuilderStates.TimeCondition;
 
                             stepStartTime = DateTime.Now.ToOADate();
                         }
                         break;
-                    case 4:
+                    case Constants.TestBuilderStates.TimeCondition:
                         if (86400 * (currentTime - stepStartTime) >= step.Duration)
                         {
-                            testBuilderState = 5;
+                            testBuilderState = Constants.TestBuilderStates.Complete;
                         }
                         break;
                 }
             }
-            if (testBuilderState == 5)
+            if (testBuilderState == Constants.TestBuilderStates.Complete)
             {
                 if (step.Capturing == false)
                 {
@@ -662,7 +662,7 @@ namespace Phoneword
                 // A new buffer starts for each step, so averaged dial readings never mix speeds
                 // from different steps.
                 averageBuffer = new List<double>();
-                testBuilderState = 0;
+                testBuilderState = Constants.TestBuilderStates.Initial;
                 if (currentStep >= testSteps.Count)
                 {
                     var options = new NotificationOptions()
